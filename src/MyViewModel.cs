@@ -1,0 +1,214 @@
+using System;
+using System.Windows;
+using System.Collections.ObjectModel;
+using PropertyChanged;
+using System.ComponentModel;
+using System.Linq;
+using Layui.WPF;
+using RJ_Academic_Situation.Attributes;
+using RJ_Academic_Situation.Common.Models.SYS;
+using RJ_Academic_Situation.Views.SYS;
+using System.Windows.Threading;
+using static RJ_Academic_Situation.Varieble;
+using static RJ_Academic_Situation.Tools.MyTool;
+using System.Windows.Controls;
+using System.Media;
+using static Layui.WPF.Controls.HandyControl.ModernWpf.ControlHelper;
+using static RJ_Academic_Situation.Common.Models.Layui_WPF_Models;
+
+namespace RJ_Academic_Situation
+{
+    public class MyViewModel : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Static, so one flag is shared by every instance. While it is true, the setters skip the
+        /// sync between preset and dates. It starts true so that the constructor's preset does not
+        /// call UpdateDates.
+        /// </summary>
+        public static bool firstTime = true;
+
+        private string _selectedTimePeriod;
+        private DateTime _startDate;
+        private DateTime _endDate;
+        public MyViewModel()
+        {
+            _startDate = DateTime.Today;
+            _endDate = DateTime.Today;
+
+            SelectedTimePeriod = "今天";
+        }
+        #region DP
+
+
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public string SelectedTimePeriod
+        {
+            get
+            {
+                return _selectedTimePeriod;
+            }
+            set
+            {
+                if (_selectedTimePeriod != value)
+                {
+                    _selectedTimePeriod = value;
+                    OnPropertyChanged(nameof(SelectedTimePeriod)); // 使用 nameof
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedTimePeriod)));
+
+                    if (!firstTime)
+                    {
+                        UpdateDates(); // 根据选择更新日期
+                    }
+                }
+            }
+        }
+
+        public DateTime StartDate
+        {
+            get
+            {
+                return _startDate;
+            }
+            set
+            {
+                if (_startDate != value)
+                {
+                    // A refused value leaves the field unchanged and raises no notification.
+                    if (value > EndDate)
+                    {
+                        MessageBox.Show("开始日期不能少于结束日期");
+                        return;
+                    }
+                    _startDate = value;
+                    OnPropertyChanged(nameof(StartDate));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StartDate)));
+
+                    if (!firstTime)
+                    {
+                        UpdateTimePeriod();
+                    }
+                }
+            }
+        }
+
+        public DateTime EndDate
+        {
+            get
+            {
+                return _endDate;
+            }
+            set
+            {
+                if (_endDate != value)
+                {
+                    if (value < StartDate)
+                    {
+                        MessageBox.Show("结束日期不能少于开始日期");
+                        return;
+                    }
+
+                    _endDate = value;
+                    OnPropertyChanged(nameof(EndDate));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(EndDate)));
+
+                    if (!firstTime)
+                    {
+                        UpdateTimePeriod();
+                    }
+                }
+            }
+        }
+        // ObservableCollection to store time period options
+        public static ObservableCollection<string> TimePeriods { get; set; } = new ObservableCollection<string>
+    {
+        "今天",
+        "本周",
+        "本学期",
+        "全部"
+    };
+        #endregion
+
+        #region 方法
+        private void UpdateDates()
+        {
+            // Raised before the assignments below so the date setters do not call UpdateTimePeriod
+            // and loop back here.
+            firstTime = true;
+            switch (SelectedTimePeriod)
+            {
+                case "今天":
+                    // StartDate is set first and checked against the current EndDate, so a new
+                    // start later than the old end is refused with a message.
+                    StartDate = DateTime.Today;
+                    EndDate = DateTime.Today;
+                    break;
+                case "本周":
+                    StartDate = GetTimeStartByType(DateTime.Now, "Week");
+                    EndDate = GetTimeEndByType(DateTime.Now, "Week");
+                    break;
+                case "本月":
+                    StartDate = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+                    // First of the month plus one month minus one day gives the month's last day:
+                    // March 1 gives April 1, then March 31.
+                    EndDate = StartDate.AddMonths(1).AddDays(-1); // 本月最后一天
+                    break;
+                case "全部":
+                    StartDate = new DateTime(2023, 1, 1);
+                    EndDate = DateTime.Today;
+                    break;
+            }
+        }
+        private void UpdateTimePeriod()
+        {
+            // Keeps the SelectedTimePeriod assignments below from calling UpdateDates. It is
+            // lowered again only when a preset matches.
+            firstTime = true;
+            // 检查是否符合“今天”
+            if (StartDate == DateTime.Today && EndDate == DateTime.Today)
+            {
+                SelectedTimePeriod = "今天";
+                firstTime = false;
+            }
+            // 检查是否符合“本周”
+            else if (StartDate.ToShortDateString() == GetTimeStartByType(DateTime.Now, "Week").ToShortDateString() && EndDate == GetTimeEndByType(DateTime.Now, "Week"))
+            {
+                SelectedTimePeriod = "本周";
+                firstTime = false;
+
+            }
+            else if (StartDate == new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1) &&
+                     EndDate == StartDate.AddMonths(1).AddDays(-1))
+            {
+                SelectedTimePeriod = "本月";
+                firstTime = false;
+
+            }
+            // 检查是否符合“全部”
+            else if (StartDate == new DateTime(2023, 1, 1) && EndDate == DateTime.Today)
+            {
+                SelectedTimePeriod = "全部";
+                firstTime = false;
+
+            }
+            else
+            {
+
+                // 添加自定义选项（如果还没添加）
+                if (!TimePeriods.Contains("自定义"))
+                {
+                    TimePeriods.Add("自定义");
+                }
+                SelectedTimePeriod = "自定义";
+            }
+        }
+        #endregion
+
+    }
+}
