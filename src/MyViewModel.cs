@@ -10,7 +10,7 @@ using RJ_Academic_Situation.Common.Models.SYS;
 using RJ_Academic_Situation.Views.SYS;
 using System.Windows.Threading;
 using static RJ_Academic_Situation.Varieble;
-using static RJ_Academic_Situation.Tools.MyTool;
+using static RJ_Academic_Situation.MyTool;
 using System.Windows.Controls;
 using System.Media;
 using static Layui.WPF.Controls.HandyControl.ModernWpf.ControlHelper;

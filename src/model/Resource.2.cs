@@ -6,7 +6,7 @@ namespace RJ_Academic_Situation.model
     /// One resource record. Type and Size store converted values, so reading them back never
     /// returns the text that was assigned.
     /// </summary>
-    public class Resource
+    public partial class Resource
     {
         private string type;
         private string size;

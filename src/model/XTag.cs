@@ -5,7 +5,7 @@ namespace RJ_Academic_Situation.model
     /// <summary>
     /// (XTag)实体类
     /// </summary>
-    public class XTag 
+    public partial class XTag
     {
         /// <summary>
         /// 主键  
