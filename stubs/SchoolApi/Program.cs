@@ -44,6 +44,7 @@ namespace SchoolApi
             {
                 builder.WebHost.UseUrls(DefaultUrl);
             }
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
             var seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")), Json)!;
             var school = new School(seed, Path.Combine(Path.GetTempPath(), "SchoolApi", "uploads"));
@@ -82,11 +83,11 @@ namespace SchoolApi
 
         static Args Query(HttpContext context) => Args.Parse(context.Request.QueryString.Value);
 
-        static async Task<T?> Body<T>(HttpContext context)
+        static async Task<T?> Body<T>(HttpRequest request)
         {
             try
             {
-                return await JsonSerializer.DeserializeAsync<T>(context.Request.Body, Json);
+                return await JsonSerializer.DeserializeAsync<T>(request.Body, Json);
             }
             catch (JsonException)
             {
@@ -101,9 +102,10 @@ namespace SchoolApi
         static void Post(IEndpointRouteBuilder routes, string path, Func<Args, object> answer) =>
             routes.MapPost(path, (HttpContext context) => Answer(answer(Query(context))));
 
-        // A POST that sends a JSON body.
+        // A POST that sends a JSON body. (An async handler takes the HttpRequest, not the
+        // HttpContext, which would make it a RequestDelegate whose result is dropped.)
         static void Send<T>(IEndpointRouteBuilder routes, string path, Func<T?, object> answer) =>
-            routes.MapPost(path, async (HttpContext context) => Answer(answer(await Body<T>(context))));
+            routes.MapPost(path, async (HttpRequest request) => Answer(answer(await Body<T>(request))));
 
         static void Map(WebApplication app, School s)
         {
@@ -160,10 +162,10 @@ namespace SchoolApi
             Send<List<System.Text.Json.Nodes.JsonObject>>(app, cms + "resource/batchAdd", s.AddResources);
             Send<System.Text.Json.Nodes.JsonObject>(app, cms + "resource/edit", s.EditResource);
             Post(app, cms + "resource/remove", s.RemoveResources);
-            app.MapPost(pub + "upload", async (HttpContext context) =>
+            app.MapPost(pub + "upload", async (HttpRequest request) =>
             {
-                var form = await context.Request.ReadFormAsync();
-                var baseUrl = context.Request.Scheme + "://" + context.Request.Host;
+                var form = await request.ReadFormAsync();
+                var baseUrl = request.Scheme + "://" + request.Host;
                 return Answer(s.Upload(form.Files.GetFile("file"), form["fileType"].ToString(), baseUrl));
             });
             app.MapDelete("/schoolApp/files", (HttpContext context) => Answer(s.DeleteFile(Query(context))));
