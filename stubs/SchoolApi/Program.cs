@@ -54,8 +54,13 @@ namespace SchoolApi
             app.UseRouting();
             app.Use(async (context, next) =>
             {
-                var endpoint = context.GetEndpoint();
-                if (endpoint == null || context.Request.Path.StartsWithSegments("/uploads"))
+                // Only the calls mapped below are answered: no endpoint, or the wrong method, is 404.
+                if (context.GetEndpoint() is not RouteEndpoint endpoint)
+                {
+                    context.Response.StatusCode = StatusCodes.Status404NotFound;
+                    return;
+                }
+                if (context.Request.Path.StartsWithSegments("/uploads"))
                 {
                     await next();
                     return;
