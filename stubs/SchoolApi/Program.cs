@@ -10,6 +10,7 @@
 
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.StaticFiles;
 using SchoolApi;
 
@@ -158,14 +159,14 @@ namespace SchoolApi
 
             // 5. The resource library
             Send<Category>(app, cms + "category/list", s.Categories);
-            Send<System.Text.Json.Nodes.JsonObject>(app, cms + "xTags/list", s.Tags);
-            Send<System.Text.Json.Nodes.JsonObject>(app, cms + "xTags/add", s.AddTag);
-            Send<System.Text.Json.Nodes.JsonObject>(app, cms + "xTags/edit", s.EditTag);
+            Send<JsonObject>(app, cms + "xTags/list", s.Tags);
+            Send<JsonObject>(app, cms + "xTags/add", s.AddTag);
+            Send<JsonObject>(app, cms + "xTags/edit", s.EditTag);
             Post(app, cms + "xTags/batchDelTags", s.DeleteTags);
-            Send<System.Text.Json.Nodes.JsonObject>(app, cms + "resource/list", s.Resources);
-            Send<System.Text.Json.Nodes.JsonObject>(app, cms + "resource/add", s.AddResource);
-            Send<List<System.Text.Json.Nodes.JsonObject>>(app, cms + "resource/batchAdd", s.AddResources);
-            Send<System.Text.Json.Nodes.JsonObject>(app, cms + "resource/edit", s.EditResource);
+            Send<JsonObject>(app, cms + "resource/list", s.Resources);
+            Send<JsonObject>(app, cms + "resource/add", s.AddResource);
+            Send<List<JsonObject>>(app, cms + "resource/batchAdd", s.AddResources);
+            Send<JsonObject>(app, cms + "resource/edit", s.EditResource);
             Post(app, cms + "resource/remove", s.RemoveResources);
             app.MapPost(pub + "upload", async (HttpRequest request) =>
             {
