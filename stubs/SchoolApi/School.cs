@@ -320,7 +320,8 @@ public class School
     }
 
     // 5. The resource library. Tags and resources are kept as the JSON the program sends, less
-    // the two properties it computes itself (Size and Type), which must not come back to it.
+    // the two properties it computes itself (Size and Type). A listed resource carries its byte
+    // count (size2) as Size, which the program turns into "N.NN M".
 
     public Reply Categories(Category? filter) =>
         Ok(data.categories.Where(c => filter?.status == null || c.status == filter.status).OrderBy(c => c.sort).ToList());
@@ -342,7 +343,14 @@ public class School
     public Reply DeleteTags(Args a) => Ok(data.tags.RemoveAll(t => a.List("ids").Contains(Text(t["tagId"]))));
 
     public Reply Resources(JsonObject? filter) =>
-        Ok(data.resources.Where(r => Matches(r, filter, "status", "tagId", "categoryId")).ToList());
+        Ok(data.resources.Where(r => Matches(r, filter, "status", "tagId", "categoryId")).Select(WithSize).ToList());
+
+    static JsonObject WithSize(JsonObject resource)
+    {
+        var listed = (JsonObject)resource.DeepClone();
+        listed["Size"] = resource["size2"]?.DeepClone();
+        return listed;
+    }
 
     public Reply AddResource(JsonObject? resource)
     {

@@ -34,7 +34,7 @@ public class LibraryTests : ServerTest
         var inFolder = Rows(await Post(Cms + "resource/list", new { tagId = 9731 }));
 
         Assert.Equal("c.pdf", inFolder.Single().GetProperty("title").GetString());
-        Assert.False(inFolder[0].TryGetProperty("Size", out _));
+        Assert.Equal("2048", inFolder[0].GetProperty("Size").GetString());
         Assert.Equal(2, Rows(await Post(Cms + "resource/list", new { status = 0 })).Count);
         await Post(Cms + "resource/remove?ids=r1,r2", null);
         Assert.Empty(Rows(await Post(Cms + "resource/list", new { status = 0 })));
