@@ -1,6 +1,6 @@
 // A stand-in replacement for the school platform's HTTP API, for running the classroom assistant
 // (RJ_Academic_Situation) here, where the platform can't be reached. It answers exactly the calls
-// listed in shared/reference/school-api.md, the two WeChat OAuth calls of the QR-code login, and
+// that the program makes to the platform, the two WeChat OAuth calls of the QR-code login, and
 // the downloads of pictures and uploaded files, computing every answer from data kept in memory
 // that starts from data.json beside it. Replies have HttpRequest's shape {"code","data","msg"}
 // with code 1 for success, -1 for failure and 2001 for a token it did not issue.
