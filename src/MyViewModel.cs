@@ -1,20 +1,12 @@
 using System;
 using System.Windows;
 using System.Collections.ObjectModel;
-using PropertyChanged;
 using System.ComponentModel;
 using System.Linq;
-using Layui.WPF;
-using RJ_Academic_Situation.Attributes;
-using RJ_Academic_Situation.Common.Models.SYS;
-using RJ_Academic_Situation.Views.SYS;
 using System.Windows.Threading;
-using static RJ_Academic_Situation.Varieble;
 using static RJ_Academic_Situation.MyTool;
 using System.Windows.Controls;
 using System.Media;
-using static Layui.WPF.Controls.HandyControl.ModernWpf.ControlHelper;
-using static RJ_Academic_Situation.Common.Models.Layui_WPF_Models;
 
 namespace RJ_Academic_Situation
 {
@@ -130,7 +122,7 @@ namespace RJ_Academic_Situation
     {
         "今天",
         "本周",
-        "本学期",
+        "本月",
         "全部"
     };
         #endregion

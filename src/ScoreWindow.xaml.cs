@@ -6,8 +6,6 @@ using System.Linq;
 using System.Media;
 using System.Threading.Tasks;
 using System.Windows.Media;
-using Vlc.DotNet.Core;
-using Vlc.DotNet.Wpf;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Windows;
