@@ -18,7 +18,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
-using Vlc.DotNet.Wpf;
 using File = System.IO.File;
 using MessageBox = System.Windows.MessageBox;
 
@@ -151,7 +150,7 @@ namespace RJ_Academic_Situation
             // example, a 1920x1040 work area gives 1536x832.
             this.Height = System.Windows.SystemParameters.WorkArea.Height * 0.8;
             this.Width = System.Windows.SystemParameters.WorkArea.Width * 0.8;
-            // A zero width hides the third toolbar column, which holds the file assistant entry.
+            // A zero width hides the third toolbar column, which holds the "敬请期待" entry (other).
             tab.ColumnDefinitions[2].Width = new GridLength(0);
 
             xaml2 = XamlWriter.Save(card1);
@@ -233,6 +232,28 @@ namespace RJ_Academic_Situation
             ImageBrush imgBrush = new ImageBrush();
             imgBrush.ImageSource = new BitmapImage(new System.Uri("image\\bg3.png", System.UriKind.Relative));
             grid_first2.Background = imgBrush;
+        }
+
+        /// <summary>
+        /// The header's gift button opens the gift records of the open class.
+        /// </summary>
+        private void gift1_Click(object sender, RoutedEventArgs e)
+        {
+            GiftRecordWindow giftRecordWindow = new GiftRecordWindow();
+            giftRecordWindow.Owner = this;
+            giftRecordWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            giftRecordWindow.ShowDialog();
+        }
+
+        /// <summary>
+        /// The header's setting button opens AddGiftWindow, where a new gift and its points are made.
+        /// </summary>
+        private void gift2_Click(object sender, RoutedEventArgs e)
+        {
+            AddGiftWindow addGiftWindow = new AddGiftWindow();
+            addGiftWindow.Owner = this;
+            addGiftWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            addGiftWindow.ShowDialog();
         }
     }
 }

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using Vlc.DotNet.Core;
 using Bitmap = System.Drawing.Bitmap;
 
 namespace RJ_Academic_Situation

@@ -38,6 +38,7 @@ namespace RJ_Academic_Situation
             DispatcherTimer dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Interval = TimeSpan.FromSeconds(0.3);
             dispatcherTimer.Tick += new EventHandler(Timer_Tick6);
+            dispatcherTimer.Start();
 
             e.Handled = true;
             // Student1_MouseLeftButtonDown never reads its event args, so passing null is fine
@@ -656,6 +657,7 @@ namespace RJ_Academic_Situation
             DispatcherTimer dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Interval = TimeSpan.FromSeconds(0.3);
             dispatcherTimer.Tick += new EventHandler(Timer_Tick9);
+            dispatcherTimer.Start();
 
             e.Handled = true;
             LeftTop_MouseDown(class_gird, null);

@@ -6,11 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using RJ_Academic_Situation.model;
-using RJ_Academic_Situation.source;
 using LayuiWPFStyle;
 using Newtonsoft.Json;
-using RJ_Academic_Situation.utils;
-using RJ_Academic_Situation.tool;
 using System.Windows.Media.Animation;
 using System.Runtime.ConstrainedExecution;
 using System.Drawing;
@@ -626,9 +623,11 @@ namespace RJ_Academic_Situation
             this.send.IsEnabled = false;
         }
 
-        private void btn_week_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Opens the loading dialog while a period loads, unless one is already open.
+        /// </summary>
+        private void ShowLoading()
         {
-            // 本周
             if (!App.Dic.ContainsKey("loading"))
             {
                 // The loading dialog runs on its own thread because ShowDialog blocks. The UI
@@ -643,6 +642,12 @@ namespace RJ_Academic_Situation
                 thread.SetApartmentState(System.Threading.ApartmentState.STA);
                 thread.Start();
             }
+        }
+
+        private void btn_week_Click(object sender, RoutedEventArgs e)
+        {
+            // 本周
+            ShowLoading();
             ChangeColor();
             RightNowColor(this.btn_week);
             DateTime startTime = MyTool.GetTimeStartByType(DateTime.Now, "Week");
@@ -664,17 +669,7 @@ namespace RJ_Academic_Situation
         private void all_Click(object sender, RoutedEventArgs e)
         {
             // 全部
-            if (!App.Dic.ContainsKey("loading"))
-            {
-                System.Threading.Thread thread = new System.Threading.Thread(() =>
-                {
-                    Loading loading = new Loading();
-                    App.Dic["loading"] = loading;
-                    loading.ShowDialog();
-                });
-                thread.SetApartmentState(System.Threading.ApartmentState.STA);
-                thread.Start();
-            }
+            ShowLoading();
             ChangeColor();
             RightNowColor(this.all);
             // Empty start and end strings are the range the all period passes to ShowClassDetail.
@@ -720,17 +715,7 @@ namespace RJ_Academic_Situation
         private void btn_day_Click(object sender, RoutedEventArgs e)
         {
             // 今日
-            if (!App.Dic.ContainsKey("loading"))
-            {
-                System.Threading.Thread thread = new System.Threading.Thread(() =>
-                {
-                    Loading loading = new Loading();
-                    App.Dic["loading"] = loading;
-                    loading.ShowDialog();
-                });
-                thread.SetApartmentState(System.Threading.ApartmentState.STA);
-                thread.Start();
-            }
+            ShowLoading();
             ChangeColor();
             RightNowColor(this.btn_day);
             this.startTime = DateTime.Now.ToString("yyyy-MM-dd 00:00:00");
@@ -743,17 +728,7 @@ namespace RJ_Academic_Situation
 
         private void btn_month_Click(object sender, RoutedEventArgs e) // 本月
         {
-            if (!App.Dic.ContainsKey("loading"))
-            {
-                System.Threading.Thread thread = new System.Threading.Thread(() =>
-                {
-                    Loading loading = new Loading();
-                    App.Dic["loading"] = loading;
-                    loading.ShowDialog();
-                });
-                thread.SetApartmentState(System.Threading.ApartmentState.STA);
-                thread.Start();
-            }
+            ShowLoading();
             ChangeColor();
             RightNowColor(this.btn_month);
             DateTime startTime = MyTool.GetTimeStartByType(DateTime.Now, "Month");
@@ -764,6 +739,29 @@ namespace RJ_Academic_Situation
             groupDetails = null;
             ShowClassDetail();
             beforeButton = this.btn_month;
+        }
+
+        private void btn_term_Click(object sender, RoutedEventArgs e) // 本学期
+        {
+            // The term's first and last day come from the platform for today's date, as in
+            // GiftRecordWindow. A failed lookup leaves the period as it was.
+            Dictionary<string, string> dic = new Dictionary<string, string>();
+            dic.Add("dateTime", DateTime.Now.ToString("yyyy-MM-dd"));
+            ResponseModel<Term> term = System.Threading.Tasks.Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<Term>>("schoolApp/v1/hdkt_pc/getSchoolTerm", dic)).Result;
+            if (term.Code != 1)
+            {
+                MessageBox.Show("数据获取失败,请重试");
+                return;
+            }
+            ShowLoading();
+            ChangeColor();
+            RightNowColor(this.btn_term);
+            this.startTime = term.Data.startTime.Value.ToString("yyyy-MM-dd 00:00:00");
+            this.endTime = term.Data.endTime.Value.ToString("yyyy-MM-dd 00:00:00");
+            stuList = new List<Student>();
+            groupDetails = null;
+            ShowClassDetail();
+            beforeButton = this.btn_term;
         }
 
         private void btn_define_Click(object sender, RoutedEventArgs e)    // 自定义
@@ -797,17 +795,7 @@ namespace RJ_Academic_Situation
                 }
                 else
                 {
-                    if (!App.Dic.ContainsKey("loading"))
-                    {
-                        System.Threading.Thread thread = new System.Threading.Thread(() =>
-                        {
-                            Loading loading = new Loading();
-                            App.Dic["loading"] = loading;
-                            loading.ShowDialog();
-                        });
-                        thread.SetApartmentState(System.Threading.ApartmentState.STA);
-                        thread.Start();
-                    }
+                    ShowLoading();
                     stuList = new List<Student>();
                     groupDetails = null;
                     ShowClassDetail();
@@ -830,17 +818,7 @@ namespace RJ_Academic_Situation
                 }
                 else
                 {
-                    if (!App.Dic.ContainsKey("loading"))
-                    {
-                        System.Threading.Thread thread = new System.Threading.Thread(() =>
-                        {
-                            Loading loading = new Loading();
-                            App.Dic["loading"] = loading;
-                            loading.ShowDialog();
-                        });
-                        thread.SetApartmentState(System.Threading.ApartmentState.STA);
-                        thread.Start();
-                    }
+                    ShowLoading();
                     stuList = new List<Student>();
                     groupDetails = null;
                     ShowClassDetail();
@@ -898,6 +876,69 @@ namespace RJ_Academic_Situation
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// 全选 in prize mode ticks every tile that still takes a click, as a click on it would;
+        /// the tiles ShowStudentGift disabled for a balance below zero stay out. Unticking clears
+        /// every tile.
+        /// </summary>
+        private void Check_all_Click1(object sender, RoutedEventArgs e)
+        {
+            bool all = this.check_all1.IsChecked == true;
+            empty_Click(null, null);
+            if (!all)
+            {
+                return;
+            }
+            this.check_all1.IsChecked = true;
+            for (int i = 1; i < this.stu_Panel.Children.Count; i++)
+            {
+                Grid grid = this.stu_Panel.Children[i] as Grid;
+                if (grid.IsEnabled)
+                {
+                    Student1_MouseLeftButtonDown(grid, null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 发放 in prize mode: the ticked students become sendGiftList, and AddGiftWindow takes the
+        /// gift and its points. Afterwards the ticks are cleared and the balances counted again.
+        /// Nothing happens when no tile is ticked.
+        /// </summary>
+        private void Send1_Click(object sender, RoutedEventArgs e)
+        {
+            sendGiftList = new List<Student>();
+            for (int i = 1; i < this.stu_Panel.Children.Count; i++)
+            {
+                Grid grid = this.stu_Panel.Children[i] as Grid;
+                // A tile is one of the four layouts, so of check1 to check4 it holds one, with the
+                // id of the same number.
+                for (int n = 1; n <= 4; n++)
+                {
+                    Image image = Common.GetChildObject<Image>(grid, "check" + n);
+                    TextBlock textBlock = Common.GetChildObject<TextBlock>(grid, "id" + n);
+                    if (image != null && textBlock != null && !image.Source.ToString().Contains("unchecked"))
+                    {
+                        Student student = stuList.Find(c => c.studentId.ToString().Equals(textBlock.Text));
+                        if (student != null)
+                        {
+                            sendGiftList.Add(student);
+                        }
+                    }
+                }
+            }
+            if (sendGiftList.Count == 0)
+            {
+                return;
+            }
+            AddGiftWindow addGiftWindow = new AddGiftWindow();
+            addGiftWindow.Owner = this;
+            addGiftWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            addGiftWindow.ShowDialog();
+            empty_Click(null, null);
+            Gift_MouseLeftButtonDown(null, null);
         }
     }
 }

@@ -1,5 +1,4 @@
 using LayuiWPFStyle;
-using qrcode;
 using RJ_Academic_Situation.model;
 using System;
 using System.Collections.Generic;
@@ -711,6 +710,14 @@ namespace RJ_Academic_Situation
                 }
             }));
 
+        }
+
+        /// <summary>
+        /// The icon at the head of the open letter index closes it, as button3 does.
+        /// </summary>
+        private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            button3_Click(null, null);
         }
 
         private void ShowAll()
