@@ -63,7 +63,7 @@ public class LoginTests : ServerTest
         await Login();
         await Post("schoolApp/school/student/updateAvatar", new { id = 3, avatar = "/image\\avatar\\new3.png" });
 
-        foreach (var path in new[] { "/assessment/speak.png", "image/gift/card.png", "/image/avatar/new3.png" })
+        foreach (var path in new[] { "/image/performance/speak.png", "image/gift/card.png", "/image/avatar/new3.png" })
         {
             var response = await Http.GetAsync(path);
             Assert.Equal("image/png", response.Content.Headers.ContentType?.MediaType);
