@@ -1113,6 +1113,7 @@ namespace RJ_Academic_Situation
                         MessageBox.Show("下载失败");
                     }
                 });
+                Directory.CreateDirectory(Path.GetDirectoryName(savePath));
                 downFileClient.DownloadFileAsync(new Uri(downFileUrl), savePath);
             }
             catch (WebException ex)
