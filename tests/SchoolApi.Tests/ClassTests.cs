@@ -15,7 +15,7 @@ public class ClassTests : ServerTest
 
         Assert.Equal(5, students.Count);
         Assert.Equal(Ming, Long(students[0], "studentId"));
-        Assert.Equal("image/avatar/1.png", students[0].GetProperty("avatar").GetString());
+        Assert.Equal("/image\\avatar\\1.png", students[0].GetProperty("avatar").GetString());
         Assert.Equal("9", Data(await Get(Pc + "getStuCount", "classIds", "301,302", "schoolId", "1000010")).GetString());
     }
 
