@@ -933,10 +933,7 @@ namespace RJ_Academic_Situation
             {
                 return;
             }
-            AddGiftWindow addGiftWindow = new AddGiftWindow();
-            addGiftWindow.Owner = this;
-            addGiftWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            addGiftWindow.ShowDialog();
+            gift2_Click(null, null);
             empty_Click(null, null);
             Gift_MouseLeftButtonDown(null, null);
         }
