@@ -149,11 +149,11 @@ namespace RJ_Academic_Situation
             }
 
             groupDetails = response.Data;
-            // Detail rows are kept only when their studentId matches a student in stuList. The ids
-            // are compared in their string form.
+            // Detail rows are kept when their studentId matches a student in stuList, or when they
+            // have none (an empty group). The ids are compared in their string form.
             var list = groupDetails.FindAll((c) => {
                 var student = stuList.Find(s => s.studentId.ToString().Equals(c.studentId.ToString()));
-                if (student != null)
+                if (student != null || !c.studentId.HasValue)
                 {
                     return false;
                 }
