@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -203,7 +204,21 @@ namespace RJ_Academic_Situation
             {
                 string url = "schoolApp/v1/hdkt_pc/addGift";
                 List<model.Gift> giftList = new List<model.Gift>();
-                giftList.Add(gift);
+                // From prize mode's 发放 the gift goes to each ticked student of the open class;
+                // from the header's button it is a new gift of the catalogue.
+                MainWindow mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+                if (mainWindow.sendGiftList != null && mainWindow.sendGiftList.Count > 0)
+                {
+                    foreach (model.Student student in mainWindow.sendGiftList)
+                    {
+                        giftList.Add(new model.Gift { createBy = gift.createBy, giftImg = gift.giftImg, giftName = gift.giftName, giftScore = gift.giftScore,
+                            studentId = student.studentId.ToString(), classId = mainWindow.class_id, subjectId = mainWindow.subject_id });
+                    }
+                }
+                else
+                {
+                    giftList.Add(gift);
+                }
                 // The post runs on a pool thread and the UI thread blocks on Result until it ends;
                 // awaiting it here would resume on the blocked UI thread.
                 var ret = System.Threading.Tasks.Task.Run(async () => await HttpRequest.TryPostAsync<model.ResponseModel<List<model.GiftRecord>>>(url, giftList)).Result;

@@ -172,6 +172,8 @@ namespace RJ_Academic_Situation
                     // to the end.
                     imgpath = demo.Substring(demo.IndexOf("/grade"));
                     subject_id = tbName3.Text;
+                    // The gift records counted off the totals are the new class's own.
+                    giftRecords = null;
                     ShowClassDetail();
                 }
                 // Any class card click clears exceptList, except the "show" grid, which returns

@@ -903,9 +903,9 @@ namespace RJ_Academic_Situation
         }
 
         /// <summary>
-        /// 发放 in prize mode: the ticked students become sendGiftList, and AddGiftWindow takes the
-        /// gift and its points. Afterwards the ticks are cleared and the balances counted again.
-        /// Nothing happens when no tile is ticked.
+        /// 发放 in prize mode: the ticked students become sendGiftList, and AddGiftWindow gives each
+        /// of them the gift and its points. Afterwards the list is emptied, the ticks are cleared
+        /// and the balances counted again. Nothing happens when no tile is ticked.
         /// </summary>
         private void Send1_Click(object sender, RoutedEventArgs e)
         {
@@ -934,6 +934,7 @@ namespace RJ_Academic_Situation
                 return;
             }
             gift2_Click(null, null);
+            sendGiftList = null;
             empty_Click(null, null);
             Gift_MouseLeftButtonDown(null, null);
         }

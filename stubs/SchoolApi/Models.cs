@@ -74,6 +74,9 @@ public class Gift
     public int? giftScore { get; set; }
     public string? giftImg { get; set; }
     public string? createBy { get; set; }
+    public string? studentId { get; set; }
+    public long? classId { get; set; }
+    public long? subjectId { get; set; }
 }
 
 public class GiftRecord

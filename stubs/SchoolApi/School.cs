@@ -292,9 +292,21 @@ public class School
 
     // 4. Gifts
 
+    // A gift that names a student is given to that student: it becomes a gift record of its class
+    // and subject, and the answer is the records. The others are new gifts of the catalogue.
     public Reply AddGifts(List<Gift>? sent)
     {
         if (sent == null || sent.Count == 0) return Fail("没有礼品");
+        var given = sent.Where(g => g.studentId != null).Select(g => new GiftRecord
+        {
+            id = NextId(), studentId = g.studentId, classId = g.classId, subjectId = g.subjectId,
+            giftName = g.giftName, giftScore = g.giftScore, createBy = g.createBy, createTime = DateTime.Now,
+        }).ToList();
+        if (given.Count > 0)
+        {
+            data.giftRecords.AddRange(given);
+            return Ok(given);
+        }
         sent.ForEach(g => g.id = NextId());
         data.gifts.AddRange(sent);
         return Ok(sent);
