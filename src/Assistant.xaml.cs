@@ -1768,10 +1768,7 @@ namespace RJ_Academic_Situation
                     }));
                     thread.SetApartmentState(ApartmentState.STA);
                     thread.Start();
-                    tag2.categoryId = tag.categoryId;
-                    tag2.parentId = tag.tagId;
-                    selectedItem2.Tag = tag2;
-                    CopyMethod(selectedItem2);
+                    CopyMethod(tag2, tag);
                     if (App.Dic.ContainsKey("loading"))
                     {
                         var loading = App.Dic["loading"] as Loading;
@@ -1870,16 +1867,16 @@ namespace RJ_Academic_Situation
         /// <summary>
         /// 拷贝的方法
         /// </summary>
-        private void CopyMethod(TreeViewItem item)
+        private void CopyMethod(XTag source, XTag target)
         {
             try
             {
-                var tag = item.Tag as XTag;
+                var tag = new XTag() { tagName = source.tagName, tagType = source.tagType, sourceId = source.sourceId, memo = source.memo, sort = source.sort, status = source.status, userId = source.userId, userName = source.userName, categoryId = target.categoryId, parentId = target.tagId };
                 string uri = "schoolApp/cms/xTags/add";
                 var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<XTag>>(uri, tag)).Result;
                 string url = "schoolApp/cms/resource/list";
                 var resource = new Resource();
-                resource.tagId = tag.tagId;
+                resource.tagId = source.tagId;
                 resource.status = 0;
                 var response1 = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<Resource>>>(url, resource)).Result;
                 List<Resource> resources = new List<Resource>();
@@ -1915,18 +1912,9 @@ namespace RJ_Academic_Situation
                 url = "schoolApp/cms/resource/batchAdd";
                 Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(url, resources));
 
-                foreach (var item2 in item.Items)
+                foreach (var item2 in tagList.FindAll(c => c.parentId == source.tagId && c.categoryId == source.categoryId))
                 {
-                    var tag2 = item2 as TreeViewItem;
-                    if (tag2 == null)
-                    {
-                        return;
-                    }
-                    var xTag = tag2.Tag as XTag;
-                    xTag.categoryId = response.Data.categoryId;
-                    xTag.parentId = response.Data.tagId;
-                    tag2.Tag = xTag;
-                    CopyMethod(tag2);
+                    CopyMethod(item2, response.Data);
                 }
             }
             catch (Exception ex)
@@ -2003,7 +1991,7 @@ namespace RJ_Academic_Situation
                     list.Remove(txtbox.tagName);
                 }
             }
-            DeleteFold(selectedItem);
+            DeleteFold(selectedItem.Tag as XTag);
             Thread.Sleep(300);
             if (App.Dic.ContainsKey("loading"))
             {
@@ -2033,10 +2021,9 @@ namespace RJ_Academic_Situation
         /// <summary>
         /// 删除文件夹
         /// </summary>
-        /// <param name="selectedItem"></param>
-        private void DeleteFold(TreeViewItem selectedItem)
+        /// <param name="xTag"></param>
+        private void DeleteFold(XTag xTag)
         {
-            var xTag = selectedItem.Tag as XTag;
             string uri = "schoolApp/cms/xTags/batchDelTags?ids=" + xTag.tagId;
             var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(uri,null));
 
@@ -2064,9 +2051,9 @@ namespace RJ_Academic_Situation
                     var response1 = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(url1, null));
                     list.Clear();
                 }
-                foreach (var item in selectedItem.Items)
+                foreach (var item in list1)
                 {
-                    DeleteFold(item as TreeViewItem);
+                    DeleteFold(item);
                 }
             }
         }
