@@ -1825,7 +1825,7 @@ namespace RJ_Academic_Situation
                         MessageBox.Show("剪切成功");
                         refresh_Click(null, null);
                         UpdateItem(item, tag);
-                        UpdateItem(selectedItem2.Parent as TreeViewItem, (selectedItem2.Parent as TreeViewItem).Tag as XTag, false);
+                        UpdateItem(selectedItem2, selectedItem2.Tag as XTag, false);
                     }
                     else
                     {
