@@ -1697,7 +1697,7 @@ namespace RJ_Academic_Situation
             }
             var tag = item.Tag as XTag;
             var tag2 = selectedItem2.Tag as XTag;
-            if (tag.tagId.Equals(tag2.parentId))
+            if ("文件夹".Equals(selectedContent) && tag.tagId.Equals(tag2.parentId))
             {
                 MessageBox.Show("不能复制到同一目录下");
                 return;
