@@ -1902,7 +1902,7 @@ namespace RJ_Academic_Situation
                             userId = item2.userId,
                             userName = item2.userName,
                             resourceType = choseType(item2.fileName.Substring(item2.fileName.LastIndexOf(".") + 1).ToLower()),
-                            size2 = (Convert.ToDouble(item2.Size.Substring(0, item2.Size.Length - 2)) * 1024 * 1024).ToString(),
+                            size2 = item2.size2,
                             status = 0
                         };
                         resources.Add(resource);
@@ -2149,7 +2149,7 @@ namespace RJ_Academic_Situation
                     userId = selectedResource.userId,
                     userName = selectedResource.userName,
                     resourceType = choseType(selectedResource.fileName.Substring(selectedResource.fileName.LastIndexOf(".") + 1).ToLower()),
-                    size2 = (Convert.ToDouble(selectedResource.Size.Substring(0, selectedResource.Size.Length - 2)) * 1024 * 1024).ToString(),
+                    size2 = selectedResource.size2,
                     status = 0
                 };
                 selectedItem2 = expanded as TreeViewItem;
@@ -2398,6 +2398,7 @@ namespace RJ_Academic_Situation
                     resourceType = choseType(filename.Substring(filename.LastIndexOf(".") + 1).ToLower()),
                     Type = choseType(filename.Substring(filename.LastIndexOf(".") + 1).ToLower()),
                     size2 = length + "" ?? "",
+                    Size = length + "",
                     downloadType = "nolimt",
                     categoryId = selectedResource.categoryId,
                     tagId = selectedResource.tagId,
