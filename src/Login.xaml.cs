@@ -101,7 +101,7 @@ namespace RJ_Academic_Situation
             {
                 InitializeComponent();
                 //加载二维码扫描登录页面
-                MyLogin.Navigate("https://open.weixin.qq.com/connect/qrconnect?appid=YOUR_WECHAT_APP_ID&redirect_uri=https%3A%2F%2Fwww.school-portal.example&response_type=code&scope=snsapi_login&state=200");
+                MyLogin.Navigate(OAuth_Token.OAuthUri + "/connect/qrconnect?appid=YOUR_WECHAT_APP_ID&redirect_uri=https%3A%2F%2Fwww.school-portal.example&response_type=code&scope=snsapi_login&state=200");
                 MyLogin.ScriptErrorsSuppressed = true;
 
                 GlobalAll.StylusDevice = IsTouch();
@@ -653,7 +653,7 @@ namespace RJ_Academic_Situation
         private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             addressList = new List<string>();
-            MyLogin.Navigate("https://open.weixin.qq.com/connect/qrconnect?appid=YOUR_WECHAT_APP_ID&redirect_uri=https%3A%2F%2Fwww.school-portal.example&response_type=code&scope=snsapi_login&state=200");
+            MyLogin.Navigate(OAuth_Token.OAuthUri + "/connect/qrconnect?appid=YOUR_WECHAT_APP_ID&redirect_uri=https%3A%2F%2Fwww.school-portal.example&response_type=code&scope=snsapi_login&state=200");
         }
 
         private void Image_TouchDown(object sender, TouchEventArgs e)
