@@ -210,4 +210,5 @@ public class Seed
     public List<Category> categories { get; set; } = new();
     public List<JsonObject> tags { get; set; } = new();
     public List<JsonObject> resources { get; set; } = new();
+    public string wechatOpenId { get; set; } = "";
 }

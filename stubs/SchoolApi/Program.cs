@@ -1,6 +1,6 @@
 // A stand-in replacement for the school platform's HTTP API, for running the classroom assistant
 // (RJ_Academic_Situation) here, where the platform can't be reached. It answers exactly the calls
-// that the program makes to the platform, the two WeChat OAuth calls of the QR-code login, and
+// that the program makes to the platform, the QR-code login's page and two WeChat OAuth calls, and
 // the downloads of pictures and uploaded files, computing every answer from data kept in memory
 // that starts from data.json beside it. Replies have HttpRequest's shape {"code","data","msg"}
 // with code 1 for success, -1 for failure and 2001 for a token it did not issue.
@@ -126,6 +126,8 @@ namespace SchoolApi
             Post(open, "/schoolApp/v1/api-user/getUserRole", s.UserRole);
             Get(open, "/sns/oauth2/access_token", s.AccessToken);
             Get(open, "/sns/userinfo", s.OAuthUser);
+            open.MapGet("/connect/qrconnect", (HttpContext context) =>
+                Results.Content(s.QrPage(Query(context), context.Request.Scheme + "://" + context.Request.Host), "text/html; charset=utf-8"));
             app.MapGet(pc + "getClassTeacherList",
                 (HttpContext context) => Answer(s.ClassTeachers(Query(context), context.Request.Headers["acctToken"])));
             Send<List<LoginRecord>>(app, pc + "addLoginRecord", s.AddLoginRecords);
@@ -184,8 +186,9 @@ namespace SchoolApi
                 return file == null ? Results.NotFound() : Results.File(file, type ?? "application/octet-stream", enableRangeProcessing: true);
             });
 
-            // 6. Pictures the data names, as blank placeholders
+            // 6. Pictures the data names, and the QR page's image, as blank placeholders
             var blank = Path.Combine(AppContext.BaseDirectory, "blank.png");
+            open.MapGet("/connect/qrcode/{code}", () => Results.File(blank, "image/png"));
             open.MapGet("/{**path}", (string? path) =>
                 path != null && s.IsPicture(path) ? Results.File(blank, "image/png") : Results.NotFound());
         }

@@ -1,5 +1,7 @@
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace SchoolApi;
@@ -118,11 +120,23 @@ public class School
         return Ok(new List<UserBean> { User(data.teachers.Find(t => t.userId == sessions[token!])!, token!) });
     }
 
+    // The QR page (/connect/qrconnect): a QR image, and after three seconds, standing for the scan
+    // by the WeChat account of data.json's wechatOpenId, on to redirect_uri with a fresh code.
+    public string QrPage(Args a, string baseUrl)
+    {
+        var code = Guid.NewGuid().ToString("N");
+        var target = JsonSerializer.Serialize(a["redirect_uri"] + "?code=" + code + "&state=" + a["state"]);
+        return "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>微信登录</title></head><body>" +
+            $"<img class=\"qrcode lightBorder\" src=\"{WebUtility.HtmlEncode(baseUrl)}/connect/qrcode/{code}\">" +
+            "<p>SchoolApi stand-in: the scan follows by itself.</p>" +
+            $"<script>setTimeout(function () {{ location.href = {target}; }}, 3000);</script></body></html>";
+    }
+
     public object AccessToken(Args a)
     {
         var code = a["code"];
         if (string.IsNullOrEmpty(code)) return new { errcode = 40029, errmsg = "invalid code" };
-        var openId = "o" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(code)))[..27].ToLowerInvariant();
+        var openId = data.wechatOpenId;
         var accessToken = Guid.NewGuid().ToString("N");
         oauthTokens[accessToken] = openId;
         return new { access_token = accessToken, expires_in = 7200, openid = openId, scope = "snsapi_login" };
