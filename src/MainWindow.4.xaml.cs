@@ -401,6 +401,9 @@ namespace RJ_Academic_Situation
             {
                 xaml = demo;
             }
+            // btn_search's own margin places it in the main bar and would leave its copies no
+            // width, so on a screen that is not big the copies take none.
+            Thickness margin = is_big_screen ? btn_search2.Margin : new Thickness(0);
 
             foreach (string key in keys)
             {
@@ -421,6 +424,7 @@ namespace RJ_Academic_Situation
                         XmlReader xmlReader = XmlReader.Create(stringReader);
                         UIElement container = (UIElement)XamlReader.Load(xmlReader);
                         Button btn = container as Button;
+                        btn.Margin = margin;
                         btn.Content = key;
                         btn.Background = (Brush)brushConverter.ConvertFrom("#E5FFFA");
                         btn.Foreground = (Brush)brushConverter.ConvertFrom("#00E8B6 ");
@@ -449,10 +453,7 @@ namespace RJ_Academic_Situation
                     // index has already been incremented, so it counts the character buttons so
                     // far. A bottom margin goes on characters 2, 5, 8 and so on, which are slots
                     // 3, 6, 9 once the letter button is counted, for example (2 + 1) % 3 == 0.
-                    if ((index + 1) % 3 == 0)
-                    {
-                        button.Margin = new Thickness(0, 0, 0, 10);
-                    }
+                    button.Margin = (index + 1) % 3 == 0 ? new Thickness(0, 0, 0, 10) : margin;
                     button.Background = (Brush)brushConverter.ConvertFrom("#FFFFFF");
                     button.Foreground = (Brush)brushConverter.ConvertFrom("#000000 ");
                     wrapPanel.Children.Add(button);
