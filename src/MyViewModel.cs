@@ -15,7 +15,7 @@ namespace RJ_Academic_Situation
         /// <summary>
         /// Static, so one flag is shared by every instance. While it is true, the setters skip the
         /// sync between preset and dates. It starts true so that the constructor's preset does not
-        /// call UpdateDates.
+        /// call UpdateDates, and the constructor lowers it once that preset is set.
         /// </summary>
         public static bool firstTime = true;
 
@@ -28,6 +28,7 @@ namespace RJ_Academic_Situation
             _endDate = DateTime.Today;
 
             SelectedTimePeriod = "今天";
+            firstTime = false;
         }
         #region DP
 
