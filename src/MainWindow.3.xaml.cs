@@ -459,8 +459,9 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick12(object sender, EventArgs e)
         {
-            // The handler is reattached once, and the timer is stopped and unsubscribed so it
-            // never fires again.
+            // The handler is removed before it is reattached, so it stands once even when two
+            // touches started two timers; the timer is stopped and unsubscribed so it never fires again.
+            fold.MouseLeftButtonDown -= Fold_MouseLeftButtonDown;
             fold.MouseLeftButtonDown += Fold_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -598,6 +599,7 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick8(object sender, EventArgs e)
         {
+            multi.MouseLeftButtonDown -= Multi_MouseLeftButtonDown;
             multi.MouseLeftButtonDown += Multi_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -669,6 +671,7 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick7(object sender, EventArgs e)
         {
+            assistant.MouseLeftButtonDown -= Assistant_MouseLeftButtonDown;
             assistant.MouseLeftButtonDown += Assistant_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -710,6 +713,7 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick13(object sender, EventArgs e)
         {
+            border_class.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
             border_class.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
