@@ -72,9 +72,9 @@ namespace RJ_Academic_Situation
                     Image img = Common.GetChildObject<Image>(child, "deco3");
                     if (img != null)
                     {
-                        // This relative path resolves against the current working directory, not
-                        // the application base directory that LoadImg uses.
-                        string imagePath = "image/circle.png";
+                        // The path is taken from the application base directory, as LoadImg does,
+                        // so a different working directory does not matter.
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -163,7 +163,7 @@ namespace RJ_Academic_Situation
                         Image img4 = Common.GetChildObject<Image>(child, "deco4");
                         if (img4 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -237,7 +237,7 @@ namespace RJ_Academic_Situation
                     Image img = Common.GetChildObject<Image>(child, "deco1");
                     if (img != null)
                     {
-                        string imagePath = "image/circle.png";
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -306,7 +306,7 @@ namespace RJ_Academic_Situation
                         Image img2 = Common.GetChildObject<Image>(child, "deco2");
                         if (img2 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -486,7 +486,7 @@ namespace RJ_Academic_Situation
                     Image img = Common.GetChildObject<Image>(child, "deco3");
                     if (img != null)
                     {
-                        string imagePath = "image/circle.png";
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -509,7 +509,7 @@ namespace RJ_Academic_Situation
                         Image img4 = Common.GetChildObject<Image>(child, "deco4");
                         if (img4 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -540,7 +540,7 @@ namespace RJ_Academic_Situation
 
                     if (img1 != null)
                     {
-                        string imagePath = "image/circle.png";
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -563,7 +563,7 @@ namespace RJ_Academic_Situation
                         Image img2 = Common.GetChildObject<Image>(child, "deco2");
                         if (img2 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
