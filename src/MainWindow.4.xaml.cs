@@ -222,7 +222,8 @@ namespace RJ_Academic_Situation
                 }
                 return;
             }
-            List<Student> students = modelStudent.Data;
+            // A reply with a failing status comes back as null and is treated as one with no data.
+            List<Student> students = modelStudent?.Data;
 
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("classId", class_id);
@@ -240,8 +241,11 @@ namespace RJ_Academic_Situation
                 ResponseModel<List<PersonalScore>> model = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(url, dic)).Result;
                 personalScoresAll = model.Data;
 
+                // With no student list the loading dialog is closed before returning, as at the end.
                 if (students == null)
                 {
+                    Loading loading1 = App.Dic.ContainsKey("loading") ? App.Dic["loading"] as Loading : null;
+                    loading1?.Dispatcher.Invoke(new Action(() => loading1.Close()));
                     return;
                 }
                 totalCount = students.Count;
