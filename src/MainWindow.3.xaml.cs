@@ -639,16 +639,19 @@ namespace RJ_Academic_Situation
                 // The loading dialog runs its own message loop on a separate STA thread, so it
                 // stays responsive while the Assistant window is built on this thread. The dialog
                 // belongs to that thread, and any access to it must go through its Dispatcher.
+                ManualResetEventSlim stored = new ManualResetEventSlim();
                 Thread thread = new Thread(() =>
                 {
                     Loading loading = new Loading();
                     // The dialog is published under "loading" so code outside this thread can
-                    // reach it.
+                    // reach it; the UI thread waits for that, so the Assistant's Loaded finds it.
                     App.Dic["loading"] = loading;
+                    stored.Set();
                     loading.ShowDialog();
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
+                stored.Wait();
                 Assistant assistant = new Assistant();
                 assistant.Owner = this;
                 assistant.Show();

@@ -132,16 +132,20 @@ namespace RJ_Academic_Situation
                     // The loading dialog runs on its own STA thread with its own dispatcher, so it
                     // keeps drawing while this UI thread blocks on the requests in
                     // ShowClassDetail. It is stored in App.Dic["loading"] so that code can close
-                    // it later through the dialog's Dispatcher.
+                    // it later through the dialog's Dispatcher; the UI thread waits until it is
+                    // stored, so requests that end at once still find it to close.
+                    ManualResetEventSlim stored = new ManualResetEventSlim();
                     Thread newWindowThread = new Thread(new ThreadStart(() =>
                     {
                         Loading loading = new Loading();
                         App.Dic["loading"] = loading;
+                        stored.Set();
                         loading.ShowDialog();
                     }));
 
                     newWindowThread.SetApartmentState(ApartmentState.STA);
                     newWindowThread.Start();
+                    stored.Wait();
 
                     TextBlock tbStu = Common.GetChildObject<TextBlock>(grid, "tbStu");
                     TextBlock tbName1 = Common.GetChildObject<TextBlock>(grid, "tbName1");
