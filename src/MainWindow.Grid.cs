@@ -33,9 +33,10 @@ namespace RJ_Academic_Situation
             g_student = sender as Grid;
             // The mouse handler is detached so that the mouse event WPF promotes from this same
             // touch does not toggle or open the student a second time. Timer_Tick6 attaches it
-            // again when it ticks.
+            // again when it ticks, to the cell the timer carries in its Tag.
             g_student.MouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(this.Student1_MouseLeftButtonDown);
             DispatcherTimer dispatcherTimer = new DispatcherTimer();
+            dispatcherTimer.Tag = g_student;
             dispatcherTimer.Interval = TimeSpan.FromSeconds(0.3);
             dispatcherTimer.Tick += new EventHandler(Timer_Tick6);
             dispatcherTimer.Start();
@@ -47,12 +48,14 @@ namespace RJ_Academic_Situation
         }
 
         /// <summary>
-        /// One-shot tick: it re-attaches the mouse handler, then stops and unhooks itself so it can
-        /// fire only once per timer.
+        /// One-shot tick: it re-attaches the mouse handler, once, to the cell its timer was started
+        /// for, then stops and unhooks itself so it can fire only once per timer.
         /// </summary>
         private void Timer_Tick6(object sender, EventArgs e)
         {
-            g_student.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.Student1_MouseLeftButtonDown);
+            Grid grid = (Grid)((DispatcherTimer)sender).Tag;
+            grid.MouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(this.Student1_MouseLeftButtonDown);
+            grid.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.Student1_MouseLeftButtonDown);
             DispatcherTimer dispatcherTimer = (DispatcherTimer)sender;
             dispatcherTimer.Stop();
             dispatcherTimer.Tick -= new EventHandler(Timer_Tick6);
@@ -655,6 +658,7 @@ namespace RJ_Academic_Situation
             class_gird = sender as Grid;
             class_gird.MouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(this.LeftTop_MouseDown);
             DispatcherTimer dispatcherTimer = new DispatcherTimer();
+            dispatcherTimer.Tag = class_gird;
             dispatcherTimer.Interval = TimeSpan.FromSeconds(0.3);
             dispatcherTimer.Tick += new EventHandler(Timer_Tick9);
             dispatcherTimer.Start();
@@ -664,11 +668,14 @@ namespace RJ_Academic_Situation
         }
 
         /// <summary>
-        /// One-shot tick: it re-attaches the class mouse handler, then stops and unhooks itself.
+        /// One-shot tick: it re-attaches the class mouse handler, once, to the card its timer was
+        /// started for, then stops and unhooks itself.
         /// </summary>
         private void Timer_Tick9(object sender, EventArgs e)
         {
-            class_gird.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.LeftTop_MouseDown);
+            Grid grid = (Grid)((DispatcherTimer)sender).Tag;
+            grid.MouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(this.LeftTop_MouseDown);
+            grid.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.LeftTop_MouseDown);
             DispatcherTimer dispatcherTimer = (DispatcherTimer)sender;
             dispatcherTimer.Stop();
             dispatcherTimer.Tick -= new EventHandler(Timer_Tick9);
