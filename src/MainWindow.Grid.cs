@@ -464,7 +464,8 @@ namespace RJ_Academic_Situation
                 return;
             }
 
-            var list = response.Data;
+            // A reply with a failing status comes back as null and is treated as one with no data.
+            var list = response?.Data;
             GlobalAll.teacher = list;
 
             // An empty or null list leaves the user name empty.
@@ -480,7 +481,7 @@ namespace RJ_Academic_Situation
                 }
                 if (is_save)
                 {
-                    if (list.Count > 0)
+                    if (list != null && list.Count > 0)
                     {
                         SaveCount(list);
                     }
