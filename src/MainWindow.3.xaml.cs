@@ -72,9 +72,9 @@ namespace RJ_Academic_Situation
                     Image img = Common.GetChildObject<Image>(child, "deco3");
                     if (img != null)
                     {
-                        // This relative path resolves against the current working directory, not
-                        // the application base directory that LoadImg uses.
-                        string imagePath = "image/circle.png";
+                        // The path is taken from the application base directory, as LoadImg does,
+                        // so a different working directory does not matter.
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -163,7 +163,7 @@ namespace RJ_Academic_Situation
                         Image img4 = Common.GetChildObject<Image>(child, "deco4");
                         if (img4 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -237,7 +237,7 @@ namespace RJ_Academic_Situation
                     Image img = Common.GetChildObject<Image>(child, "deco1");
                     if (img != null)
                     {
-                        string imagePath = "image/circle.png";
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -306,7 +306,7 @@ namespace RJ_Academic_Situation
                         Image img2 = Common.GetChildObject<Image>(child, "deco2");
                         if (img2 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -459,8 +459,9 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick12(object sender, EventArgs e)
         {
-            // The handler is reattached once, and the timer is stopped and unsubscribed so it
-            // never fires again.
+            // The handler is removed before it is reattached, so it stands once even when two
+            // touches started two timers; the timer is stopped and unsubscribed so it never fires again.
+            fold.MouseLeftButtonDown -= Fold_MouseLeftButtonDown;
             fold.MouseLeftButtonDown += Fold_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -485,7 +486,7 @@ namespace RJ_Academic_Situation
                     Image img = Common.GetChildObject<Image>(child, "deco3");
                     if (img != null)
                     {
-                        string imagePath = "image/circle.png";
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -508,7 +509,7 @@ namespace RJ_Academic_Situation
                         Image img4 = Common.GetChildObject<Image>(child, "deco4");
                         if (img4 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -539,7 +540,7 @@ namespace RJ_Academic_Situation
 
                     if (img1 != null)
                     {
-                        string imagePath = "image/circle.png";
+                        string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                         byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                         MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -562,7 +563,7 @@ namespace RJ_Academic_Situation
                         Image img2 = Common.GetChildObject<Image>(child, "deco2");
                         if (img2 != null)
                         {
-                            string imagePath = "image/circle.png";
+                            string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image/circle.png");
                             byte[] imageBytes = File.ReadAllBytes(imagePath);
 
                             MemoryStream memoryStream = new MemoryStream(imageBytes);
@@ -598,6 +599,7 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick8(object sender, EventArgs e)
         {
+            multi.MouseLeftButtonDown -= Multi_MouseLeftButtonDown;
             multi.MouseLeftButtonDown += Multi_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -637,16 +639,19 @@ namespace RJ_Academic_Situation
                 // The loading dialog runs its own message loop on a separate STA thread, so it
                 // stays responsive while the Assistant window is built on this thread. The dialog
                 // belongs to that thread, and any access to it must go through its Dispatcher.
+                ManualResetEventSlim stored = new ManualResetEventSlim();
                 Thread thread = new Thread(() =>
                 {
                     Loading loading = new Loading();
                     // The dialog is published under "loading" so code outside this thread can
-                    // reach it.
+                    // reach it; the UI thread waits for that, so the Assistant's Loaded finds it.
                     App.Dic["loading"] = loading;
+                    stored.Set();
                     loading.ShowDialog();
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
+                stored.Wait();
                 Assistant assistant = new Assistant();
                 assistant.Owner = this;
                 assistant.Show();
@@ -669,6 +674,7 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick7(object sender, EventArgs e)
         {
+            assistant.MouseLeftButtonDown -= Assistant_MouseLeftButtonDown;
             assistant.MouseLeftButtonDown += Assistant_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -710,6 +716,7 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick13(object sender, EventArgs e)
         {
+            border_class.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
             border_class.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();

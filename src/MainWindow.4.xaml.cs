@@ -132,16 +132,20 @@ namespace RJ_Academic_Situation
                     // The loading dialog runs on its own STA thread with its own dispatcher, so it
                     // keeps drawing while this UI thread blocks on the requests in
                     // ShowClassDetail. It is stored in App.Dic["loading"] so that code can close
-                    // it later through the dialog's Dispatcher.
+                    // it later through the dialog's Dispatcher; the UI thread waits until it is
+                    // stored, so requests that end at once still find it to close.
+                    ManualResetEventSlim stored = new ManualResetEventSlim();
                     Thread newWindowThread = new Thread(new ThreadStart(() =>
                     {
                         Loading loading = new Loading();
                         App.Dic["loading"] = loading;
+                        stored.Set();
                         loading.ShowDialog();
                     }));
 
                     newWindowThread.SetApartmentState(ApartmentState.STA);
                     newWindowThread.Start();
+                    stored.Wait();
 
                     TextBlock tbStu = Common.GetChildObject<TextBlock>(grid, "tbStu");
                     TextBlock tbName1 = Common.GetChildObject<TextBlock>(grid, "tbName1");
@@ -222,7 +226,8 @@ namespace RJ_Academic_Situation
                 }
                 return;
             }
-            List<Student> students = modelStudent.Data;
+            // A reply with a failing status comes back as null and is treated as one with no data.
+            List<Student> students = modelStudent?.Data;
 
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("classId", class_id);
@@ -240,8 +245,11 @@ namespace RJ_Academic_Situation
                 ResponseModel<List<PersonalScore>> model = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(url, dic)).Result;
                 personalScoresAll = model.Data;
 
+                // With no student list the loading dialog is closed before returning, as at the end.
                 if (students == null)
                 {
+                    Loading loading1 = App.Dic.ContainsKey("loading") ? App.Dic["loading"] as Loading : null;
+                    loading1?.Dispatcher.Invoke(new Action(() => loading1.Close()));
                     return;
                 }
                 totalCount = students.Count;
