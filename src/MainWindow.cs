@@ -631,16 +631,20 @@ namespace RJ_Academic_Situation
             if (!App.Dic.ContainsKey("loading"))
             {
                 // The loading dialog runs on its own thread because ShowDialog blocks. The UI
-                // thread has to stay free to run ShowClassDetail.
+                // thread has to stay free to run ShowClassDetail. It waits until the dialog is
+                // stored, so requests that end at once still find it to close.
+                System.Threading.ManualResetEventSlim stored = new System.Threading.ManualResetEventSlim();
                 System.Threading.Thread thread = new System.Threading.Thread(() =>
                 {
                     Loading loading = new Loading();
                     App.Dic["loading"] = loading;
+                    stored.Set();
                     loading.ShowDialog();
                 });
                 // WPF windows need an STA thread. Without this, creating Loading throws.
                 thread.SetApartmentState(System.Threading.ApartmentState.STA);
                 thread.Start();
+                stored.Wait();
             }
         }
 
