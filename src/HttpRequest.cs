@@ -15,8 +15,9 @@ using System.Threading.Tasks;
 namespace RJ_Academic_Situation
 {
     /// <summary>
-    /// Static HTTP helpers. The async methods repeat a request whenever a successful reply carries
-    /// code 2001; the synchronous Post and Get send no session headers.
+    /// Static HTTP helpers. The async methods repeat a request when a successful reply carries
+    /// code 2001 and the stored user's renewed token differs from the one refused; the synchronous
+    /// Post and Get send no session headers.
     /// </summary>
     public class HttpRequest
     {
@@ -109,10 +110,10 @@ namespace RJ_Academic_Situation
                                         {
                                             //重设token
                                             UserBean ub = GlobalAll.GetUserInfoPC();
-                                            // With no stored user the loop does not repeat, and
-                                            // the 2001 reply is decoded and returned like any
-                                            // other.
-                                            if (ub != null)
+                                            // With no stored user, or one whose token is the one
+                                            // just refused, the loop does not repeat, and the 2001
+                                            // reply is decoded and returned like any other.
+                                            if (ub != null && ub.acctToken != token)
                                             {
                                                 token = ub.acctToken;
                                                 // Code 2001 re-runs the whole request with the
@@ -209,7 +210,7 @@ namespace RJ_Academic_Situation
                                         {
                                             //重设token
                                             UserBean ub = GlobalAll.GetUserInfoPC();
-                                            if (ub != null)
+                                            if (ub != null && ub.acctToken != token)
                                             {
                                                 token = ub.acctToken;
                                                 // Same retry rule as the GET: on 2001 the DELETE is
@@ -297,7 +298,7 @@ namespace RJ_Academic_Situation
                                                 {
                                                     //重设token
                                                     UserBean ub = GlobalAll.GetUserInfoPC();
-                                                    if (ub != null)
+                                                    if (ub != null && ub.acctToken != token)
                                                     {
                                                         token = ub.acctToken;
                                                         // continue leaves both using blocks, which disposes
@@ -387,7 +388,7 @@ namespace RJ_Academic_Situation
                                         {
                                             //重设token
                                             UserBean ub = GlobalAll.GetUserInfoPC();
-                                            if (ub != null)
+                                            if (ub != null && ub.acctToken != token)
                                             {
                                                 token = ub.acctToken;
                                                 // Same 2001 retry as the other GET overload.
@@ -465,7 +466,7 @@ namespace RJ_Academic_Situation
                                         {
                                             //重设token
                                             UserBean ub = GlobalAll.GetUserInfoPC();
-                                            if (ub != null)
+                                            if (ub != null && ub.acctToken != token)
                                             {
                                                 token = ub.acctToken;
                                                 // Same 2001 retry as the GET: the POST and its body

@@ -37,8 +37,8 @@ namespace RJ_Academic_Situation.Tests
         }
 
         /// <summary>
-        /// The platform's answers: a session that the token "old" had is over, and the WeChat
-        /// account "wx1" renews it with the token "new".
+        /// The platform's answers: a session that the token "old" had is over, the WeChat
+        /// account "wx1" renews it with the token "new", and "wx2" still holds "old".
         /// </summary>
         private string Answer(string path, string acctToken)
         {
@@ -48,6 +48,10 @@ namespace RJ_Academic_Situation.Tests
             }
             if (path.Contains("checkExistsWeChatUser"))
             {
+                if (path.EndsWith("pcOpenId=wx2"))
+                {
+                    return "{\"code\":1,\"data\":{\"acctToken\":\"old\"}}";
+                }
                 return path.EndsWith("pcOpenId=wx1") ? "{\"code\":1,\"data\":{\"acctToken\":\"new\"}}" : "{\"code\":-1,\"data\":null}";
             }
             if (acctToken == "old")
@@ -165,6 +169,21 @@ namespace RJ_Academic_Situation.Tests
 
             GlobalAll.user = new UserBean();
             Assert.Null(GlobalAll.GetUserInfoPC());
+        }
+
+        [Fact]
+        public async Task AnExpiredSessionRenewedWithTheSameTokenGivesTheExpiredAnswer()
+        {
+            HttpRequest.token = "old";
+            GlobalAll.user = new UserBean { openId = "wx2", acctToken = "old" };
+            var get = HttpRequest.TryGetAsync<ResponseModel<string>>("schoolApp/v1/hdkt_pc/getGift", new Dictionary<string, string> { { "createBy", "1" } });
+            var post = HttpRequest.TryPostAsync<ResponseModel<object>>("schoolApp/v1/hdkt_pc/addGift", new List<Gift>());
+            Assert.Same(get, await Task.WhenAny(get, Task.Delay(10000)));
+            Assert.Same(post, await Task.WhenAny(post, Task.Delay(10000)));
+
+            Assert.Equal(2001, get.Result.Code);
+            Assert.Equal(2001, post.Result.Code);
+            Assert.Equal(4, seen.Count);
         }
 
         [Fact]
