@@ -65,20 +65,20 @@ namespace RJ_Academic_Situation
             XDocument xDoc = new XDocument();
             XElement xRoot = new XElement("AutoConfig");
 
-            // Every item writes the same ten element names, so the file ends up holding the values
-            // of the last item in the list.
+            // Every item adds its own ten elements after those of the items before it, so the file
+            // holds every item in list order; a null value gives an empty element.
             foreach (var item in info)
             {
-                xRoot.SetElementValue("Version", item.Version);
-                xRoot.SetElementValue("UpdateContent", item.UpdateContent);
-                xRoot.SetElementValue("DownLoadUrl", item.DownLoadUrl);
-                xRoot.SetElementValue("Time", item.Time);
-                xRoot.SetElementValue("Size", item.Size);
-                xRoot.SetElementValue("DownloadFileUnit", item.DownloadFileUnit);
-                xRoot.SetElementValue("SoftName", item.SoftName);
-                xRoot.SetElementValue("AutoUpdateToolUrl", item.AutoUpdateToolUrl);
-                xRoot.SetElementValue("ToolVersion", item.ToolVersion);
-                xRoot.SetElementValue("VersionXml", item.VersionXml);
+                xRoot.Add(new XElement("Version", item.Version));
+                xRoot.Add(new XElement("UpdateContent", item.UpdateContent));
+                xRoot.Add(new XElement("DownLoadUrl", item.DownLoadUrl));
+                xRoot.Add(new XElement("Time", item.Time));
+                xRoot.Add(new XElement("Size", item.Size));
+                xRoot.Add(new XElement("DownloadFileUnit", item.DownloadFileUnit));
+                xRoot.Add(new XElement("SoftName", item.SoftName));
+                xRoot.Add(new XElement("AutoUpdateToolUrl", item.AutoUpdateToolUrl));
+                xRoot.Add(new XElement("ToolVersion", item.ToolVersion));
+                xRoot.Add(new XElement("VersionXml", item.VersionXml));
             }
             xRoot.Save(path);
         }
@@ -143,18 +143,20 @@ namespace RJ_Academic_Situation
             if (root == null)
                 return null;
             var vall = root.Elements();
+            // A missing element leaves its field null, and of a repeated one the last is taken, so
+            // a list saved by SaveToXml reads back as its last item.
             UpdateInfo update = new UpdateInfo
             {
-                DownLoadUrl = vall.Where(p => p.Name == "DownLoadUrl").Select(x => x.Value).First(),
-                Version = vall.Where(p => p.Name == "Version").Select(x => x.Value).First(),
-                Size = vall.Where(p => p.Name == "Size").Select(x => x.Value).First(),
-                Time = vall.Where(p => p.Name == "Time").Select(x => x.Value).First(),
-                UpdateContent = vall.Where(p => p.Name == "UpdateContent").Select(x => x.Value).First(),
-                DownloadFileUnit = vall.Where(p => p.Name == "DownloadFileUnit").Select(x => x.Value).First(),
-                SoftName = vall.Where(p => p.Name == "SoftName").Select(x => x.Value).First(),
-                AutoUpdateToolUrl = vall.Where(p => p.Name == "AutoUpdateToolUrl").Select(x => x.Value).First(),
-                ToolVersion = vall.Where(p => p.Name == "ToolVersion").Select(x => x.Value).First(),
-                VersionXml = vall.Where(p => p.Name == "VersionXml").Select(x => x.Value).First(),
+                DownLoadUrl = vall.Where(p => p.Name == "DownLoadUrl").Select(x => x.Value).LastOrDefault(),
+                Version = vall.Where(p => p.Name == "Version").Select(x => x.Value).LastOrDefault(),
+                Size = vall.Where(p => p.Name == "Size").Select(x => x.Value).LastOrDefault(),
+                Time = vall.Where(p => p.Name == "Time").Select(x => x.Value).LastOrDefault(),
+                UpdateContent = vall.Where(p => p.Name == "UpdateContent").Select(x => x.Value).LastOrDefault(),
+                DownloadFileUnit = vall.Where(p => p.Name == "DownloadFileUnit").Select(x => x.Value).LastOrDefault(),
+                SoftName = vall.Where(p => p.Name == "SoftName").Select(x => x.Value).LastOrDefault(),
+                AutoUpdateToolUrl = vall.Where(p => p.Name == "AutoUpdateToolUrl").Select(x => x.Value).LastOrDefault(),
+                ToolVersion = vall.Where(p => p.Name == "ToolVersion").Select(x => x.Value).LastOrDefault(),
+                VersionXml = vall.Where(p => p.Name == "VersionXml").Select(x => x.Value).LastOrDefault(),
             };
             return update;
         }

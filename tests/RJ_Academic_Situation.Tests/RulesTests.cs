@@ -3,6 +3,8 @@ using RJ_Academic_Situation.model;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace RJ_Academic_Situation.Tests
@@ -44,6 +46,14 @@ namespace RJ_Academic_Situation.Tests
                 Assert.True(found.Item1);
                 Assert.Equal("2.2", found.Item2.Version);
                 Assert.Equal("assistant", found.Item2.SoftName);
+                Assert.Equal(new[] { "1.0", "2.2" }, XDocument.Load(path).Root.Elements("Version").Select(x => x.Value));
+
+                // A version file that lacks some elements still reads, those fields left null.
+                File.WriteAllText(path, "<AutoConfig><Version>2.3</Version><Size>4</Size></AutoConfig>");
+                var partial = DownloadHelper.GetConfigInfo(path);
+                Assert.True(partial.Item1);
+                Assert.Equal("2.3", partial.Item2.Version);
+                Assert.Null(partial.Item2.ToolVersion);
 
                 Assert.Null(XmlHelper.Instance.ReadConfigOfManuscript(path + ".missing"));
                 Assert.False(DownloadHelper.GetConfigInfo(path + ".missing").Item1);
