@@ -265,7 +265,7 @@ namespace RJ_Academic_Situation
                             // The whole file is loaded into memory. A missing or locked file
                             // throws here, and the outer catch turns that into default(T).
                             var fileContent = new ByteArrayContent(File.ReadAllBytes(filePath));
-                            fileContent.Headers.Add("Content-Type", "multipart/form-data");
+                            fileContent.Headers.Add("Content-Type", "application/octet-stream");
                             // Only the part after the last backslash is used as the file name, so
                             // "C:\data\a.xlsx" becomes "a.xlsx". If there is no backslash,
                             // LastIndexOf returns -1 and the whole path is used.
