@@ -132,7 +132,7 @@ namespace RJ_Academic_Situation
         private void UpdateDates()
         {
             // Raised before the assignments below so the date setters do not call UpdateTimePeriod
-            // and loop back here.
+            // and loop back here; lowered after them.
             firstTime = true;
             switch (SelectedTimePeriod)
             {
@@ -157,11 +157,12 @@ namespace RJ_Academic_Situation
                     EndDate = DateTime.Today;
                     break;
             }
+            firstTime = false;
         }
         private void UpdateTimePeriod()
         {
             // Keeps the SelectedTimePeriod assignments below from calling UpdateDates. It is
-            // lowered again only when a preset matches.
+            // lowered again once the period is set.
             firstTime = true;
             // 检查是否符合“今天”
             if (StartDate == DateTime.Today && EndDate == DateTime.Today)
@@ -199,6 +200,7 @@ namespace RJ_Academic_Situation
                     TimePeriods.Add("自定义");
                 }
                 SelectedTimePeriod = "自定义";
+                firstTime = false;
             }
         }
         #endregion
