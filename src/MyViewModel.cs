@@ -14,8 +14,9 @@ namespace RJ_Academic_Situation
     {
         /// <summary>
         /// Static, so one flag is shared by every instance. While it is true, the setters skip the
-        /// sync between preset and dates. It starts true so that the constructor's preset does not
-        /// call UpdateDates, and the constructor lowers it once that preset is set.
+        /// sync between preset and dates, and StartDate takes a start after the end. It starts true
+        /// so that the constructor's preset does not call UpdateDates, and the constructor lowers it
+        /// once that preset is set.
         /// </summary>
         public static bool firstTime = true;
 
@@ -73,8 +74,10 @@ namespace RJ_Academic_Situation
             {
                 if (_startDate != value)
                 {
-                    // A refused value leaves the field unchanged and raises no notification.
-                    if (value > EndDate)
+                    // While firstTime is raised the presets set both dates, so a start after the
+                    // old end passes. A refused value leaves the field unchanged and raises no
+                    // notification.
+                    if (!firstTime && value > EndDate)
                     {
                         MessageBox.Show("开始日期不能少于结束日期");
                         return;
@@ -132,13 +135,11 @@ namespace RJ_Academic_Situation
         private void UpdateDates()
         {
             // Raised before the assignments below so the date setters do not call UpdateTimePeriod
-            // and loop back here; lowered after them.
+            // and loop back here, nor refuse a new start after the old end; lowered after them.
             firstTime = true;
             switch (SelectedTimePeriod)
             {
                 case "今天":
-                    // StartDate is set first and checked against the current EndDate, so a new
-                    // start later than the old end is refused with a message.
                     StartDate = DateTime.Today;
                     EndDate = DateTime.Today;
                     break;
