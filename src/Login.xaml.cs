@@ -198,7 +198,7 @@ namespace RJ_Academic_Situation
                     string action2 = "schoolApp/v1/hdkt_pc/getClassTeacherList";
                     var response2 = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.ClassTeacher>>>(action2, dic2)).Result;
                     var classTeachers = response2.Data;
-                    if (classTeachers == null)
+                    if (classTeachers == null || classTeachers.Count == 0)
                     {
                         this.error.Text = "该账号未绑定老师";
                         error.Visibility = Visibility.Visible;
@@ -722,7 +722,7 @@ namespace RJ_Academic_Situation
             string action2 = "schoolApp/v1/hdkt_pc/getClassTeacherList";
             var response2 = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.ClassTeacher>>>(action2, dic2)).Result;
             var classTeachers = response2.Data;
-            if (classTeachers == null)
+            if (classTeachers == null || classTeachers.Count == 0)
             {
                 MessageBox.Show("该账号未绑定老师");
                 return;
