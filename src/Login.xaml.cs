@@ -289,7 +289,7 @@ namespace RJ_Academic_Situation
                         if (ex != null)
                         {
                             GlobalAll.HandleException(ex);
-                            if (ex.StackTrace.Contains("TaskCanceledException"))
+                            if (ex is AggregateException || ex is System.Net.WebException)
                             {
                                 MessageBox.Show("服务器请求失败，请重试!");
                                 if (App.Dic.ContainsKey("SplashWindow"))
@@ -303,7 +303,7 @@ namespace RJ_Academic_Situation
                                         }
                                     });
                                 }
-                                if (this == null)
+                                if (!this.IsVisible)
                                 {
                                     Login l = new Login();
                                     l.Show();
@@ -813,7 +813,7 @@ namespace RJ_Academic_Situation
                 if (ex != null)
                 {
                     GlobalAll.HandleException(ex);
-                    if (ex.StackTrace.Contains("TaskCanceledException"))
+                    if (ex is AggregateException || ex is System.Net.WebException)
                     {
                         MessageBox.Show("服务器请求失败，请重试!");
                         if (App.Dic.ContainsKey("SplashWindow"))
@@ -827,7 +827,7 @@ namespace RJ_Academic_Situation
                                 }
                             });
                         }
-                        if (this == null)
+                        if (!this.IsVisible)
                         {
                             Login l = new Login();
                             l.Show();
