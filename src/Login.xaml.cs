@@ -362,7 +362,16 @@ namespace RJ_Academic_Situation
                     BinaryFormatter formatter = new BinaryFormatter();
                     formatter.Binder = new UserDataBinder();
 
-                    users = formatter.Deserialize(fsWrite) as Dictionary<string, model.UserInfo>;
+                    try
+                    {
+                        users = formatter.Deserialize(fsWrite) as Dictionary<string, model.UserInfo> ?? new Dictionary<string, model.UserInfo>();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A damaged data.bin lists no saved accounts; the stream is still closed below.
+                        GlobalAll.HandleException(ex);
+                        users = new Dictionary<string, model.UserInfo>();
+                    }
 
                     if (users.Count > 7)
                     {
