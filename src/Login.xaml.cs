@@ -198,7 +198,7 @@ namespace RJ_Academic_Situation
                     string action2 = "schoolApp/v1/hdkt_pc/getClassTeacherList";
                     var response2 = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.ClassTeacher>>>(action2, dic2)).Result;
                     var classTeachers = response2.Data;
-                    if (classTeachers == null)
+                    if (classTeachers == null || classTeachers.Count == 0)
                     {
                         this.error.Text = "该账号未绑定老师";
                         error.Visibility = Visibility.Visible;
@@ -289,7 +289,7 @@ namespace RJ_Academic_Situation
                         if (ex != null)
                         {
                             GlobalAll.HandleException(ex);
-                            if (ex.StackTrace.Contains("TaskCanceledException"))
+                            if (ex is AggregateException || ex is System.Net.WebException)
                             {
                                 MessageBox.Show("服务器请求失败，请重试!");
                                 if (App.Dic.ContainsKey("SplashWindow"))
@@ -303,7 +303,7 @@ namespace RJ_Academic_Situation
                                         }
                                     });
                                 }
-                                if (this == null)
+                                if (!this.IsVisible)
                                 {
                                     Login l = new Login();
                                     l.Show();
@@ -362,7 +362,16 @@ namespace RJ_Academic_Situation
                     BinaryFormatter formatter = new BinaryFormatter();
                     formatter.Binder = new UserDataBinder();
 
-                    users = formatter.Deserialize(fsWrite) as Dictionary<string, model.UserInfo>;
+                    try
+                    {
+                        users = formatter.Deserialize(fsWrite) as Dictionary<string, model.UserInfo> ?? new Dictionary<string, model.UserInfo>();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A damaged data.bin lists no saved accounts; the stream is still closed below.
+                        GlobalAll.HandleException(ex);
+                        users = new Dictionary<string, model.UserInfo>();
+                    }
 
                     if (users.Count > 7)
                     {
@@ -722,7 +731,7 @@ namespace RJ_Academic_Situation
             string action2 = "schoolApp/v1/hdkt_pc/getClassTeacherList";
             var response2 = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.ClassTeacher>>>(action2, dic2)).Result;
             var classTeachers = response2.Data;
-            if (classTeachers == null)
+            if (classTeachers == null || classTeachers.Count == 0)
             {
                 MessageBox.Show("该账号未绑定老师");
                 return;
@@ -813,7 +822,7 @@ namespace RJ_Academic_Situation
                 if (ex != null)
                 {
                     GlobalAll.HandleException(ex);
-                    if (ex.StackTrace.Contains("TaskCanceledException"))
+                    if (ex is AggregateException || ex is System.Net.WebException)
                     {
                         MessageBox.Show("服务器请求失败，请重试!");
                         if (App.Dic.ContainsKey("SplashWindow"))
@@ -827,7 +836,7 @@ namespace RJ_Academic_Situation
                                 }
                             });
                         }
-                        if (this == null)
+                        if (!this.IsVisible)
                         {
                             Login l = new Login();
                             l.Show();
