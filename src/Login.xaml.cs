@@ -185,6 +185,12 @@ namespace RJ_Academic_Situation
                     MessageBox.Show("登录失败,请重试!");
                     return;
                 }
+                // A failed request comes back as null and fails the same way.
+                if (response == null)
+                {
+                    MessageBox.Show("登录失败,请重试!");
+                    return;
+                }
 
                 if (response.Code == 1)
                 {
@@ -197,7 +203,7 @@ namespace RJ_Academic_Situation
                     dic2.Add("userId", userData.userId);
                     string action2 = "schoolApp/v1/hdkt_pc/getClassTeacherList";
                     var response2 = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.ClassTeacher>>>(action2, dic2)).Result;
-                    var classTeachers = response2.Data;
+                    var classTeachers = response2?.Data;
                     if (classTeachers == null || classTeachers.Count == 0)
                     {
                         this.error.Text = "该账号未绑定老师";
@@ -730,7 +736,7 @@ namespace RJ_Academic_Situation
             dic2.Add("userId", userBean.userId);
             string action2 = "schoolApp/v1/hdkt_pc/getClassTeacherList";
             var response2 = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.ClassTeacher>>>(action2, dic2)).Result;
-            var classTeachers = response2.Data;
+            var classTeachers = response2?.Data;
             if (classTeachers == null || classTeachers.Count == 0)
             {
                 MessageBox.Show("该账号未绑定老师");
