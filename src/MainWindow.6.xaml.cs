@@ -452,9 +452,7 @@ namespace RJ_Academic_Situation
                                 item.decoration = bottom_imagePathNext;
                             }
 
-                            // userName must be non-null here; the other layouts fall back to an
-                            // empty string.
-                            name.Text = item.userName.ToString();
+                            name.Text = item.userName == null ? "" : item.userName.ToString();
                             num.Text = item.stuNo.ToString();
 
                             //加载头像
@@ -1271,8 +1269,7 @@ namespace RJ_Academic_Situation
                                 item.decoration = bottom_imagePathNext;
                             }
 
-                            // userName must be non-null in this layout.
-                            name.Text = item.userName.ToString();
+                            name.Text = item.userName == null ? "" : item.userName.ToString();
                             num.Text = item.stuNo.ToString();
 
                             //加载头像
