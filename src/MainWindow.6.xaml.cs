@@ -88,11 +88,11 @@ namespace RJ_Academic_Situation
 
                         // Running the request on the thread pool and blocking with .Result keeps
                         // the await from trying to resume on the blocked UI thread. The UI still
-                        // waits for the response. a and a.Data must be non-null, since FindAll is
-                        // called on Data directly.
+                        // waits for the response. A failed request or a reply without data gives
+                        // an empty list, so the class totals show 0 and the students still load.
                         ResponseModel<List<PersonalScore>> a = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
 
-                        List<PersonalScore> all = a.Data;
+                        List<PersonalScore> all = a?.Data ?? new List<PersonalScore>();
 
                         //显示全班头像
                         Grid topGrid = stu_Panel.Children[0] as Grid;
@@ -927,11 +927,11 @@ namespace RJ_Academic_Situation
                             dic.Add("endTime", endTime);
                         }
 
-                        // Blocks the UI thread until the class totals arrive; a.Data must be
-                        // non-null for the FindAll calls below.
+                        // Blocks the UI thread until the class totals arrive; a failed request or
+                        // a reply without data gives an empty list, as on the big screen.
                         var a = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
 
-                        List<PersonalScore> all = a.Data;
+                        List<PersonalScore> all = a?.Data ?? new List<PersonalScore>();
 
                         //显示全班头像
                         Grid topGrid = stu_Panel.Children[0] as Grid;
