@@ -520,9 +520,10 @@ namespace RJ_Academic_Situation
                                 };
                                 ResponseModel<List<object>> result;
                                 // The avatar post is repeated only while the response code is
-                                // 2001. Before each retry, HttpRequest.token is replaced with the
-                                // stored user's acctToken. Any other code ends the loop, whether
-                                // or not the upload succeeded.
+                                // 2001 and the stored user's acctToken differs from the one just
+                                // refused; that token replaces HttpRequest.token before the retry.
+                                // Any other code ends the loop, whether or not the upload
+                                // succeeded.
                                 do
                                 {
                                     result = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, stuA)).Result;
@@ -531,12 +532,12 @@ namespace RJ_Academic_Situation
                                         break;
                                     }
                                     UserBean loginUserBean = GlobalAll.GetUserInfoPC();
-                                    if (loginUserBean == null)
+                                    if (loginUserBean == null || loginUserBean.acctToken == HttpRequest.token)
                                     {
-                                        // With no stored user, StackPanel_MouseLeftButtonDown_3 is
-                                        // called and the whole method returns. Students after this
-                                        // one are not filled in on this call, and index is not
-                                        // advanced.
+                                        // With no stored user, or one whose token was just
+                                        // refused, StackPanel_MouseLeftButtonDown_3 is called and
+                                        // the whole method returns. Students after this one are
+                                        // not filled in on this call, and index is not advanced.
                                         StackPanel_MouseLeftButtonDown_3(null, null);
                                         return;
                                     }
