@@ -160,6 +160,9 @@ namespace RJ_Academic_Situation
 
         private void selectStudent(object sender, EventArgs e)
         {
+            // The first tick runs the whole draw in the loop below. The timer stops here, so no
+            // later tick enters the loop again while DoEvents lets the dispatcher run.
+            timer.Stop();
             while (true)
             {
                 // The shuffle loop runs on the UI thread and stops when the clock, compared to the
@@ -258,6 +261,8 @@ namespace RJ_Academic_Situation
         }
         private void selectGroup(object sender, EventArgs e)
         {
+            // As in selectStudent, one tick runs the whole draw.
+            timer2.Stop();
             while (true)
             {
                 if (date.AddSeconds(3).ToString("yyyy-MM-dd HH:mm:ss").Equals(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")))
