@@ -350,8 +350,9 @@ namespace RJ_Academic_Situation
                 scr.Margin = new Thickness(0, 100, 0, 0);
             }
             // On a big screen the card ScrollViewer is moved into a Viewbox, so the cards scale
-            // with the enlarged window.
-            if (mainWindow.is_big_screen)
+            // with the enlarged window. That is done on the first draw only; later draws find it
+            // in the Viewbox already.
+            if (mainWindow.is_big_screen && scr.Parent == option2)
             {
                 ScrollViewer ovie = option2.Children[0] as ScrollViewer;
                 option2.Children.RemoveAt(0);
