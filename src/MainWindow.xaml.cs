@@ -373,17 +373,20 @@ namespace RJ_Academic_Situation
             g_student.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
             DispatcherTimer dt = new DispatcherTimer();
             dt.Interval = TimeSpan.FromSeconds(0.3);
+            dt.Tag = g_student;
             dt.Tick += Timer_Tick;
             dt.Start();
             e.Handled = true;
             Grid_MouseLeftButtonDown(g_student, null);
         }
         /// <summary>
-        /// This puts the mouse handler back on g_student, the card last touched.
+        /// This puts the mouse handler back, once, on the card the timer's touch was on.
         /// </summary>
         private void Timer_Tick(object sender, EventArgs e)
         {
-            g_student.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
+            Grid g = (Grid)((DispatcherTimer)sender).Tag;
+            g.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
+            g.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
             DispatcherTimer dt = (DispatcherTimer)sender;
             dt.Stop();
             dt.Tick -= Timer_Tick;
@@ -687,6 +690,7 @@ namespace RJ_Academic_Situation
         }
         private void Timer_Tick2(object sender, EventArgs e)
         {
+            sub.MouseLeftButtonDown -= sub_MouseLeftButtonDown;
             sub.MouseLeftButtonDown += sub_MouseLeftButtonDown;
             DispatcherTimer dt = (DispatcherTimer)sender;
             dt.Stop();
@@ -694,6 +698,7 @@ namespace RJ_Academic_Situation
         }
         private void Timer_Tick3(object sender, EventArgs e)
         {
+            add.MouseLeftButtonDown -= add_MouseLeftButtonDown;
             add.MouseLeftButtonDown += add_MouseLeftButtonDown;
             DispatcherTimer dt = (DispatcherTimer)sender;
             dt.Stop();
