@@ -235,10 +235,7 @@ namespace RJ_Academic_Situation
                                 {
                                     System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    // The rendered text replaces the bitmapImage1 field, which the
-                                    // +1 case above also reads.
-                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
                                 else if (assessment_score < 0)
                                 {
@@ -246,8 +243,7 @@ namespace RJ_Academic_Situation
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
                                     // The sign comes from ToString, so a leading space stands
                                     // where "+" would be: -3 renders as " -3".
-                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
 
                                 // The big screen passes 40 and 150; the small layout passes 20 and
@@ -574,15 +570,13 @@ namespace RJ_Academic_Situation
                                 {
                                     System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
                                 else if (assessment_score < 0)
                                 {
                                     System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
-                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
 
                                 storyboard.Children.Add(CreatDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 40, 150));
