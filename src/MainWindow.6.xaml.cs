@@ -131,13 +131,13 @@ namespace RJ_Academic_Situation
                                     Dictionary<string, string> dicGift = new Dictionary<string, string>();
                                     dicGift.Add("classId", class_id);
                                     dicGift.Add("subjectId", subject_id);
-                                    // Set to an empty list before the request so the field is
-                                    // non-null whatever the outcome. A failed or non-1 response is
-                                    // therefore never requested again, and every per-student
-                                    // lookup below finds no gift and subtracts nothing.
+                                    // A reply of code 1 is cached, an empty list when it has no
+                                    // data. A failed or non-1 response leaves the field null, so
+                                    // the per-student lookups below subtract nothing and the next
+                                    // redraw asks again.
                                     giftRecords = new List<GiftRecord>();
                                     var result = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<GiftRecord>>>(actionGift, dicGift)).Result;
-                                    if (result.Code == 1)
+                                    if (result != null && result.Code == 1)
                                     {
                                         if (result.Data != null)
                                         {
@@ -147,6 +147,10 @@ namespace RJ_Academic_Situation
                                             var Exchange_score = giftRecords.Sum(t => t.giftScore);
                                             sum = sum - (Exchange_score ?? 0);
                                         }
+                                    }
+                                    else
+                                    {
+                                        giftRecords = null;
                                     }
                                 }
                                 else
@@ -963,12 +967,11 @@ namespace RJ_Academic_Situation
                                     Dictionary<string, string> dicGift = new Dictionary<string, string>();
                                     dicGift.Add("classId", class_id);
                                     dicGift.Add("subjectId", subject_id);
-                                    // Set to an empty list before the request, so a failed or
-                                    // non-1 response leaves an empty cache that is not requested
-                                    // again. Students then have no gift deducted.
+                                    // As on the big screen, only a reply of code 1 is cached; a
+                                    // failed or non-1 response leaves the field null.
                                     giftRecords = new List<GiftRecord>();
                                     var result = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<GiftRecord>>>(actionGift, dicGift)).Result;
-                                    if (result.Code == 1)
+                                    if (result != null && result.Code == 1)
                                     {
                                         if (result.Data != null)
                                         {
@@ -978,6 +981,10 @@ namespace RJ_Academic_Situation
                                             var Exchange_score = giftRecords.Sum(t => t.giftScore);
                                             sum = sum - (Exchange_score ?? 0);
                                         }
+                                    }
+                                    else
+                                    {
+                                        giftRecords = null;
                                     }
                                 }
                                 else
