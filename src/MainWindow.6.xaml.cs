@@ -88,11 +88,11 @@ namespace RJ_Academic_Situation
 
                         // Running the request on the thread pool and blocking with .Result keeps
                         // the await from trying to resume on the blocked UI thread. The UI still
-                        // waits for the response. a and a.Data must be non-null, since FindAll is
-                        // called on Data directly.
+                        // waits for the response. A failed request or a reply without data gives
+                        // an empty list, so the class totals show 0 and the students still load.
                         ResponseModel<List<PersonalScore>> a = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
 
-                        List<PersonalScore> all = a.Data;
+                        List<PersonalScore> all = a?.Data ?? new List<PersonalScore>();
 
                         //显示全班头像
                         Grid topGrid = stu_Panel.Children[0] as Grid;
@@ -131,13 +131,13 @@ namespace RJ_Academic_Situation
                                     Dictionary<string, string> dicGift = new Dictionary<string, string>();
                                     dicGift.Add("classId", class_id);
                                     dicGift.Add("subjectId", subject_id);
-                                    // Set to an empty list before the request so the field is
-                                    // non-null whatever the outcome. A failed or non-1 response is
-                                    // therefore never requested again, and every per-student
-                                    // lookup below finds no gift and subtracts nothing.
+                                    // A reply of code 1 is cached, an empty list when it has no
+                                    // data. A failed or non-1 response leaves the field null, so
+                                    // the per-student lookups below subtract nothing and the next
+                                    // redraw asks again.
                                     giftRecords = new List<GiftRecord>();
                                     var result = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<GiftRecord>>>(actionGift, dicGift)).Result;
-                                    if (result.Code == 1)
+                                    if (result != null && result.Code == 1)
                                     {
                                         if (result.Data != null)
                                         {
@@ -147,6 +147,10 @@ namespace RJ_Academic_Situation
                                             var Exchange_score = giftRecords.Sum(t => t.giftScore);
                                             sum = sum - (Exchange_score ?? 0);
                                         }
+                                    }
+                                    else
+                                    {
+                                        giftRecords = null;
                                     }
                                 }
                                 else
@@ -235,10 +239,7 @@ namespace RJ_Academic_Situation
                                 {
                                     System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    // The rendered text replaces the bitmapImage1 field, which the
-                                    // +1 case above also reads.
-                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
                                 else if (assessment_score < 0)
                                 {
@@ -246,8 +247,7 @@ namespace RJ_Academic_Situation
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
                                     // The sign comes from ToString, so a leading space stands
                                     // where "+" would be: -3 renders as " -3".
-                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
 
                                 // The big screen passes 40 and 150; the small layout passes 20 and
@@ -452,9 +452,7 @@ namespace RJ_Academic_Situation
                                 item.decoration = bottom_imagePathNext;
                             }
 
-                            // userName must be non-null here; the other layouts fall back to an
-                            // empty string.
-                            name.Text = item.userName.ToString();
+                            name.Text = item.userName == null ? "" : item.userName.ToString();
                             num.Text = item.stuNo.ToString();
 
                             //加载头像
@@ -522,9 +520,10 @@ namespace RJ_Academic_Situation
                                 };
                                 ResponseModel<List<object>> result;
                                 // The avatar post is repeated only while the response code is
-                                // 2001. Before each retry, HttpRequest.token is replaced with the
-                                // stored user's acctToken. Any other code ends the loop, whether
-                                // or not the upload succeeded.
+                                // 2001 and the stored user's acctToken differs from the one just
+                                // refused; that token replaces HttpRequest.token before the retry.
+                                // Any other code ends the loop, whether or not the upload
+                                // succeeded.
                                 do
                                 {
                                     result = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, stuA)).Result;
@@ -533,12 +532,12 @@ namespace RJ_Academic_Situation
                                         break;
                                     }
                                     UserBean loginUserBean = GlobalAll.GetUserInfoPC();
-                                    if (loginUserBean == null)
+                                    if (loginUserBean == null || loginUserBean.acctToken == HttpRequest.token)
                                     {
-                                        // With no stored user, StackPanel_MouseLeftButtonDown_3 is
-                                        // called and the whole method returns. Students after this
-                                        // one are not filled in on this call, and index is not
-                                        // advanced.
+                                        // With no stored user, or one whose token was just
+                                        // refused, StackPanel_MouseLeftButtonDown_3 is called and
+                                        // the whole method returns. Students after this one are
+                                        // not filled in on this call, and index is not advanced.
                                         StackPanel_MouseLeftButtonDown_3(null, null);
                                         return;
                                     }
@@ -575,15 +574,13 @@ namespace RJ_Academic_Situation
                                 {
                                     System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
                                 else if (assessment_score < 0)
                                 {
                                     System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
                                     System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
-                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
-                                    img_anmi.Source = bitmapImage1;
+                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
                                 }
 
                                 storyboard.Children.Add(CreatDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 40, 150));
@@ -929,11 +926,11 @@ namespace RJ_Academic_Situation
                             dic.Add("endTime", endTime);
                         }
 
-                        // Blocks the UI thread until the class totals arrive; a.Data must be
-                        // non-null for the FindAll calls below.
+                        // Blocks the UI thread until the class totals arrive; a failed request or
+                        // a reply without data gives an empty list, as on the big screen.
                         var a = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
 
-                        List<PersonalScore> all = a.Data;
+                        List<PersonalScore> all = a?.Data ?? new List<PersonalScore>();
 
                         //显示全班头像
                         Grid topGrid = stu_Panel.Children[0] as Grid;
@@ -970,12 +967,11 @@ namespace RJ_Academic_Situation
                                     Dictionary<string, string> dicGift = new Dictionary<string, string>();
                                     dicGift.Add("classId", class_id);
                                     dicGift.Add("subjectId", subject_id);
-                                    // Set to an empty list before the request, so a failed or
-                                    // non-1 response leaves an empty cache that is not requested
-                                    // again. Students then have no gift deducted.
+                                    // As on the big screen, only a reply of code 1 is cached; a
+                                    // failed or non-1 response leaves the field null.
                                     giftRecords = new List<GiftRecord>();
                                     var result = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<GiftRecord>>>(actionGift, dicGift)).Result;
-                                    if (result.Code == 1)
+                                    if (result != null && result.Code == 1)
                                     {
                                         if (result.Data != null)
                                         {
@@ -985,6 +981,10 @@ namespace RJ_Academic_Situation
                                             var Exchange_score = giftRecords.Sum(t => t.giftScore);
                                             sum = sum - (Exchange_score ?? 0);
                                         }
+                                    }
+                                    else
+                                    {
+                                        giftRecords = null;
                                     }
                                 }
                                 else
@@ -1271,8 +1271,7 @@ namespace RJ_Academic_Situation
                                 item.decoration = bottom_imagePathNext;
                             }
 
-                            // userName must be non-null in this layout.
-                            name.Text = item.userName.ToString();
+                            name.Text = item.userName == null ? "" : item.userName.ToString();
                             num.Text = item.stuNo.ToString();
 
                             //加载头像

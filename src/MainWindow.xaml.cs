@@ -160,6 +160,9 @@ namespace RJ_Academic_Situation
 
         private void selectStudent(object sender, EventArgs e)
         {
+            // The first tick runs the whole draw in the loop below. The timer stops here, so no
+            // later tick enters the loop again while DoEvents lets the dispatcher run.
+            timer.Stop();
             while (true)
             {
                 // The shuffle loop runs on the UI thread and stops when the clock, compared to the
@@ -258,6 +261,8 @@ namespace RJ_Academic_Situation
         }
         private void selectGroup(object sender, EventArgs e)
         {
+            // As in selectStudent, one tick runs the whole draw.
+            timer2.Stop();
             while (true)
             {
                 if (date.AddSeconds(3).ToString("yyyy-MM-dd HH:mm:ss").Equals(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")))
@@ -345,8 +350,9 @@ namespace RJ_Academic_Situation
                 scr.Margin = new Thickness(0, 100, 0, 0);
             }
             // On a big screen the card ScrollViewer is moved into a Viewbox, so the cards scale
-            // with the enlarged window.
-            if (mainWindow.is_big_screen)
+            // with the enlarged window. That is done on the first draw only; later draws find it
+            // in the Viewbox already.
+            if (mainWindow.is_big_screen && scr.Parent == option2)
             {
                 ScrollViewer ovie = option2.Children[0] as ScrollViewer;
                 option2.Children.RemoveAt(0);
@@ -367,17 +373,20 @@ namespace RJ_Academic_Situation
             g_student.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
             DispatcherTimer dt = new DispatcherTimer();
             dt.Interval = TimeSpan.FromSeconds(0.3);
+            dt.Tag = g_student;
             dt.Tick += Timer_Tick;
             dt.Start();
             e.Handled = true;
             Grid_MouseLeftButtonDown(g_student, null);
         }
         /// <summary>
-        /// This puts the mouse handler back on g_student, the card last touched.
+        /// This puts the mouse handler back, once, on the card the timer's touch was on.
         /// </summary>
         private void Timer_Tick(object sender, EventArgs e)
         {
-            g_student.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
+            Grid g = (Grid)((DispatcherTimer)sender).Tag;
+            g.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
+            g.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
             DispatcherTimer dt = (DispatcherTimer)sender;
             dt.Stop();
             dt.Tick -= Timer_Tick;
@@ -681,6 +690,7 @@ namespace RJ_Academic_Situation
         }
         private void Timer_Tick2(object sender, EventArgs e)
         {
+            sub.MouseLeftButtonDown -= sub_MouseLeftButtonDown;
             sub.MouseLeftButtonDown += sub_MouseLeftButtonDown;
             DispatcherTimer dt = (DispatcherTimer)sender;
             dt.Stop();
@@ -688,6 +698,7 @@ namespace RJ_Academic_Situation
         }
         private void Timer_Tick3(object sender, EventArgs e)
         {
+            add.MouseLeftButtonDown -= add_MouseLeftButtonDown;
             add.MouseLeftButtonDown += add_MouseLeftButtonDown;
             DispatcherTimer dt = (DispatcherTimer)sender;
             dt.Stop();
