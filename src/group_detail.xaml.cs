@@ -295,15 +295,18 @@ namespace RJ_Academic_Situation
                             textBlock1.Text = list[i].userName;
                             textBlock2.Text = list[i].stuNo == null ? "" : list[i].stuNo.ToString();
                             textBlock6.Text = list[i].studentId.ToString();
-                            string imagepath = list[i].img;
-                            BitmapSource bitmapSource;
-                            byte[] imageBytes = File.ReadAllBytes(imagepath);
-                            MemoryStream ms = new MemoryStream(imageBytes);
-                            Bitmap bitmap = new Bitmap(ms);
-                            bitmapSource = window1.ToBitmapSource(bitmap);
-                            ms.Close();
-                            bitmap.Dispose();
-                            image1.Source = bitmapSource;
+                            if (list[i].img != null)
+                            {
+                                string imagepath = list[i].img;
+                                BitmapSource bitmapSource;
+                                byte[] imageBytes = File.ReadAllBytes(imagepath);
+                                MemoryStream ms = new MemoryStream(imageBytes);
+                                Bitmap bitmap = new Bitmap(ms);
+                                bitmapSource = window1.ToBitmapSource(bitmap);
+                                ms.Close();
+                                bitmap.Dispose();
+                                image1.Source = bitmapSource;
+                            }
                             // The single button shows the type "1" score, falling back to type
                             // "0". With no records at all it keeps the template's "0".
                             if (personalScores != null && personalScores.Count > 0)
