@@ -149,13 +149,15 @@ namespace RJ_Academic_Situation
             }
             else
             {
-                // With no more students than groups, the whole list goes into the first column.
+                // With no more students than groups, the whole list goes into the first column and
+                // none is left for the unassigned one.
                 ListBox lb = parent[0] as ListBox;
                 ListBox lb1 = lb as ListBox;
 
                 if (!isEmpty)
                 {
                     lb1.ItemsSource = stuList;
+                    students = new ObservableCollection<model.Student>();
                     TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
                     tb.Text = stuList.Count.ToString() + "人";
                 }
@@ -189,7 +191,9 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            if (students.Count > 0)
+            // The last column becomes the unassigned column when Loaded reserved one (f) or when
+            // some students are left over.
+            if (f || students.Count > 0)
             {
                 ListBox lb = parent[parent.Count - 1] as ListBox;
                 ListBox lb1 = lb as ListBox;
