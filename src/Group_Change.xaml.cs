@@ -150,36 +150,41 @@ namespace RJ_Academic_Situation
             else
             {
                 // With no more students than groups, the whole list goes into the first column and
-                // none is left for the unassigned one.
-                ListBox lb = parent[0] as ListBox;
-                ListBox lb1 = lb as ListBox;
-
-                if (!isEmpty)
+                // none is left for the unassigned one. The other groups start empty.
+                for (int i = 0; i < number; i++)
                 {
-                    lb1.ItemsSource = stuList;
-                    students = new ObservableCollection<model.Student>();
-                    TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
-                    tb.Text = stuList.Count.ToString() + "人";
-                }
-                else
-                {
-                    lb1.ItemsSource = new ObservableCollection<model.Student>();
-                    TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
-                    tb.Text = "0人";
-                }
+                    ListBox lb = parent[i] as ListBox;
+                    ListBox lb1 = lb as ListBox;
 
-                lb1.Drop += Lb_Drop;
-                lb1.TouchDown += Lb_TouchDown;
-                lb1.TouchMove += Lb_TouchMove;
-                lb1.TouchUp += Lb_TouchUp;
-                lb1.DragOver += Lb_DragOver;
-                lb1.PreviewMouseLeftButtonDown += Lb_PreviewMouseLeftButtonDown;
-                lb1.AddHandler(Control.MouseDownEvent, new MouseButtonEventHandler(Lb_MouseLeftButtonDown), true);
+                    if (!isEmpty && i == 0)
+                    {
+                        lb1.ItemsSource = stuList;
+                        students = new ObservableCollection<model.Student>();
+                        TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
+                        tb.Text = stuList.Count.ToString() + "人";
+                    }
+                    else
+                    {
+                        lb1.ItemsSource = new ObservableCollection<model.Student>();
+                        TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
+                        tb.Text = "0人";
+                    }
 
-                lb1.AllowDrop = true;
-                lb1.ApplyTemplate();
-                TextBox tb_group = lb1.Template.FindName("tb_group1", lb1) as TextBox;
-                tb_group.Text = "第1组";
+                    lb1.Drop += Lb_Drop;
+                    lb1.TouchDown += Lb_TouchDown;
+                    lb1.TouchMove += Lb_TouchMove;
+                    lb1.TouchUp += Lb_TouchUp;
+                    lb1.DragOver += Lb_DragOver;
+                    lb1.PreviewMouseLeftButtonDown += Lb_PreviewMouseLeftButtonDown;
+                    lb1.AddHandler(Control.MouseDownEvent, new MouseButtonEventHandler(Lb_MouseLeftButtonDown), true);
+
+                    lb1.AllowDrop = true;
+                    lb1.ApplyTemplate();
+                    TextBox tb_group = lb1.Template.FindName("tb_group1", lb1) as TextBox;
+                    Image img = lb1.Template.FindName("btn_img", lb1) as Image;
+                    img.MouseLeftButtonDown += Img_MouseLeftButtonDown;
+                    tb_group.Text = "第" + (i + 1).ToString() + "组";
+                }
 
                 if (newWindow.is_big_screen)
                 {
