@@ -556,23 +556,25 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            // With groupNumber 0 the loop made only one column, so a second one is added.
+            // With groupNumber 0 the loop made only one column, so a second one is added and f
+            // keeps it as the unassigned column, which ShowGroup then sets up.
             if (groupNumber == 0)
             {
+                f = true;
                 StringReader sr = new StringReader(xaml);
                 XmlReader xr = XmlReader.Create(sr);
                 UIElement rootElement = (UIElement)XamlReader.Load(xr);
                 if (newWindow.is_big_screen)
                 {
                     sp2.Children.Add(rootElement);
-                    (sp2.Children[0] as ListBox).ItemTemplate = template;
-                    (sp2.Children[0] as ListBox).ApplyTemplate();
+                    (sp2.Children[1] as ListBox).ItemTemplate = template;
+                    (sp2.Children[1] as ListBox).ApplyTemplate();
                 }
                 else
                 {
                     sp.Children.Add(rootElement);
-                    (sp.Children[0] as ListBox).ItemTemplate = template;
-                    (sp.Children[0] as ListBox).ApplyTemplate();
+                    (sp.Children[1] as ListBox).ItemTemplate = template;
+                    (sp.Children[1] as ListBox).ApplyTemplate();
                 }
             }
 
