@@ -518,7 +518,7 @@ namespace RJ_Academic_Situation
                 double d = stuList.Count / (number * 1.0);
                 if (!isEmpty)
                 {
-                    if (d.ToString().Contains("."))
+                    if (d.ToString(System.Globalization.CultureInfo.InvariantCulture).Contains("."))
                     {
                         groupNumber = number;
                         f = true;
