@@ -288,7 +288,8 @@ namespace RJ_Academic_Situation
           
              // Group details hold one row per student in a group, sharing the group's id. The
              // first row of each id stands for the group, and its totalScore is overwritten with
-             // the sum. The row inside mainWindow.groupDetails is changed too.
+             // the sum, while the other rows drop to 0, so a later run counts each point once. The
+             // rows inside mainWindow.groupDetails are changed too.
              var groupedGroupList = mainWindow.groupDetails
            .GroupBy(c =>c.id);
 
@@ -304,6 +305,10 @@ namespace RJ_Academic_Situation
                     if(count == 0)
                     {
                         groupDetail = business;
+                    }
+                    else
+                    {
+                        business.totalScore = 0;
                     }
                     count++;
                 }
