@@ -216,14 +216,16 @@ namespace RJ_Academic_Situation
                     
                     count++;
                     business.sort = currentSort.ToString();
+                    business.rank = null;
                     list.Add(business);
                 }
                 currentSort += count;
 
             }
             // Places 1 to 3 get a medal image, and their number text is cleared so only the medal
-            // shows. With ties, several entries can share a medal, and scores 90, 90, 80 produce
-            // no second medal.
+            // shows. Other places have their medal from an earlier ranking cleared above. With
+            // ties, several entries can share a medal, and scores 90, 90, 80 produce no second
+            // medal.
             foreach (Student student in list)
             {
                 if (student.sort.Equals("1"))
@@ -333,6 +335,7 @@ namespace RJ_Academic_Situation
 
                     count++;
                     business.sort = currentSort.ToString();
+                    business.rank = null;
                     listGroup1.Add(business);
                 }
                 currentSort += count;
