@@ -101,6 +101,7 @@ namespace RJ_Academic_Situation
         }
         private void Timer_Tick2(object sender, EventArgs e)
         {
+            change.MouseLeftButtonDown -= Change_MouseLeftButtonDown;
             change.MouseLeftButtonDown += Change_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
