@@ -22,7 +22,7 @@ namespace RJ_Academic_Situation
     public partial class Group_Detail : LayWindow
     {
         /// <summary>
-        /// Card currently being tapped; Timer_Tick re-attaches the mouse handler to it.
+        /// Card last tapped or clicked.
         /// </summary>
         public Grid g_student = null;
         private List<GroupDetail> list;
@@ -385,6 +385,7 @@ namespace RJ_Academic_Situation
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(0.3);   //0.3秒执行一次
             timer.Tick += this.Timer_Tick;     //Tick是个事件
+            timer.Tag = this.g_student;
             timer.Start();
             e.Handled = true;
             // The handler reads only sender, so null event args are passed.
@@ -393,10 +394,12 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick(object sender, EventArgs e)
         {
-            // Re-attaches to whatever grid g_student holds when the tick fires, so that field must
-            // still be the touched card. The timer stops and unhooks itself so it fires only once.
-            this.g_student.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
+            // Re-attaches to the card this timer's touch detached it from, kept in the timer's Tag,
+            // and only once however many touches came. The timer stops and unhooks itself so it
+            // fires only once.
             DispatcherTimer dispatcherTimer = (DispatcherTimer)sender;
+            ((Grid)dispatcherTimer.Tag).MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
+            ((Grid)dispatcherTimer.Tag).MouseLeftButtonDown += Grid_MouseLeftButtonDown;
             dispatcherTimer.Stop();   //timer.Stop()计时器停止
             dispatcherTimer.Tick -= Timer_Tick;    //“-=”代表事件的移除
         }
