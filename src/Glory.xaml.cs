@@ -101,6 +101,7 @@ namespace RJ_Academic_Situation
         }
         private void Timer_Tick2(object sender, EventArgs e)
         {
+            change.MouseLeftButtonDown -= Change_MouseLeftButtonDown;
             change.MouseLeftButtonDown += Change_MouseLeftButtonDown;
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -216,14 +217,16 @@ namespace RJ_Academic_Situation
                     
                     count++;
                     business.sort = currentSort.ToString();
+                    business.rank = null;
                     list.Add(business);
                 }
                 currentSort += count;
 
             }
             // Places 1 to 3 get a medal image, and their number text is cleared so only the medal
-            // shows. With ties, several entries can share a medal, and scores 90, 90, 80 produce
-            // no second medal.
+            // shows. Other places have their medal from an earlier ranking cleared above. With
+            // ties, several entries can share a medal, and scores 90, 90, 80 produce no second
+            // medal.
             foreach (Student student in list)
             {
                 if (student.sort.Equals("1"))
@@ -288,7 +291,8 @@ namespace RJ_Academic_Situation
           
              // Group details hold one row per student in a group, sharing the group's id. The
              // first row of each id stands for the group, and its totalScore is overwritten with
-             // the sum. The row inside mainWindow.groupDetails is changed too.
+             // the sum, while the other rows drop to 0, so a later run counts each point once. The
+             // rows inside mainWindow.groupDetails are changed too.
              var groupedGroupList = mainWindow.groupDetails
            .GroupBy(c =>c.id);
 
@@ -304,6 +308,10 @@ namespace RJ_Academic_Situation
                     if(count == 0)
                     {
                         groupDetail = business;
+                    }
+                    else
+                    {
+                        business.totalScore = 0;
                     }
                     count++;
                 }
@@ -328,6 +336,7 @@ namespace RJ_Academic_Situation
 
                     count++;
                     business.sort = currentSort.ToString();
+                    business.rank = null;
                     listGroup1.Add(business);
                 }
                 currentSort += count;

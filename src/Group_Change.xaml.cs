@@ -149,35 +149,42 @@ namespace RJ_Academic_Situation
             }
             else
             {
-                // With no more students than groups, the whole list goes into the first column.
-                ListBox lb = parent[0] as ListBox;
-                ListBox lb1 = lb as ListBox;
-
-                if (!isEmpty)
+                // With no more students than groups, the whole list goes into the first column and
+                // none is left for the unassigned one. The other groups start empty.
+                for (int i = 0; i < number; i++)
                 {
-                    lb1.ItemsSource = stuList;
-                    TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
-                    tb.Text = stuList.Count.ToString() + "人";
-                }
-                else
-                {
-                    lb1.ItemsSource = new ObservableCollection<model.Student>();
-                    TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
-                    tb.Text = "0人";
-                }
+                    ListBox lb = parent[i] as ListBox;
+                    ListBox lb1 = lb as ListBox;
 
-                lb1.Drop += Lb_Drop;
-                lb1.TouchDown += Lb_TouchDown;
-                lb1.TouchMove += Lb_TouchMove;
-                lb1.TouchUp += Lb_TouchUp;
-                lb1.DragOver += Lb_DragOver;
-                lb1.PreviewMouseLeftButtonDown += Lb_PreviewMouseLeftButtonDown;
-                lb1.AddHandler(Control.MouseDownEvent, new MouseButtonEventHandler(Lb_MouseLeftButtonDown), true);
+                    if (!isEmpty && i == 0)
+                    {
+                        lb1.ItemsSource = stuList;
+                        students = new ObservableCollection<model.Student>();
+                        TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
+                        tb.Text = stuList.Count.ToString() + "人";
+                    }
+                    else
+                    {
+                        lb1.ItemsSource = new ObservableCollection<model.Student>();
+                        TextBlock tb = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
+                        tb.Text = "0人";
+                    }
 
-                lb1.AllowDrop = true;
-                lb1.ApplyTemplate();
-                TextBox tb_group = lb1.Template.FindName("tb_group1", lb1) as TextBox;
-                tb_group.Text = "第1组";
+                    lb1.Drop += Lb_Drop;
+                    lb1.TouchDown += Lb_TouchDown;
+                    lb1.TouchMove += Lb_TouchMove;
+                    lb1.TouchUp += Lb_TouchUp;
+                    lb1.DragOver += Lb_DragOver;
+                    lb1.PreviewMouseLeftButtonDown += Lb_PreviewMouseLeftButtonDown;
+                    lb1.AddHandler(Control.MouseDownEvent, new MouseButtonEventHandler(Lb_MouseLeftButtonDown), true);
+
+                    lb1.AllowDrop = true;
+                    lb1.ApplyTemplate();
+                    TextBox tb_group = lb1.Template.FindName("tb_group1", lb1) as TextBox;
+                    Image img = lb1.Template.FindName("btn_img", lb1) as Image;
+                    img.MouseLeftButtonDown += Img_MouseLeftButtonDown;
+                    tb_group.Text = "第" + (i + 1).ToString() + "组";
+                }
 
                 if (newWindow.is_big_screen)
                 {
@@ -189,7 +196,9 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            if (students.Count > 0)
+            // The last column becomes the unassigned column when Loaded reserved one (f) or when
+            // some students are left over.
+            if (f || students.Count > 0)
             {
                 ListBox lb = parent[parent.Count - 1] as ListBox;
                 ListBox lb1 = lb as ListBox;
@@ -509,7 +518,7 @@ namespace RJ_Academic_Situation
                 double d = stuList.Count / (number * 1.0);
                 if (!isEmpty)
                 {
-                    if (d.ToString().Contains("."))
+                    if (d.ToString(System.Globalization.CultureInfo.InvariantCulture).Contains("."))
                     {
                         groupNumber = number;
                         f = true;
@@ -547,23 +556,25 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            // With groupNumber 0 the loop made only one column, so a second one is added.
+            // With groupNumber 0 the loop made only one column, so a second one is added and f
+            // keeps it as the unassigned column, which ShowGroup then sets up.
             if (groupNumber == 0)
             {
+                f = true;
                 StringReader sr = new StringReader(xaml);
                 XmlReader xr = XmlReader.Create(sr);
                 UIElement rootElement = (UIElement)XamlReader.Load(xr);
                 if (newWindow.is_big_screen)
                 {
                     sp2.Children.Add(rootElement);
-                    (sp2.Children[0] as ListBox).ItemTemplate = template;
-                    (sp2.Children[0] as ListBox).ApplyTemplate();
+                    (sp2.Children[1] as ListBox).ItemTemplate = template;
+                    (sp2.Children[1] as ListBox).ApplyTemplate();
                 }
                 else
                 {
                     sp.Children.Add(rootElement);
-                    (sp.Children[0] as ListBox).ItemTemplate = template;
-                    (sp.Children[0] as ListBox).ApplyTemplate();
+                    (sp.Children[1] as ListBox).ItemTemplate = template;
+                    (sp.Children[1] as ListBox).ApplyTemplate();
                 }
             }
 
