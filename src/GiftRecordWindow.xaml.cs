@@ -214,20 +214,32 @@ namespace RJ_Academic_Situation
             dic1.Add("dateTime", dateTime);
             // The term dates have to be fetched first because the gift query for this button is
             // bounded by them, using today's date to pick the term.
-            var httpResult1 = Task.Run(async () => await HttpRequest.TryGetAsync<RJ_Academic_Situation.model.ResponseModel<RJ_Academic_Situation.model.Term>>(Action1, dic1)).Result;
-            if (httpResult1.Code == 1)
+            try
             {
-                var data = httpResult1.Data;
-                // startTime and endTime are nullable here; .Value requires the service to return
-                // both on success.
-                startTime = data.startTime.Value.ToString("yyyy-MM-dd 00:00:00");
-                endTime = data.endTime.Value.ToString("yyyy-MM-dd 00:00:00");
+                var httpResult1 = Task.Run(async () => await HttpRequest.TryGetAsync<RJ_Academic_Situation.model.ResponseModel<RJ_Academic_Situation.model.Term>>(Action1, dic1)).Result;
+                if (httpResult1.Code == 1)
+                {
+                    var data = httpResult1.Data;
+                    // startTime and endTime are nullable here; a term without both fails .Value
+                    // and is handled below like a failed lookup.
+                    startTime = data.startTime.Value.ToString("yyyy-MM-dd 00:00:00");
+                    endTime = data.endTime.Value.ToString("yyyy-MM-dd 00:00:00");
+                }
+                else
+                {
+                    MessageBox.Show("数据获取失败,请重试");
+                    // Returning here skips the gift request, so the list from the previous filter
+                    // stays on screen.
+                    return;
+                }
             }
-            else
+            catch (Exception ex)
             {
+                if (ex != null)
+                {
+                    GlobalAll.HandleException(ex);
+                }
                 MessageBox.Show("数据获取失败,请重试");
-                // Returning here skips the gift request, so the list from the previous filter
-                // stays on screen.
                 return;
             }
             //获取数据
