@@ -311,13 +311,11 @@ namespace RJ_Academic_Situation
 
         private void startDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            // DatePicker.ToString() gives the selected date with a midnight time in the current
-            // culture, or an empty string when nothing is picked, so no request is made until both
-            // dates are set.
-            startTime = startDate.ToString();
-            // Turning the midnight time into 23:59:59 makes the range include the whole end day,
-            // e.g. "… 0:00:00" becomes "… 23:59:59".
-            endTime = endDate.ToString().Replace("0:00:00", "23:59:59");
+            // Each picker gives its date in the same form as the other filters, or an empty string
+            // when nothing is picked, so no request is made until both dates are set.
+            startTime = startDate.SelectedDate?.ToString("yyyy-MM-dd 00:00:00") ?? "";
+            // The end runs to 23:59:59, so the range includes the whole end day.
+            endTime = endDate.SelectedDate?.ToString("yyyy-MM-dd 23:59:59") ?? "";
             if (!string.IsNullOrEmpty(startTime) && !string.IsNullOrEmpty(endTime))
             {
                 // Both strings are parsed with the current culture, the same one that formatted
@@ -367,8 +365,8 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void endDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            startTime = startDate.ToString();
-            endTime = endDate.ToString().Replace("0:00:00", "23:59:59");
+            startTime = startDate.SelectedDate?.ToString("yyyy-MM-dd 00:00:00") ?? "";
+            endTime = endDate.SelectedDate?.ToString("yyyy-MM-dd 23:59:59") ?? "";
             if (!string.IsNullOrEmpty(startTime) && !string.IsNullOrEmpty(endTime))
             {
                 if (DateTime.Compare(DateTime.Parse(endTime), DateTime.Parse(startTime)) < 0)
