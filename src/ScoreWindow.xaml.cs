@@ -628,7 +628,7 @@ namespace RJ_Academic_Situation
                     Close();
                     return;
                 }
-                if (res2.Code.Equals(2001))
+                if (res2 != null && res2.Code.Equals(2001))
                 {
                     //token过期
                     UserBean use = GlobalAll.GetUserInfoPC();
@@ -643,6 +643,14 @@ namespace RJ_Academic_Situation
                         return;
                     }
                     continue;
+                }
+                else if (res2 == null || res2.Data == null)
+                {
+                    // A refused request or any other failure code comes without assessments; the
+                    // window closes as on a failed connection.
+                    MessageBox.Show("获取数据失败，请重试");
+                    Close();
+                    return;
                 }
                 else
                 {
