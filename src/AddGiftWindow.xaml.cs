@@ -238,6 +238,9 @@ namespace RJ_Academic_Situation
 
         private void button1_TouchDown(object sender, TouchEventArgs e)
         {
+            // Marking the touch handled keeps it from being promoted to a mouse click that would
+            // post the gift a second time.
+            e.Handled = true;
             button1_Click(null, null);
         }
     }
