@@ -121,11 +121,11 @@ namespace RJ_Academic_Situation
             ChangeColor(true);
             RightNowColor(btn_week);
             // Week bounds come from MyTool; only their date part is kept, and the time is fixed to
-            // 00:00:00 for both.
+            // 00:00:00 for the start and 23:59:59 for the end, so the whole last day is included.
             DateTime weekStartTime = MyTool.GetTimeStartByType(DateTime.Now, "Week");
             DateTime weekEndTime = MyTool.GetTimeEndByType(DateTime.Now, "Week");
             startTime = weekStartTime.ToString("yyyy-MM-dd 00:00:00");
-            endTime = weekEndTime.ToString("yyyy-MM-dd 00:00:00");
+            endTime = weekEndTime.ToString("yyyy-MM-dd 23:59:59");
             beforeButton = btn_week;
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
@@ -166,7 +166,7 @@ namespace RJ_Academic_Situation
             DateTime weekStartTime = MyTool.GetTimeStartByType(DateTime.Now, "Month");
             DateTime weekEndTime = MyTool.GetTimeEndByType(DateTime.Now, "Month");
             startTime = weekStartTime.ToString("yyyy-MM-dd 00:00:00");
-            endTime = weekEndTime.ToString("yyyy-MM-dd 00:00:00");
+            endTime = weekEndTime.ToString("yyyy-MM-dd 23:59:59");
             beforeButton = btn_month;
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
@@ -223,7 +223,7 @@ namespace RJ_Academic_Situation
                     // startTime and endTime are nullable here; a term without both fails .Value
                     // and is handled below like a failed lookup.
                     startTime = data.startTime.Value.ToString("yyyy-MM-dd 00:00:00");
-                    endTime = data.endTime.Value.ToString("yyyy-MM-dd 00:00:00");
+                    endTime = data.endTime.Value.ToString("yyyy-MM-dd 23:59:59");
                 }
                 else
                 {
