@@ -144,7 +144,11 @@ namespace RJ_Academic_Situation
                 int t1 = Convert.ToInt32(a1.Text) * 10 + Convert.ToInt32(a2.Text);
                 int t2 = Convert.ToInt32(a3.Text) * 10 + Convert.ToInt32(a4.Text);
                 // A new count is built from the digits on each start, so a paused countdown
-                // resumes from whatever they show.
+                // resumes from whatever they show; the count of the earlier start is unhooked.
+                if (processCount != null)
+                {
+                    CountDown -= processCount.ProcessCountDown;
+                }
                 processCount = new ProcessCount(t1 * 60 + t2);
                 CountDown += processCount.ProcessCountDown;
                 // Arrows are hidden so the digits cannot be edited while counting; reset shows
