@@ -439,7 +439,7 @@ namespace RJ_Academic_Situation
                     {
                         //token过期
                         UserBean use = GlobalAll.GetUserInfoPC();
-                        if (use != null)
+                        if (use != null && use.acctToken != HttpRequest.token)
                         {
                             HttpRequest.token = use.acctToken;
                         }
@@ -483,7 +483,7 @@ namespace RJ_Academic_Situation
                 {
                     //token过期
                     UserBean use = GlobalAll.GetUserInfoPC();
-                    if (use != null)
+                    if (use != null && use.acctToken != HttpRequest.token)
                     {
                         HttpRequest.token = use.acctToken;
                     }
@@ -602,9 +602,9 @@ namespace RJ_Academic_Situation
             string action = "schoolApp/v1/hdkt_pc/getAssessment";
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("createBy", GlobalAll.user.userId);
-            // Code 2001 means the token expired. The token is refreshed and the request retried,
-            // with no limit on the number of retries. If no user info comes back, the main
-            // window's logout handler runs and this window stays open.
+            // Code 2001 means the token expired. The token is refreshed and the request retried
+            // while each renewal brings a new token. If no user info comes back, or only the token
+            // just refused, the main window's logout handler runs and this window stays open.
             while (true)
             {
                 ResponseModel<List<Assessment>> res2 = new ResponseModel<List<Assessment>>();
@@ -632,7 +632,7 @@ namespace RJ_Academic_Situation
                 {
                     //token过期
                     UserBean use = GlobalAll.GetUserInfoPC();
-                    if (use != null)
+                    if (use != null && use.acctToken != HttpRequest.token)
                     {
                         HttpRequest.token = use.acctToken;
                     }
