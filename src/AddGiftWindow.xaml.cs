@@ -220,9 +220,18 @@ namespace RJ_Academic_Situation
                     giftList.Add(gift);
                 }
                 // The post runs on a pool thread and the UI thread blocks on Result until it ends;
-                // awaiting it here would resume on the blocked UI thread.
-                var ret = System.Threading.Tasks.Task.Run(async () => await HttpRequest.TryPostAsync<model.ResponseModel<List<model.GiftRecord>>>(url, giftList)).Result;
-                if (ret.Code == 1)
+                // awaiting it here would resume on the blocked UI thread. A post that throws or is
+                // refused leaves ret null and counts as a failure.
+                model.ResponseModel<List<model.GiftRecord>> ret = null;
+                try
+                {
+                    ret = System.Threading.Tasks.Task.Run(async () => await HttpRequest.TryPostAsync<model.ResponseModel<List<model.GiftRecord>>>(url, giftList)).Result;
+                }
+                catch (Exception ex)
+                {
+                    GlobalAll.HandleException(ex);
+                }
+                if (ret != null && ret.Code == 1)
                 {
                     MessageBox.Show("创建成功");
                 }
