@@ -121,11 +121,11 @@ namespace RJ_Academic_Situation
             ChangeColor(true);
             RightNowColor(btn_week);
             // Week bounds come from MyTool; only their date part is kept, and the time is fixed to
-            // 00:00:00 for both.
+            // 00:00:00 for the start and 23:59:59 for the end, so the whole last day is included.
             DateTime weekStartTime = MyTool.GetTimeStartByType(DateTime.Now, "Week");
             DateTime weekEndTime = MyTool.GetTimeEndByType(DateTime.Now, "Week");
             startTime = weekStartTime.ToString("yyyy-MM-dd 00:00:00");
-            endTime = weekEndTime.ToString("yyyy-MM-dd 00:00:00");
+            endTime = weekEndTime.ToString("yyyy-MM-dd 23:59:59");
             beforeButton = btn_week;
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
@@ -166,7 +166,7 @@ namespace RJ_Academic_Situation
             DateTime weekStartTime = MyTool.GetTimeStartByType(DateTime.Now, "Month");
             DateTime weekEndTime = MyTool.GetTimeEndByType(DateTime.Now, "Month");
             startTime = weekStartTime.ToString("yyyy-MM-dd 00:00:00");
-            endTime = weekEndTime.ToString("yyyy-MM-dd 00:00:00");
+            endTime = weekEndTime.ToString("yyyy-MM-dd 23:59:59");
             beforeButton = btn_month;
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
@@ -214,20 +214,32 @@ namespace RJ_Academic_Situation
             dic1.Add("dateTime", dateTime);
             // The term dates have to be fetched first because the gift query for this button is
             // bounded by them, using today's date to pick the term.
-            var httpResult1 = Task.Run(async () => await HttpRequest.TryGetAsync<RJ_Academic_Situation.model.ResponseModel<RJ_Academic_Situation.model.Term>>(Action1, dic1)).Result;
-            if (httpResult1.Code == 1)
+            try
             {
-                var data = httpResult1.Data;
-                // startTime and endTime are nullable here; .Value requires the service to return
-                // both on success.
-                startTime = data.startTime.Value.ToString("yyyy-MM-dd 00:00:00");
-                endTime = data.endTime.Value.ToString("yyyy-MM-dd 00:00:00");
+                var httpResult1 = Task.Run(async () => await HttpRequest.TryGetAsync<RJ_Academic_Situation.model.ResponseModel<RJ_Academic_Situation.model.Term>>(Action1, dic1)).Result;
+                if (httpResult1.Code == 1)
+                {
+                    var data = httpResult1.Data;
+                    // startTime and endTime are nullable here; a term without both fails .Value
+                    // and is handled below like a failed lookup.
+                    startTime = data.startTime.Value.ToString("yyyy-MM-dd 00:00:00");
+                    endTime = data.endTime.Value.ToString("yyyy-MM-dd 23:59:59");
+                }
+                else
+                {
+                    MessageBox.Show("数据获取失败,请重试");
+                    // Returning here skips the gift request, so the list from the previous filter
+                    // stays on screen.
+                    return;
+                }
             }
-            else
+            catch (Exception ex)
             {
+                if (ex != null)
+                {
+                    GlobalAll.HandleException(ex);
+                }
                 MessageBox.Show("数据获取失败,请重试");
-                // Returning here skips the gift request, so the list from the previous filter
-                // stays on screen.
                 return;
             }
             //获取数据
@@ -299,13 +311,11 @@ namespace RJ_Academic_Situation
 
         private void startDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            // DatePicker.ToString() gives the selected date with a midnight time in the current
-            // culture, or an empty string when nothing is picked, so no request is made until both
-            // dates are set.
-            startTime = startDate.ToString();
-            // Turning the midnight time into 23:59:59 makes the range include the whole end day,
-            // e.g. "… 0:00:00" becomes "… 23:59:59".
-            endTime = endDate.ToString().Replace("0:00:00", "23:59:59");
+            // Each picker gives its date in the same form as the other filters, or an empty string
+            // when nothing is picked, so no request is made until both dates are set.
+            startTime = startDate.SelectedDate?.ToString("yyyy-MM-dd 00:00:00") ?? "";
+            // The end runs to 23:59:59, so the range includes the whole end day.
+            endTime = endDate.SelectedDate?.ToString("yyyy-MM-dd 23:59:59") ?? "";
             if (!string.IsNullOrEmpty(startTime) && !string.IsNullOrEmpty(endTime))
             {
                 // Both strings are parsed with the current culture, the same one that formatted
@@ -355,8 +365,8 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void endDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            startTime = startDate.ToString();
-            endTime = endDate.ToString().Replace("0:00:00", "23:59:59");
+            startTime = startDate.SelectedDate?.ToString("yyyy-MM-dd 00:00:00") ?? "";
+            endTime = endDate.SelectedDate?.ToString("yyyy-MM-dd 23:59:59") ?? "";
             if (!string.IsNullOrEmpty(startTime) && !string.IsNullOrEmpty(endTime))
             {
                 if (DateTime.Compare(DateTime.Parse(endTime), DateTime.Parse(startTime)) < 0)

@@ -439,7 +439,7 @@ namespace RJ_Academic_Situation
                     {
                         //token过期
                         UserBean use = GlobalAll.GetUserInfoPC();
-                        if (use != null)
+                        if (use != null && use.acctToken != HttpRequest.token)
                         {
                             HttpRequest.token = use.acctToken;
                         }
@@ -483,7 +483,7 @@ namespace RJ_Academic_Situation
                 {
                     //token过期
                     UserBean use = GlobalAll.GetUserInfoPC();
-                    if (use != null)
+                    if (use != null && use.acctToken != HttpRequest.token)
                     {
                         HttpRequest.token = use.acctToken;
                     }
@@ -602,9 +602,9 @@ namespace RJ_Academic_Situation
             string action = "schoolApp/v1/hdkt_pc/getAssessment";
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("createBy", GlobalAll.user.userId);
-            // Code 2001 means the token expired. The token is refreshed and the request retried,
-            // with no limit on the number of retries. If no user info comes back, the main
-            // window's logout handler runs and this window stays open.
+            // Code 2001 means the token expired. The token is refreshed and the request retried
+            // while each renewal brings a new token. If no user info comes back, or only the token
+            // just refused, the main window's logout handler runs and this window stays open.
             while (true)
             {
                 ResponseModel<List<Assessment>> res2 = new ResponseModel<List<Assessment>>();
@@ -628,11 +628,11 @@ namespace RJ_Academic_Situation
                     Close();
                     return;
                 }
-                if (res2.Code.Equals(2001))
+                if (res2 != null && res2.Code.Equals(2001))
                 {
                     //token过期
                     UserBean use = GlobalAll.GetUserInfoPC();
-                    if (use != null)
+                    if (use != null && use.acctToken != HttpRequest.token)
                     {
                         HttpRequest.token = use.acctToken;
                     }
@@ -643,6 +643,14 @@ namespace RJ_Academic_Situation
                         return;
                     }
                     continue;
+                }
+                else if (res2 == null || res2.Data == null)
+                {
+                    // A refused request or any other failure code comes without assessments; the
+                    // window closes as on a failed connection.
+                    MessageBox.Show("获取数据失败，请重试");
+                    Close();
+                    return;
                 }
                 else
                 {
