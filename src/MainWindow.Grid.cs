@@ -519,15 +519,15 @@ namespace RJ_Academic_Situation
                             dic.Add("subjectId", vm.subjectClassId.ToString());
                             dic.Add("classId", vm.classId.ToString());
 
-                            // The format string writes literal zeros for the time, so any moment
-                            // of the start or end day becomes that day's midnight. The same week
-                            // range applies to every class, and startTime and endTime keep it for
-                            // later use.
+                            // The format string writes a literal time, so the week runs from the
+                            // start day's midnight to 23:59:59 of its end day. The same week range
+                            // applies to every class, and startTime and endTime keep it for later
+                            // use.
                             dic.Add("startTime", time.ToString("yyyy-MM-dd 00:00:00"));
-                            dic.Add("endTime", time1.ToString("yyyy-MM-dd 00:00:00"));
+                            dic.Add("endTime", time1.ToString("yyyy-MM-dd 23:59:59"));
 
                             startTime = time.ToString("yyyy-MM-dd 00:00:00");
-                            endTime = time1.ToString("yyyy-MM-dd 00:00:00");
+                            endTime = time1.ToString("yyyy-MM-dd 23:59:59");
 
                             var res = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<model.PersonalScore>>>(action, dic)).Result;
 

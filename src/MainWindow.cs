@@ -656,9 +656,10 @@ namespace RJ_Academic_Situation
             RightNowColor(this.btn_week);
             DateTime startTime = MyTool.GetTimeStartByType(DateTime.Now, "Week");
             DateTime endTime = MyTool.GetTimeEndByType(DateTime.Now, "Week");
-            // The week bounds are cut to whole dates before use.
+            // The week bounds are cut to whole dates before use; the end runs to 23:59:59, so the
+            // last day counts, as in btn_day_Click.
             this.startTime = startTime.ToString("yyyy-MM-dd 00:00:00");
-            this.endTime = endTime.ToString("yyyy-MM-dd 00:00:00");
+            this.endTime = endTime.ToString("yyyy-MM-dd 23:59:59");
             // The student list and group details are cleared before ShowClassDetail, so the new
             // period starts from empty data.
             stuList = new List<Student>();
@@ -738,7 +739,7 @@ namespace RJ_Academic_Situation
             DateTime startTime = MyTool.GetTimeStartByType(DateTime.Now, "Month");
             DateTime endTime = MyTool.GetTimeEndByType(DateTime.Now, "Month");
             this.startTime = startTime.ToString("yyyy-MM-dd 00:00:00");
-            this.endTime = endTime.ToString("yyyy-MM-dd 00:00:00");
+            this.endTime = endTime.ToString("yyyy-MM-dd 23:59:59");
             stuList = new List<Student>();
             groupDetails = null;
             ShowClassDetail();
@@ -748,11 +749,12 @@ namespace RJ_Academic_Situation
         private void btn_term_Click(object sender, RoutedEventArgs e) // 本学期
         {
             // The term's first and last day come from the platform for today's date, as in
-            // GiftRecordWindow. A failed lookup leaves the period as it was.
+            // GiftRecordWindow. A failed lookup, or a term without both dates, leaves the period as
+            // it was.
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("dateTime", DateTime.Now.ToString("yyyy-MM-dd"));
             ResponseModel<Term> term = System.Threading.Tasks.Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<Term>>("schoolApp/v1/hdkt_pc/getSchoolTerm", dic)).Result;
-            if (term.Code != 1)
+            if (term == null || term.Code != 1 || term.Data?.startTime == null || term.Data.endTime == null)
             {
                 MessageBox.Show("数据获取失败,请重试");
                 return;
@@ -761,7 +763,7 @@ namespace RJ_Academic_Situation
             ChangeColor();
             RightNowColor(this.btn_term);
             this.startTime = term.Data.startTime.Value.ToString("yyyy-MM-dd 00:00:00");
-            this.endTime = term.Data.endTime.Value.ToString("yyyy-MM-dd 00:00:00");
+            this.endTime = term.Data.endTime.Value.ToString("yyyy-MM-dd 23:59:59");
             stuList = new List<Student>();
             groupDetails = null;
             ShowClassDetail();
@@ -783,16 +785,14 @@ namespace RJ_Academic_Situation
         {
             // An empty string here means that picker has no date yet. The check below waits until
             // both dates are chosen.
-            startTime = startDate.ToString();
-            // A date at midnight becomes end of day, "... 0:00:00" → "... 23:59:59", so the whole
-            // end date is included.
-            endTime = endDate.ToString().Replace("0:00:00", "23:59:59");
+            startTime = startDate.SelectedDate?.ToString("yyyy-MM-dd 00:00:00") ?? "";
+            // The end runs to 23:59:59, so the whole end date is included.
+            endTime = endDate.SelectedDate?.ToString("yyyy-MM-dd 23:59:59") ?? "";
 
             if (!string.IsNullOrEmpty(startTime) && !string.IsNullOrEmpty(endTime))
             {
                 // startTime and endTime are already overwritten before this check, even when the
-                // range is rejected. Both strings are parsed with the same current culture they
-                // were formatted with.
+                // range is rejected. Both strings are in the fixed form of the other periods.
                 if (DateTime.Compare(DateTime.Parse(endTime), DateTime.Parse(startTime)) < 0)
                 {
                     MessageBox.Show("结束日期要大于开始日期");
@@ -811,8 +811,8 @@ namespace RJ_Academic_Situation
         {
             // This mirrors endDate_SelectedDateChanged. Whichever picker changes last triggers the
             // reload once both have dates.
-            startTime = startDate.ToString();
-            endTime = endDate.ToString().Replace("0:00:00", "23:59:59");
+            startTime = startDate.SelectedDate?.ToString("yyyy-MM-dd 00:00:00") ?? "";
+            endTime = endDate.SelectedDate?.ToString("yyyy-MM-dd 23:59:59") ?? "";
 
             if (!string.IsNullOrEmpty(startTime) && !string.IsNullOrEmpty(endTime))
             {

@@ -59,14 +59,12 @@ public class Args
         return null;
     }
 
-    // Whether a moment lies within startTime and endTime, each when sent. An endTime at midnight
-    // stands for the whole of that day, since the program sends "yyyy-MM-dd 00:00:00" for both
-    // ends of a week, month or term.
+    // Whether a moment lies within startTime and endTime, each when sent; the program ends a
+    // period at "yyyy-MM-dd 23:59:59" of its last day.
     public bool Within(DateTime? moment)
     {
         var start = Time("startTime");
         var end = Time("endTime");
-        if (end?.TimeOfDay == TimeSpan.Zero) end = end.Value.AddDays(1).AddTicks(-1);
         return moment != null && (start == null || moment >= start) && (end == null || moment <= end);
     }
 }
