@@ -1044,7 +1044,7 @@ namespace RJ_Academic_Situation
                     string v = choseType(selectedResource.fileUrl.Substring(selectedResource.fileUrl.LastIndexOf(".") + 1));
                     if ("video".Equals(v))
                     {
-                        double size = double.Parse(selectedResource.Size.Substring(0, selectedResource.Size.Length - 1));
+                        double size = double.Parse(selectedResource.Size.Substring(0, selectedResource.Size.Length - 2));
                         if (100.1 > size)
                         {
                             OpenFileMethod(url, path);
