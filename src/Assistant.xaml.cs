@@ -1096,7 +1096,12 @@ namespace RJ_Academic_Situation
                     }
                     try
                     {
-                        if (is_open)
+                        if (e1.Error != null)
+                        {
+                            File.Delete(savePath);
+                            MessageBox.Show("下载失败");
+                        }
+                        else if (is_open)
                         {
                             ProcessStartInfo processStartInfo = new ProcessStartInfo(savePath);
                             Process process = new Process();
