@@ -489,9 +489,9 @@ namespace RJ_Academic_Situation
             Timer_MouseMove.Stop();//关闭窗口后，释放鼠标定时器
             Timer_MouseMove.Tick -= Timer_MouseMove_Tick;
 
-            // The override is app-wide, so it has to be replaced here or a cursor hidden in full
+            // The override is app-wide, so it has to be cleared here or a cursor hidden in full
             // screen would stay hidden after the window closes.
-            Mouse.OverrideCursor = Cursors.Hand;
+            Mouse.OverrideCursor = null;
 
             sourceProvider.MediaPlayer.ResetMedia();
 
