@@ -337,6 +337,8 @@ namespace RJ_Academic_Situation
                 //设置窗体离桌面左侧距离
                 this.Left = (screenWidth - this.Width) / 2;
                 this.WindowStyle = WindowStyle.SingleBorderWindow;
+                this.ResizeMode = ResizeMode.CanResize;
+                this.Topmost = false;
                 SetFullScreen?.Invoke(false);
             }
         }
