@@ -322,8 +322,10 @@ namespace RJ_Academic_Situation
             }
             else
             {
-                // Controls hidden by the idle timer are shown again when leaving full screen.
-                grid_temp.Visibility = Visibility.Visible;
+                // Controls and cursor hidden by the idle timer are shown again when leaving full
+                // screen.
+                grid1.Visibility = Visibility.Visible;
+                Mouse.OverrideCursor = null;
                 imgFullScreen.Tag = "full";
                 imgFullScreen.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/fullscreen.png"));
 
