@@ -319,6 +319,7 @@ namespace RJ_Academic_Situation
                 this.Top = 0;
                 this.Width = System.Windows.SystemParameters.PrimaryScreenWidth;
                 this.Height = System.Windows.SystemParameters.PrimaryScreenHeight;
+                SetFullScreen?.Invoke(true);
             }
             else
             {
