@@ -1092,6 +1092,7 @@ namespace RJ_Academic_Situation
                         if (loading != null)
                         {
                             loading.Dispatcher.Invoke(new Action(() => loading.Close()));
+                            App.Dic.Remove("loading");
                         }
                     }
                     try
@@ -1255,10 +1256,14 @@ namespace RJ_Academic_Situation
                 var attachment = response.Data;
                 if (attachment == null)
                 {
-                    var loading = App.Dic["loading"] as Loading;
-                    if (loading != null)
+                    if (App.Dic.ContainsKey("loading"))
                     {
-                        loading.Dispatcher.Invoke(new Action(() => loading.Close()));
+                        var loading = App.Dic["loading"] as Loading;
+                        if (loading != null)
+                        {
+                            loading.Dispatcher.Invoke(new Action(() => loading.Close()));
+                            App.Dic.Remove("loading");
+                        }
                     }
                     MessageBox.Show("上传失败");
                     return;
@@ -1735,10 +1740,14 @@ namespace RJ_Academic_Situation
                     // 更新xTag
                     string editUri = "schoolApp/cms/xTags/edit";
                     var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(editUri, tag4)).Result;
-                    Loading loading1 = App.Dic["loading"] as Loading;
-                    if (loading1 != null)
+                    if (App.Dic.ContainsKey("loading"))
                     {
-                        loading1.Dispatcher.Invoke(new Action(() => loading1.Close()));
+                        Loading loading1 = App.Dic["loading"] as Loading;
+                        if (loading1 != null)
+                        {
+                            loading1.Dispatcher.Invoke(new Action(() => loading1.Close()));
+                            App.Dic.Remove("loading");
+                        }
                     }
                     if (response.Code == 1)
                     {
