@@ -1086,6 +1086,7 @@ namespace RJ_Academic_Situation
                 downFileClient.Credentials = CredentialCache.DefaultCredentials;
                 downFileClient.DownloadFileCompleted += new AsyncCompletedEventHandler((s, e1) =>
                 {
+                    downFileClient.Dispose();
                     if (App.Dic.ContainsKey("loading"))
                     {
                         var loading = App.Dic["loading"] as Loading;
