@@ -1465,6 +1465,11 @@ namespace RJ_Academic_Situation
                 }
                 deleteFile = "schoolApp/cms/resource/remove?ids=" + selectedResource.id;
                 var response1 = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(deleteFile, null)).Result;
+                if (response1 == null || response1.Code != 1)
+                {
+                    MessageBox.Show("删除失败");
+                    return;
+                }
                 var res3 = resourcesList.Find(c => c.id.Equals(selectedResource.id));
                 if (res3 != null)
                 {
