@@ -1173,7 +1173,7 @@ namespace RJ_Academic_Situation
         /// <param name="e"></param>
         private void refresh_Click(object sender, RoutedEventArgs e)
         {
-            if (selectedResource != null)
+            if (selectedResource != null && selectedResource.tagId != null)
             {
                 var tagId = selectedResource.tagId.Value;
                 XTag xTag = new XTag() { tagId = tagId };
