@@ -1044,7 +1044,7 @@ namespace RJ_Academic_Situation
                     string v = choseType(selectedResource.fileUrl.Substring(selectedResource.fileUrl.LastIndexOf(".") + 1));
                     if ("video".Equals(v))
                     {
-                        double size = double.Parse(selectedResource.Size.Substring(0, selectedResource.Size.Length - 1));
+                        double size = double.Parse(selectedResource.Size.Substring(0, selectedResource.Size.Length - 2));
                         if (100.1 > size)
                         {
                             OpenFileMethod(url, path);
@@ -1086,17 +1086,24 @@ namespace RJ_Academic_Situation
                 downFileClient.Credentials = CredentialCache.DefaultCredentials;
                 downFileClient.DownloadFileCompleted += new AsyncCompletedEventHandler((s, e1) =>
                 {
+                    downFileClient.Dispose();
                     if (App.Dic.ContainsKey("loading"))
                     {
                         var loading = App.Dic["loading"] as Loading;
                         if (loading != null)
                         {
                             loading.Dispatcher.Invoke(new Action(() => loading.Close()));
+                            App.Dic.Remove("loading");
                         }
                     }
                     try
                     {
-                        if (is_open)
+                        if (e1.Error != null)
+                        {
+                            File.Delete(savePath);
+                            MessageBox.Show("下载失败");
+                        }
+                        else if (is_open)
                         {
                             ProcessStartInfo processStartInfo = new ProcessStartInfo(savePath);
                             Process process = new Process();
@@ -1166,7 +1173,7 @@ namespace RJ_Academic_Situation
         /// <param name="e"></param>
         private void refresh_Click(object sender, RoutedEventArgs e)
         {
-            if (selectedResource != null)
+            if (selectedResource != null && selectedResource.tagId != null)
             {
                 var tagId = selectedResource.tagId.Value;
                 XTag xTag = new XTag() { tagId = tagId };
@@ -1250,10 +1257,14 @@ namespace RJ_Academic_Situation
                 var attachment = response.Data;
                 if (attachment == null)
                 {
-                    var loading = App.Dic["loading"] as Loading;
-                    if (loading != null)
+                    if (App.Dic.ContainsKey("loading"))
                     {
-                        loading.Dispatcher.Invoke(new Action(() => loading.Close()));
+                        var loading = App.Dic["loading"] as Loading;
+                        if (loading != null)
+                        {
+                            loading.Dispatcher.Invoke(new Action(() => loading.Close()));
+                            App.Dic.Remove("loading");
+                        }
                     }
                     MessageBox.Show("上传失败");
                     return;
@@ -1454,6 +1465,11 @@ namespace RJ_Academic_Situation
                 }
                 deleteFile = "schoolApp/cms/resource/remove?ids=" + selectedResource.id;
                 var response1 = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(deleteFile, null)).Result;
+                if (response1 == null || response1.Code != 1)
+                {
+                    MessageBox.Show("删除失败");
+                    return;
+                }
                 var res3 = resourcesList.Find(c => c.id.Equals(selectedResource.id));
                 if (res3 != null)
                 {
@@ -1730,10 +1746,14 @@ namespace RJ_Academic_Situation
                     // 更新xTag
                     string editUri = "schoolApp/cms/xTags/edit";
                     var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(editUri, tag4)).Result;
-                    Loading loading1 = App.Dic["loading"] as Loading;
-                    if (loading1 != null)
+                    if (App.Dic.ContainsKey("loading"))
                     {
-                        loading1.Dispatcher.Invoke(new Action(() => loading1.Close()));
+                        Loading loading1 = App.Dic["loading"] as Loading;
+                        if (loading1 != null)
+                        {
+                            loading1.Dispatcher.Invoke(new Action(() => loading1.Close()));
+                            App.Dic.Remove("loading");
+                        }
                     }
                     if (response.Code == 1)
                     {

@@ -319,11 +319,14 @@ namespace RJ_Academic_Situation
                 this.Top = 0;
                 this.Width = System.Windows.SystemParameters.PrimaryScreenWidth;
                 this.Height = System.Windows.SystemParameters.PrimaryScreenHeight;
+                SetFullScreen?.Invoke(true);
             }
             else
             {
-                // Controls hidden by the idle timer are shown again when leaving full screen.
-                grid_temp.Visibility = Visibility.Visible;
+                // Controls and cursor hidden by the idle timer are shown again when leaving full
+                // screen.
+                grid1.Visibility = Visibility.Visible;
+                Mouse.OverrideCursor = null;
                 imgFullScreen.Tag = "full";
                 imgFullScreen.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/fullscreen.png"));
 
@@ -337,6 +340,8 @@ namespace RJ_Academic_Situation
                 //设置窗体离桌面左侧距离
                 this.Left = (screenWidth - this.Width) / 2;
                 this.WindowStyle = WindowStyle.SingleBorderWindow;
+                this.ResizeMode = ResizeMode.CanResize;
+                this.Topmost = false;
                 SetFullScreen?.Invoke(false);
             }
         }
@@ -489,9 +494,9 @@ namespace RJ_Academic_Situation
             Timer_MouseMove.Stop();//关闭窗口后，释放鼠标定时器
             Timer_MouseMove.Tick -= Timer_MouseMove_Tick;
 
-            // The override is app-wide, so it has to be replaced here or a cursor hidden in full
+            // The override is app-wide, so it has to be cleared here or a cursor hidden in full
             // screen would stay hidden after the window closes.
-            Mouse.OverrideCursor = Cursors.Hand;
+            Mouse.OverrideCursor = null;
 
             sourceProvider.MediaPlayer.ResetMedia();
 
