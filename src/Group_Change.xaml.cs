@@ -895,13 +895,14 @@ namespace RJ_Academic_Situation
                     // The post runs on the thread pool and .Result waits for it. The UI thread
                     // stays blocked, but the continuation doesn't need it. Code 2001 is handled as
                     // an expired login: the token is refreshed and the post is repeated. If no
-                    // user is stored, the main window's StackPanel_MouseLeftButtonDown_3 runs and
-                    // saving stops. Any other code ends the loop.
+                    // user is stored, or renewal gives back the refused token, the main window's
+                    // StackPanel_MouseLeftButtonDown_3 runs and saving stops. Any other code ends
+                    // the loop.
                     result = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<object>>>(action, groupBean)).Result;
                     if (result.Code.Equals(2001))
                     {
                         UserBean userBean = GlobalAll.GetUserInfoPC();
-                        if (userBean == null)
+                        if (userBean == null || userBean.acctToken == HttpRequest.token)
                         {
                             newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                             break;
@@ -1011,7 +1012,7 @@ namespace RJ_Academic_Situation
                     if (result.Code.Equals(2001))
                     {
                         UserBean userBean = GlobalAll.GetUserInfoPC();
-                        if (userBean == null)
+                        if (userBean == null || userBean.acctToken == HttpRequest.token)
                         {
                             newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                             break;
