@@ -1227,15 +1227,20 @@ namespace RJ_Academic_Situation
                 }
                 string fileName = ofd.FileName;
                 if (string.IsNullOrEmpty(fileName)) return;
+                // This thread waits until the dialog is stored, so an upload that ends at once
+                // still finds it to close.
+                ManualResetEventSlim stored = new ManualResetEventSlim();
                 Thread thread = new Thread(new ThreadStart(() =>
                 {
                     Loading loading = new Loading();
                     loading.label.Content = "上传中";
                     App.Dic["loading"] = loading;
+                    stored.Set();
                     loading.ShowDialog();
                 }));
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
+                stored.Wait();
                 FileInfo fileInfo = new FileInfo(fileName);
                 long length = fileInfo.Length;
                 string uploadUri = "schoolApp/v1/api-public/upload";
