@@ -1512,15 +1512,18 @@ namespace RJ_Academic_Situation
             {
                 string downFileUrl = dialog.FileName;
 
+                ManualResetEventSlim stored = new ManualResetEventSlim();
                 Thread thread = new Thread(new ThreadStart(() =>
                 {
                     Loading loading = new Loading();
                     loading.label.Content = "下载中";
                     App.Dic["loading"] = loading;
+                    stored.Set();
                     loading.ShowDialog();
                 }));
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
+                stored.Wait();
                 OpenFileMethod(selectedResource.fileUrl, downFileUrl, false);
             }
         }
@@ -1735,15 +1738,18 @@ namespace RJ_Academic_Situation
                 }
                 if (is_cut)
                 {
+                    ManualResetEventSlim stored = new ManualResetEventSlim();
                     Thread thread = new Thread(new ThreadStart(() =>
                     {
                         Loading loading = new Loading();
                         loading.label.Content = "剪切中";
                         App.Dic["loading"] = loading;
+                        stored.Set();
                         loading.ShowDialog();
                     }));
                     thread.SetApartmentState(ApartmentState.STA);
                     thread.Start();
+                    stored.Wait();
                     var tag3 = selectedItem.Tag as XTag;
                     var tag4 = selectedItem2.Tag as XTag;
                     tag4.categoryId = tag3.categoryId;
@@ -1784,15 +1790,18 @@ namespace RJ_Academic_Situation
                 }
                 else
                 {
+                    ManualResetEventSlim stored = new ManualResetEventSlim();
                     Thread thread = new Thread(new ThreadStart(() =>
                     {
                         Loading loading = new Loading();
                         loading.label.Content = "复制中";
                         App.Dic["loading"] = loading;
+                        stored.Set();
                         loading.ShowDialog();
                     }));
                     thread.SetApartmentState(ApartmentState.STA);
                     thread.Start();
+                    stored.Wait();
                     CopyMethod(tag2, tag);
                     if (App.Dic.ContainsKey("loading"))
                     {
@@ -2369,15 +2378,18 @@ namespace RJ_Academic_Situation
                 }
                 var filename = ((Array)e.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(0).ToString();
                 if (string.IsNullOrEmpty(filename)) return;
+                ManualResetEventSlim stored = new ManualResetEventSlim();
                 Thread thread = new Thread(new ThreadStart(() =>
                 {
                     Loading loading = new Loading();
                     loading.label.Content = "上传中";
                     App.Dic["loading"] = loading;
+                    stored.Set();
                     loading.ShowDialog();
                 }));
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
+                stored.Wait();
                 FileInfo fileInfo = new FileInfo(filename);
                 long length = fileInfo.Length;
                 string uploadUri = "schoolApp/v1/api-public/upload";
