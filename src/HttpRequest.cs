@@ -97,10 +97,10 @@ namespace RJ_Academic_Situation
                                     // The marker "code": is 7 characters long, so index + 7 is the
                                     // first character after the colon. Only an unquoted value
                                     // written directly after the colon can match; a space or a
-                                    // quote there never does. For {"code":2001,...} cc is "2" and
+                                    // quote there never does. For {"code":2001,...} firstChar is "2" and
                                     // the four characters read next are "2001".
-                                    string cc = responseBody.Substring(index + 7, 1);
-                                    if ("2".Equals(cc))
+                                    string firstChar = responseBody.Substring(index + 7, 1);
+                                    if ("2".Equals(firstChar))
                                     {
                                         // If fewer than four characters follow the colon,
                                         // Substring throws ArgumentOutOfRangeException. The catch
@@ -202,8 +202,8 @@ namespace RJ_Academic_Situation
                                 int index = responseBody.IndexOf("\"code\":");
                                 if (index != -1)
                                 {
-                                    string cc = responseBody.Substring(index + 7, 1);
-                                    if ("2".Equals(cc))
+                                    string firstChar = responseBody.Substring(index + 7, 1);
+                                    if ("2".Equals(firstChar))
                                     {
                                         String code = responseBody.Substring(index + 7, 4);
                                         if ("2001".Equals(code))
@@ -290,8 +290,8 @@ namespace RJ_Academic_Situation
                                         int index = responseBody.IndexOf("\"code\":");
                                         if (index != -1)
                                         {
-                                            string cc = responseBody.Substring(index + 7, 1);
-                                            if ("2".Equals(cc))
+                                            string firstChar = responseBody.Substring(index + 7, 1);
+                                            if ("2".Equals(firstChar))
                                             {
                                                 String code = responseBody.Substring(index + 7, 4);
                                                 if ("2001".Equals(code))
@@ -380,8 +380,8 @@ namespace RJ_Academic_Situation
                                 int index = responseBody.IndexOf("\"code\":");
                                 if (index != -1)
                                 {
-                                    string cc = responseBody.Substring(index + 7, 1);
-                                    if ("2".Equals(cc))
+                                    string firstChar = responseBody.Substring(index + 7, 1);
+                                    if ("2".Equals(firstChar))
                                     {
                                         String code = responseBody.Substring(index + 7, 4);
                                         if ("2001".Equals(code))
@@ -458,8 +458,8 @@ namespace RJ_Academic_Situation
                                 int index = responseBody.IndexOf("\"code\":");
                                 if (index != -1)
                                 {
-                                    string cc = responseBody.Substring(index + 7, 1);
-                                    if ("2".Equals(cc))
+                                    string firstChar = responseBody.Substring(index + 7, 1);
+                                    if ("2".Equals(firstChar))
                                     {
                                         String code = responseBody.Substring(index + 7, 4);
                                         if ("2001".Equals(code))
@@ -526,7 +526,7 @@ namespace RJ_Academic_Situation
             //返回的页面数据流
             string result = string.Empty;
             //获取结果页面返回的反馈
-            ((HttpWebRequest)request).ProtocolVersion = HttpVersion.Version10;
+            request.ProtocolVersion = HttpVersion.Version10;
             // GetResponse throws WebException for error statuses, so only successful replies reach
             // the reader below.
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();

@@ -34,7 +34,7 @@ namespace RJ_Academic_Situation
     {
         Dictionary<string, model.UserInfo> users;
         public ObservableCollection<model.UserInfo> userList = new ObservableCollection<model.UserInfo>();
-        Image image = null;
+        Image shownCloseImg = null;
         bool is_del = false;
 
         List<string> addressList = new List<string>();
@@ -232,8 +232,8 @@ namespace RJ_Academic_Situation
                         List<model.Assessment> assessments = responseAs.Data;
 
                         actionassessment = "schoolApp/v1/hdkt_pc/getGift";
-                        var relust = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.Gift>>>(actionassessment, diccontent)).Result;
-                        List<model.Gift> gifts = relust.Data;
+                        var giftResponse = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.Gift>>>(actionassessment, diccontent)).Result;
+                        List<model.Gift> gifts = giftResponse.Data;
 
 
                         //创建一个启动屏线程
@@ -336,10 +336,9 @@ namespace RJ_Academic_Situation
 
         string UserMd5(string str)
         {
-            string strSource = str;
             string strNew = "";
             MD5 md5 = MD5.Create();
-            byte[] result = md5.ComputeHash(Encoding.UTF8.GetBytes(strSource));
+            byte[] result = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
             for (int i = 0; i < result.Length; i++)
             {
                 strNew += result[i].ToString("X2");
@@ -361,8 +360,8 @@ namespace RJ_Academic_Situation
 
             if (File.Exists("data.bin"))
             {
-                FileStream fsWrite = new FileStream("data.bin", FileMode.Open);
-                if (fsWrite.Length > 0)
+                FileStream fsRead = new FileStream("data.bin", FileMode.Open);
+                if (fsRead.Length > 0)
                 {
                     //反序列化成对象
                     BinaryFormatter formatter = new BinaryFormatter();
@@ -370,7 +369,7 @@ namespace RJ_Academic_Situation
 
                     try
                     {
-                        users = formatter.Deserialize(fsWrite) as Dictionary<string, model.UserInfo> ?? new Dictionary<string, model.UserInfo>();
+                        users = formatter.Deserialize(fsRead) as Dictionary<string, model.UserInfo> ?? new Dictionary<string, model.UserInfo>();
                     }
                     catch (Exception ex)
                     {
@@ -381,8 +380,8 @@ namespace RJ_Academic_Situation
 
                     if (users.Count > 7)
                     {
-                        var dic2 = users.OrderBy(pair => pair.Value.time);//按时间由小到大排
-                        foreach (var item in dic2)
+                        var usersByTime = users.OrderBy(pair => pair.Value.time);//按时间由小到大排
+                        foreach (var item in usersByTime)
                         {
                             users.Remove(item.Key);
                             break;
@@ -397,8 +396,8 @@ namespace RJ_Academic_Situation
                     grid1.Height = 60 * userList.Count < 350 ? 60 * userList.Count : grid.Height;
                     lb1.ItemsSource = userList;
                 }
-                fsWrite.Close();
-                fsWrite.Dispose();
+                fsRead.Close();
+                fsRead.Dispose();
             }
             #endregion
         }
@@ -449,15 +448,15 @@ namespace RJ_Academic_Situation
         private void StackPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             account.IsSelected = true;
-            BrushConverter brush = new BrushConverter();
+            BrushConverter brushConverter = new BrushConverter();
             Border _border = sender as Border;
             _border.Background = new SolidColorBrush(Colors.White);
-            var tip = Common.GetChildObject<TextBlock>(_border, "id");
+            var phoneBlock = Common.GetChildObject<TextBlock>(_border, "id");
 
             if (is_del)
             {
-                this.userList.Remove(users[tip.Text]);
-                users.Remove(tip.Text);
+                this.userList.Remove(users[phoneBlock.Text]);
+                users.Remove(phoneBlock.Text);
                 SaveCount();
                 is_del = false;
             }
@@ -468,15 +467,15 @@ namespace RJ_Academic_Situation
                 img.Visibility = Visibility.Visible;
 
                 //勾掉上一个按钮的显示
-                if (image != null && image != img)
+                if (shownCloseImg != null && shownCloseImg != img)
                 {
-                    image.Visibility = Visibility.Hidden;
-                    var border = Common.GetParentObject<Border>(image, "border1");
-                    border.Background = (Brush)brush.ConvertFrom("#0bc99d");
+                    shownCloseImg.Visibility = Visibility.Hidden;
+                    var border = Common.GetParentObject<Border>(shownCloseImg, "border1");
+                    border.Background = (Brush)brushConverter.ConvertFrom("#0bc99d");
                 }
 
-                image = img;
-                txtPhone.Text = tip.Text;
+                shownCloseImg = img;
+                txtPhone.Text = phoneBlock.Text;
 
                 Common.DoEvents();
             }
@@ -511,15 +510,15 @@ namespace RJ_Academic_Situation
         private void border1_TouchDown(object sender, TouchEventArgs e)
         {
             account.IsSelected = true;
-            BrushConverter brush = new BrushConverter();
+            BrushConverter brushConverter = new BrushConverter();
             Border _border = sender as Border;
             _border.Background = new SolidColorBrush(Colors.White);
-            var tip = Common.GetChildObject<TextBlock>(_border, "id");
+            var phoneBlock = Common.GetChildObject<TextBlock>(_border, "id");
 
             if (is_del)
             {
-                this.userList.Remove(users[tip.Text]);
-                users.Remove(tip.Text);
+                this.userList.Remove(users[phoneBlock.Text]);
+                users.Remove(phoneBlock.Text);
                 SaveCount();
                 is_del = false;
             }
@@ -530,15 +529,15 @@ namespace RJ_Academic_Situation
                 img.Visibility = Visibility.Visible;
 
                 //勾掉上一个按钮的显示
-                if (image != null && image != img)
+                if (shownCloseImg != null && shownCloseImg != img)
                 {
-                    image.Visibility = Visibility.Hidden;
-                    var border = Common.GetParentObject<Border>(image, "border1");
-                    border.Background = (Brush)brush.ConvertFrom("#0bc99d");
+                    shownCloseImg.Visibility = Visibility.Hidden;
+                    var border = Common.GetParentObject<Border>(shownCloseImg, "border1");
+                    border.Background = (Brush)brushConverter.ConvertFrom("#0bc99d");
                 }
 
-                image = img;
-                txtPhone.Text = tip.Text;
+                shownCloseImg = img;
+                txtPhone.Text = phoneBlock.Text;
             }
 
 
@@ -565,8 +564,7 @@ namespace RJ_Academic_Situation
             {
                 versionXmlFilePath += path + "VersionConfig.xml";
             }
-            var tuple = DownloadHelper.GetConfigInfo(versionXmlFilePath);
-            return tuple;
+            return DownloadHelper.GetConfigInfo(versionXmlFilePath);
         }
 
         private void MyLogin_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -603,18 +601,18 @@ namespace RJ_Academic_Situation
                 if (query.Contains("code"))
                 {
 
-                    int num2 = query.IndexOf("=");
-                    int num3 = query.IndexOf('&', num2);
-                    if (num3 < 0)
+                    int equalsIndex = query.IndexOf("=");
+                    int codeEnd = query.IndexOf('&', equalsIndex);
+                    if (codeEnd < 0)
                     {
-                        num3 = query.Length - num2;
+                        codeEnd = query.Length - equalsIndex;
                     }
                     else
                     {
-                        num3 -= num2;
+                        codeEnd -= equalsIndex;
                     }
 
-                    code = query.Substring(num2 + 1, num3 - 1);
+                    code = query.Substring(equalsIndex + 1, codeEnd - 1);
                 }
                 else
                 {
@@ -632,7 +630,6 @@ namespace RJ_Academic_Situation
                 {
                     try
                     {
-                        string telephone = string.Empty;
                         string action = "schoolApp/v1/api-pc/checkExistsWeChatUser?pcOpenId=" + OAuthUser_Model.openid;
                         var response = Task.Run(async () => await HttpRequest.TryPostAsync<model.ResponseModel<model.UserBean>>(action, new Dictionary<string, string>())).Result;
                         if (response.Code == 1)
@@ -684,12 +681,12 @@ namespace RJ_Academic_Situation
                 MessageBox.Show("账号和密码都不能为空");
                 return;
             }
-            string hand = txtPhone1.Text;
+            string telephone = txtPhone1.Text;
             string password = UserMd5(txtPassword1.Password);
 
             try
             {
-                string action = "schoolApp/v1/api-pc/bindWeChatUserByPC?telephone=" + hand + "&password=" + password + "&pcOpenId=" + OAuthUser_Model.openid;
+                string action = "schoolApp/v1/api-pc/bindWeChatUserByPC?telephone=" + telephone + "&password=" + password + "&pcOpenId=" + OAuthUser_Model.openid;
                 var result = Task.Run(async () => await HttpRequest.TryPostAsync<model.ResponseModel<object>>(action, new Dictionary<string, string>())).Result;
 
                 if (result.Code == 1)
@@ -765,8 +762,8 @@ namespace RJ_Academic_Situation
                 List<model.Assessment> assessments = responseAs.Data;
 
                 actionassessment = "schoolApp/v1/hdkt_pc/getGift";
-                var relust = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.Gift>>>(actionassessment, diccontent)).Result;
-                List<model.Gift> gifts = relust.Data;
+                var giftResponse = Task.Run(async () => await HttpRequest.TryGetAsync<model.ResponseModel<List<model.Gift>>>(actionassessment, diccontent)).Result;
+                List<model.Gift> gifts = giftResponse.Data;
 
                 //创建一个指定在单线程单元公寓STA中执行此线程的新线程。
                 Thread thread = new Thread(new ThreadStart(() =>

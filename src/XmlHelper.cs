@@ -45,7 +45,6 @@ namespace RJ_Academic_Situation
         {
             if (string.IsNullOrEmpty(path) || dic == null)
                 return;
-            XDocument xDoc = new XDocument();
             XElement xRoot = new XElement("AutoConfig");
 
             foreach (var item in dic)
@@ -62,7 +61,6 @@ namespace RJ_Academic_Situation
         {
             if (string.IsNullOrEmpty(path) || info == null)
                 return;
-            XDocument xDoc = new XDocument();
             XElement xRoot = new XElement("AutoConfig");
 
             // Every item adds its own ten elements after those of the items before it, so the file
@@ -107,8 +105,7 @@ namespace RJ_Academic_Situation
             if (document == null)
                 return null;
 
-            XElement xRoot = document.Root;
-            return xRoot;
+            return document.Root;
         }
 
         /// <summary>
@@ -123,8 +120,8 @@ namespace RJ_Academic_Situation
             // the root has no children. A repeated element name makes Add throw.
             if (root == null)
                 return null;
-            var vall = root.Elements();
-            foreach (var child in vall)
+            var elements = root.Elements();
+            foreach (var child in elements)
             {
                 dic.Add(child.Name.ToString(), child.Value);
             }
@@ -142,21 +139,21 @@ namespace RJ_Academic_Situation
             XElement root = ReadFromXml(doc);
             if (root == null)
                 return null;
-            var vall = root.Elements();
+            var elements = root.Elements();
             // A missing element leaves its field null, and of a repeated one the last is taken, so
             // a list saved by SaveToXml reads back as its last item.
             UpdateInfo update = new UpdateInfo
             {
-                DownLoadUrl = vall.Where(p => p.Name == "DownLoadUrl").Select(x => x.Value).LastOrDefault(),
-                Version = vall.Where(p => p.Name == "Version").Select(x => x.Value).LastOrDefault(),
-                Size = vall.Where(p => p.Name == "Size").Select(x => x.Value).LastOrDefault(),
-                Time = vall.Where(p => p.Name == "Time").Select(x => x.Value).LastOrDefault(),
-                UpdateContent = vall.Where(p => p.Name == "UpdateContent").Select(x => x.Value).LastOrDefault(),
-                DownloadFileUnit = vall.Where(p => p.Name == "DownloadFileUnit").Select(x => x.Value).LastOrDefault(),
-                SoftName = vall.Where(p => p.Name == "SoftName").Select(x => x.Value).LastOrDefault(),
-                AutoUpdateToolUrl = vall.Where(p => p.Name == "AutoUpdateToolUrl").Select(x => x.Value).LastOrDefault(),
-                ToolVersion = vall.Where(p => p.Name == "ToolVersion").Select(x => x.Value).LastOrDefault(),
-                VersionXml = vall.Where(p => p.Name == "VersionXml").Select(x => x.Value).LastOrDefault(),
+                DownLoadUrl = elements.Where(p => p.Name == "DownLoadUrl").Select(x => x.Value).LastOrDefault(),
+                Version = elements.Where(p => p.Name == "Version").Select(x => x.Value).LastOrDefault(),
+                Size = elements.Where(p => p.Name == "Size").Select(x => x.Value).LastOrDefault(),
+                Time = elements.Where(p => p.Name == "Time").Select(x => x.Value).LastOrDefault(),
+                UpdateContent = elements.Where(p => p.Name == "UpdateContent").Select(x => x.Value).LastOrDefault(),
+                DownloadFileUnit = elements.Where(p => p.Name == "DownloadFileUnit").Select(x => x.Value).LastOrDefault(),
+                SoftName = elements.Where(p => p.Name == "SoftName").Select(x => x.Value).LastOrDefault(),
+                AutoUpdateToolUrl = elements.Where(p => p.Name == "AutoUpdateToolUrl").Select(x => x.Value).LastOrDefault(),
+                ToolVersion = elements.Where(p => p.Name == "ToolVersion").Select(x => x.Value).LastOrDefault(),
+                VersionXml = elements.Where(p => p.Name == "VersionXml").Select(x => x.Value).LastOrDefault(),
             };
             return update;
         }
