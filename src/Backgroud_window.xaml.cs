@@ -17,7 +17,7 @@ namespace RJ_Academic_Situation
         public Backgroud_Window()
         {
             InitializeComponent();
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;;
+            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
             this.Height = newWindow.Height;
             this.Width = newWindow.Width;
         }

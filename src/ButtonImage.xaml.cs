@@ -14,7 +14,7 @@ namespace RJ_Academic_Situation
         /// <summary>
         /// Cleared when a drag starts, so the mouse-up that ends the drag is not taken as a click.
         /// </summary>
-        bool mouseup_click_debug = true;
+        bool mouseUpIsClick = true;
         private uint _currentTouchCount = 0; // 当前触控点数量
         /// <summary>
         /// In TouchEventArgs.Timestamp milliseconds, and starts at 0.
@@ -32,7 +32,7 @@ namespace RJ_Academic_Situation
             {
                 // DragMove runs until the button is released, so the flag has to be cleared before
                 // the call.
-                mouseup_click_debug = false;
+                mouseUpIsClick = false;
                 DragMove();
             }
         }
@@ -40,13 +40,13 @@ namespace RJ_Academic_Situation
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-            double taskbarHeight = SystemParameters.WorkArea.Height;
-            double taskbarWidth = SystemParameters.WorkArea.Width;
+            double workAreaHeight = SystemParameters.WorkArea.Height;
+            double workAreaWidth = SystemParameters.WorkArea.Width;
             // Places the button near the bottom right of the work area. For example, with a 1040
             // high area and a 100 high window, Top is 1040 - 100 - 104 = 836, and with a 1920 wide
             // area, Left is 1820.
-            this.Top = taskbarHeight - this.Height - taskbarHeight * 0.1;
-            this.Left = taskbarWidth - 100;
+            this.Top = workAreaHeight - this.Height - workAreaHeight * 0.1;
+            this.Left = workAreaWidth - 100;
 
             img.TouchUp += Img_TouchUp;
             img.TouchDown += Img_TouchDown;
@@ -62,12 +62,12 @@ namespace RJ_Academic_Situation
             {
                 // An open Glory window takes priority: the button hides and Glory is brought back
                 // instead of toggling.
-                Glory settings = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Glory) as Glory;
-                if (settings != null)
+                Glory glory = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Glory) as Glory;
+                if (glory != null)
                 {   
                     this.Hide();              
-                    settings.Show();
-                    settings.WindowState = WindowState.Normal;
+                    glory.Show();
+                    glory.WindowState = WindowState.Normal;
                 }
                 else
                 {
@@ -137,15 +137,15 @@ namespace RJ_Academic_Situation
         private void img_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
           // Only a press that did not start a drag counts as a click.
-          if( mouseup_click_debug ) 
+          if( mouseUpIsClick ) 
           {
                 
-                Glory settings = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Glory) as Glory;
-                if (settings != null)
+                Glory glory = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Glory) as Glory;
+                if (glory != null)
                 {
                     this.Hide();
-                    settings.Show();
-                    settings.WindowState = WindowState.Normal;
+                    glory.Show();
+                    glory.WindowState = WindowState.Normal;
                 }
                 else
                 {
@@ -191,7 +191,7 @@ namespace RJ_Academic_Situation
           else
           {
                 // Resets the flag after a drag so the next plain click works.
-                mouseup_click_debug = true;
+                mouseUpIsClick = true;
           }
         }
     }

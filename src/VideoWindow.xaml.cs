@@ -26,8 +26,8 @@ namespace RJ_Academic_Situation
         private volatile bool m_isDrag = false;
         public VlcVideoSourceProvider sourceProvider;
 
-        double acWidth = 600;
-        double acHeight = 440;
+        double windowedWidth = 600;
+        double windowedHeight = 440;
         DispatcherTimer Timer_MouseMove;//统计鼠标移动与否
         static Point mousePosition;//记录移动的位置
 
@@ -46,8 +46,8 @@ namespace RJ_Academic_Situation
             newWindow = (System.Windows.Application.Current.Windows.Cast<System.Windows.Window>().FirstOrDefault(window => window is MainWindow) as MainWindow);
             Height = newWindow.Height * 0.8;
             Width = newWindow.Width * 0.8;
-            acWidth = Width;
-            acHeight = Height;
+            windowedWidth = Width;
+            windowedHeight = Height;
             CreateMedia();
         }
 
@@ -57,8 +57,8 @@ namespace RJ_Academic_Situation
             newWindow = (System.Windows.Application.Current.Windows.Cast<System.Windows.Window>().FirstOrDefault(window => window is MainWindow) as MainWindow);
             Height = newWindow.Height * 0.8;
             Width = newWindow.Width * 0.8;
-            acWidth = Width;
-            acHeight = Height;
+            windowedWidth = Width;
+            windowedHeight = Height;
             this.sourceProvider = sourceProvider;
             CreateMedia();
         }
@@ -114,8 +114,8 @@ namespace RJ_Academic_Situation
 
         public void InitSize(double width, double height)
         {
-            acWidth = width;
-            acHeight = height;
+            windowedWidth = width;
+            windowedHeight = height;
         }
 
         public void InitFullSize(double width, double height)
@@ -331,8 +331,8 @@ namespace RJ_Academic_Situation
                 imgFullScreen.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/fullscreen.png"));
 
                 this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                this.Width = acWidth;
-                this.Height = acHeight;
+                this.Width = windowedWidth;
+                this.Height = windowedHeight;
                 double screenHeight = System.Windows.SystemParameters.WorkArea.Height;
                 double screenWidth = System.Windows.SystemParameters.WorkArea.Width;
                 //设置窗体离桌面顶部距离
@@ -422,8 +422,8 @@ namespace RJ_Academic_Situation
         {
             // This maps the click X position onto the slider range. For example, a click at X=100
             // on a 400-wide slider gives 100/400*(1-0)=0.25, which is a quarter of the media.
-            double ss = e.GetPosition(playProgressSlider).X / playProgressSlider.ActualWidth * (playProgressSlider.Maximum - playProgressSlider.Minimum);
-            sourceProvider.MediaPlayer.Position = (float)ss;
+            double clickedPosition = e.GetPosition(playProgressSlider).X / playProgressSlider.ActualWidth * (playProgressSlider.Maximum - playProgressSlider.Minimum);
+            sourceProvider.MediaPlayer.Position = (float)clickedPosition;
         }
 
         /// <summary>
@@ -464,8 +464,7 @@ namespace RJ_Academic_Situation
             // These are screen pixel coordinates. They are only compared for equality, so DPI
             // scaling does not matter here.
             GetCursorPos(out pt);
-            Point temp = new Point(pt.X, pt.Y);
-            return temp;
+            return new Point(pt.X, pt.Y);
         }
 
         /// <summary>

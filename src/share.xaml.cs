@@ -15,14 +15,13 @@ namespace RJ_Academic_Situation
         {
             InitializeComponent();
 
-            //1、取当前已打开的主窗体
+            //取当前已打开的主窗体
             newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
             // Sizing reads newWindow, so a MainWindow must already be open; the dialog takes 85%
             // of its height and 90% of its width.
             this.Height = newWindow.Height * 0.85;
             this.Width = newWindow.Width * 0.9;
-            MyViewModel myViewModel = new MyViewModel();
-            sp.DataContext = myViewModel;
+            sp.DataContext = new MyViewModel();
         }
         private MainWindow newWindow;
 

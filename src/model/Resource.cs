@@ -138,11 +138,10 @@ namespace RJ_Academic_Situation.model
 
                     else
                     {
-                        double size3 =((Convert.ToDouble(value)) / 1048576);
+                        double megabytes =((Convert.ToDouble(value)) / 1048576);
                         // The format keeps two decimals plus a literal trailing space, so 1.5
                         // becomes "1.50 M".
-                        string v3 = size3.ToString("0.00 ");
-                        size = v3 + "M";
+                        size = megabytes.ToString("0.00 ") + "M";
                     }
                 }
 
