@@ -15,7 +15,7 @@ namespace RJ_Academic_Situation;
 /// </summary>
 public partial class Group : LayWindow
 {
-    string content = null;
+    string sortOrder = null;
     public List<Student> stuList = null;
     MainWindow mainWindow;
     private bool is_empty = false;
@@ -38,28 +38,28 @@ public partial class Group : LayWindow
         Close();
         // stuList must be assigned by the caller before confirming, because the
         // ObservableCollection constructor throws on a null list.
-        ObservableCollection<Student> list_student_ = new ObservableCollection<Student>(stuList);
+        ObservableCollection<Student> students = new ObservableCollection<Student>(stuList);
         // If no ordering was picked in the popup, the default is ordering by student number.
-        if (string.IsNullOrEmpty(content))
+        if (string.IsNullOrEmpty(sortOrder))
         {
-            content = "学号";
+            sortOrder = "学号";
         }
-        switch (content)
+        switch (sortOrder)
         {
             case "学号":
-                list_student_ = new ObservableCollection<Student>(list_student_.OrderBy(c => c.stuNo));
+                students = new ObservableCollection<Student>(students.OrderBy(c => c.stuNo));
                 break;
             // The empty-groups option still orders by student number, and only adds the is_empty
             // flag for Group_Change.
             case "空分组":
 
-                list_student_ = new ObservableCollection<Student>(list_student_.OrderBy(c => c.stuNo));
+                students = new ObservableCollection<Student>(students.OrderBy(c => c.stuNo));
                 is_empty = true;
                 break;
             default:
                 break;
         }
-        Group_Change group_change = new Group_Change(Convert.ToInt32(num.Text), list_student_, is_empty, null);
+        Group_Change group_change = new Group_Change(Convert.ToInt32(num.Text), students, is_empty, null);
 
         MainWindow mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
         // The background window is shown before the modal editor so it covers the main window
@@ -81,15 +81,15 @@ public partial class Group : LayWindow
     private void sub_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
 
-        int num_number = Convert.ToInt32(this.num.Text);
+        int groupCount = Convert.ToInt32(this.num.Text);
 
         // The lower bound is one group; reaching it dims the minus sign and disables it.
-        if (num_number > 1)
+        if (groupCount > 1)
         {
             this.add.IsEnabled = true;
             this.sub.IsEnabled = true;
 
-            this.num.Text = (num_number - 1).ToString();
+            this.num.Text = (groupCount - 1).ToString();
 
             BrushConverter brush = new System.Windows.Media.BrushConverter();
 
@@ -119,23 +119,22 @@ public partial class Group : LayWindow
 
     private void add_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
-        var data = mainWindow.stuList;
-        int count = data.Count;
+        int count = mainWindow.stuList.Count;
         // The upper bound is the main window's class size minus one, so 30 students allow at most
         // 29 groups.
-        int maxx = count - 1;
-        int num_number = Convert.ToInt32(this.num.Text);
+        int maxGroupCount = count - 1;
+        int groupCount = Convert.ToInt32(this.num.Text);
 
-        // With fewer than three students, maxx is at most 1 and the starting value 2 goes straight
+        // With fewer than three students, maxGroupCount is at most 1 and the starting value 2 goes straight
         // to the else branch.
-        if (num_number < maxx)
+        if (groupCount < maxGroupCount)
         {
             this.add.IsEnabled = true;
             this.sub.IsEnabled = true;
 
-            this.num.Text = (num_number + 1).ToString();
+            this.num.Text = (groupCount + 1).ToString();
             BrushConverter brush = new System.Windows.Media.BrushConverter();
-            if (this.num.Text.Equals(maxx + ""))
+            if (this.num.Text.Equals(maxGroupCount + ""))
             {
                 this.tb2.Foreground = (Brush)brush.ConvertFrom("#E5EEF2"); ;
                 this.add.IsEnabled = false;
@@ -215,7 +214,7 @@ public partial class Group : LayWindow
     private void BtnName_Click(object sender, RoutedEventArgs e)
     {
         var button = sender as Button;
-        content = button.Content.ToString();
+        sortOrder = button.Content.ToString();
         // This reuses the Closed handler to uncheck the toggle, which also closes the popup.
         SetTextelPopup_Closed(null, null);    
     }

@@ -21,17 +21,17 @@ namespace RJ_Academic_Situation
         public ObservableCollection<model.Student> stuList = null;
 
         private ObservableCollection<model.Student> students1 = null;
-        private ObservableCollection<model.Student> students2 = null;
-        private ObservableCollection<model.Student> students3 = null;
+        private ObservableCollection<model.Student> dragSourceStudents = null;
+        private ObservableCollection<model.Student> dropTargetStudents = null;
         /// <summary>
         /// isDrop is armed by DragOver and cleared by clicks, by touches and by every Drop.
         /// </summary>
         private bool isDrop = true;//允许拖拽动作发生
 
         /// <summary>
-        /// f is true when the last column in parent is the read-only 未分组 column.
+        /// hasUnassignedColumn is true when the last column in parent is the read-only 未分组 column.
         /// </summary>
-        private bool f = false;//判定最后一个队伍已创建
+        private bool hasUnassignedColumn = false;//判定最后一个队伍已创建
         /// <summary>
         /// Holds the serialized designer column that every new column is created from.
         /// </summary>
@@ -78,23 +78,23 @@ namespace RJ_Academic_Situation
 
         /// <summary>
         /// Splits students into number groups of total / number each, in list order. Each pass
-        /// takes the first number1 of what is left and removes them. Example: 23 students in 4
-        /// groups gives number1 = 5, four columns of 5, and the 3 left over go to the last column,
+        /// takes the first groupSize of what is left and removes them. Example: 23 students in 4
+        /// groups gives groupSize = 5, four columns of 5, and the 3 left over go to the last column,
         /// titled 未分组. With isEmpty every group starts empty and all students stay for that last
         /// column.
         /// </summary>
         void ShowGroup(ObservableCollection<model.Student> students)
         {
             int total = students.Count;
-            int number1 = total / number;
+            int groupSize = total / number;
             if (total > number)
             {
                 for (int i = 0; i < number; i++)
                 {
-                    if (total > number1)
+                    if (total > groupSize)
                     {
-                        students1 = new ObservableCollection<model.Student>(students.Take(number1).ToList());
-                        total -= number1;
+                        students1 = new ObservableCollection<model.Student>(students.Take(groupSize).ToList());
+                        total -= groupSize;
                     }
                     else
                     {
@@ -153,8 +153,7 @@ namespace RJ_Academic_Situation
                 // none is left for the unassigned one. The other groups start empty.
                 for (int i = 0; i < number; i++)
                 {
-                    ListBox lb = parent[i] as ListBox;
-                    ListBox lb1 = lb as ListBox;
+                    ListBox lb1 = parent[i] as ListBox;
 
                     if (!isEmpty && i == 0)
                     {
@@ -196,12 +195,11 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            // The last column becomes the unassigned column when Loaded reserved one (f) or when
+            // The last column becomes the unassigned column when Loaded reserved one (hasUnassignedColumn) or when
             // some students are left over.
-            if (f || students.Count > 0)
+            if (hasUnassignedColumn || students.Count > 0)
             {
-                ListBox lb = parent[parent.Count - 1] as ListBox;
-                ListBox lb1 = lb as ListBox;
+                ListBox lb1 = parent[parent.Count - 1] as ListBox;
                 lb1.ItemTemplate = (parent[0] as ListBox).ItemTemplate;
                 lb1.ApplyTemplate();
                 lb1.ItemsSource = students;
@@ -216,10 +214,10 @@ namespace RJ_Academic_Situation
                 lb1.AllowDrop = true;
 
                 TextBox tb_group = lb1.Template.FindName("tb_group1", lb1) as TextBox;
-                TextBlock tb_group1 = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
+                TextBlock tb_count = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
                 tb_group.Text = "未分组";
                 tb_group.IsReadOnly = true;
-                tb_group1.Text = students.Count.ToString() + "人";
+                tb_count.Text = students.Count.ToString() + "人";
 
                 lb1.Visibility = Visibility.Visible;
 
@@ -265,7 +263,7 @@ namespace RJ_Academic_Situation
         /// <summary>
         /// Deletes the clicked group's column without losing its students. If there is an
         /// unassigned column, they are put in front of its students. If there is none, a nonempty
-        /// deleted group creates a new read-only unassigned column at the end and sets f. An empty
+        /// deleted group creates a new read-only unassigned column at the end and sets hasUnassignedColumn. An empty
         /// group with no unassigned column just disappears.
         /// </summary>
         private void Img_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -287,7 +285,7 @@ namespace RJ_Academic_Situation
             // Removing the column first makes parent[parent.Count - 1] the unassigned column
             // below.
             parent.Remove(lb);
-            if (f)
+            if (hasUnassignedColumn)
             {
                 ListBox lb2 = parent[parent.Count - 1] as ListBox;
                 ObservableCollection<model.Student> s2 = lb2.ItemsSource as ObservableCollection<model.Student>;
@@ -340,7 +338,7 @@ namespace RJ_Academic_Situation
 
                     lb2.Visibility = Visibility.Visible;
 
-                    f = true;
+                    hasUnassignedColumn = true;
                 }
             }
 
@@ -382,7 +380,7 @@ namespace RJ_Academic_Situation
         {
             ListBox lb = (ListBox)sender;
             dragSource = lb;
-            students2 = lb.ItemsSource as ObservableCollection<model.Student>;
+            dragSourceStudents = lb.ItemsSource as ObservableCollection<model.Student>;
             object data = GetDataFromListBox(dragSource, e.GetPosition(lb));
             if (data != null)
             {
@@ -391,7 +389,7 @@ namespace RJ_Academic_Situation
         }
 
         /// <summary>
-        /// Moves one student from the column where the drag started (dragSource, students2) to this
+        /// Moves one student from the column where the drag started (dragSource, dragSourceStudents) to this
         /// one and refreshes both headcounts. It is ignored unless DragOver armed isDrop. isDrop is
         /// cleared again at the end, so each drag moves at most one student.
         /// </summary>
@@ -402,21 +400,21 @@ namespace RJ_Academic_Situation
                 ListBox lb = (ListBox)sender;
 
                 model.Student student = (e.Data.GetData(typeof(model.Student)) as model.Student);
-                students2.Remove(student);
-                students3 = lb.ItemsSource as ObservableCollection<model.Student>;
-                students3.Add(student);
-                lb.ItemsSource = students3;
+                dragSourceStudents.Remove(student);
+                dropTargetStudents = lb.ItemsSource as ObservableCollection<model.Student>;
+                dropTargetStudents.Add(student);
+                lb.ItemsSource = dropTargetStudents;
 
-                dragSource.ItemsSource = students2;
+                dragSource.ItemsSource = dragSourceStudents;
 
                 TextBlock tb = dragSource.Template.FindName("tb_group2", dragSource) as TextBlock;
-                tb.Text = students2.Count.ToString() + "人";
+                tb.Text = dragSourceStudents.Count.ToString() + "人";
 
                 TextBlock tb_1 = lb.Template.FindName("tb_group2", lb) as TextBlock;
 
                 dragSource.AllowDrop = true;
 
-                tb_1.Text = students3.Count.ToString() + "人";
+                tb_1.Text = dropTargetStudents.Count.ToString() + "人";
 
                 Common.DoEvents();
             }
@@ -484,14 +482,13 @@ namespace RJ_Academic_Situation
 
             if (groupDetails != null)
             {
-                var groupCollect = groupDetails.GroupBy(c => c.id);
-                var groupCollects = groupCollect.ToList();
+                var groupCollects = groupDetails.GroupBy(c => c.id).ToList();
                 var listDetail = groupDetails.FindAll(c => c.studentId != null);
 
                 if (listDetail != null)
                 {
                     // If every student already appears in a detail, no unassigned column is needed
-                    // and there is one column per group. Otherwise one more column is made, and f
+                    // and there is one column per group. Otherwise one more column is made, and hasUnassignedColumn
                     // marks it as the unassigned one.
                     if (listDetail.Count == newWindow.stuList.Count)
                     {
@@ -500,19 +497,19 @@ namespace RJ_Academic_Situation
                     else
                     {
                         groupNumber = groupCollects.Count;
-                        f = true;
+                        hasUnassignedColumn = true;
                     }
                 }
                 else
                 {
                     groupNumber = groupCollects.Count;
-                    f = true;
+                    hasUnassignedColumn = true;
                 }
             }
             else
             {
                 // d.ToString contains "." only when the students don't divide evenly. For example,
-                // 23/4 = 5.75 gives groupNumber = 4 and f = true: four groups plus the unassigned
+                // 23/4 = 5.75 gives groupNumber = 4 and hasUnassignedColumn = true: four groups plus the unassigned
                 // column, 5 columns in all. 20/4 = 5 gives groupNumber = 3, so 4 columns and no
                 // unassigned one.
                 double d = stuList.Count / (number * 1.0);
@@ -521,7 +518,7 @@ namespace RJ_Academic_Situation
                     if (d.ToString(System.Globalization.CultureInfo.InvariantCulture).Contains("."))
                     {
                         groupNumber = number;
-                        f = true;
+                        hasUnassignedColumn = true;
                     }
                     else
                     {
@@ -531,7 +528,7 @@ namespace RJ_Academic_Situation
                 else
                 {
                     groupNumber = number;
-                    f = true;
+                    hasUnassignedColumn = true;
                 }
             }
 
@@ -556,11 +553,11 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            // With groupNumber 0 the loop made only one column, so a second one is added and f
+            // With groupNumber 0 the loop made only one column, so a second one is added and hasUnassignedColumn
             // keeps it as the unassigned column, which ShowGroup then sets up.
             if (groupNumber == 0)
             {
-                f = true;
+                hasUnassignedColumn = true;
                 StringReader sr = new StringReader(xaml);
                 XmlReader xr = XmlReader.Create(sr);
                 UIElement rootElement = (UIElement)XamlReader.Load(xr);
@@ -579,7 +576,7 @@ namespace RJ_Academic_Situation
             }
 
             // parent points at the Children of whichever panel is shown. All later code indexes
-            // columns through it, and the unassigned column is last whenever f is true.
+            // columns through it, and the unassigned column is last whenever hasUnassignedColumn is true.
             if (newWindow.is_big_screen)
             {
                 parent = sp2.Children;
@@ -685,12 +682,11 @@ namespace RJ_Academic_Situation
                 i++;
             }
 
-            // The last column becomes the unassigned column when Loaded reserved one (f) or when
+            // The last column becomes the unassigned column when Loaded reserved one (hasUnassignedColumn) or when
             // some students belong to no group.
-            if (f || listStudent.Count > 0)
+            if (hasUnassignedColumn || listStudent.Count > 0)
             {
-                ListBox lb = parent[parent.Count - 1] as ListBox;
-                ListBox lb1 = lb as ListBox;
+                ListBox lb1 = parent[parent.Count - 1] as ListBox;
                 lb1.ItemTemplate = (parent[0] as ListBox).ItemTemplate;
                 lb1.ApplyTemplate();
                        
@@ -706,10 +702,10 @@ namespace RJ_Academic_Situation
                 lb1.AllowDrop = true;
 
                 TextBox tb_group = lb1.Template.FindName("tb_group1", lb1) as TextBox;
-                TextBlock tb_group1 = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
+                TextBlock tb_count = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
                 tb_group.Text = "未分组";
                 tb_group.IsReadOnly = true;
-                tb_group1.Text = listStudent.Count.ToString() + "人";
+                tb_count.Text = listStudent.Count.ToString() + "人";
 
                 lb1.Visibility = Visibility.Visible;
 
@@ -788,8 +784,7 @@ namespace RJ_Academic_Situation
         {
             int c = parent.Count;
             List<GroupDetail> groupDetails1 = new List<GroupDetail>();
-            ClassGroup group = null;
-            group = new ClassGroup();
+            ClassGroup group = new ClassGroup();
             group.id = newWindow.group_id;
             for (int i = 0; i < c; i++)
             {
@@ -806,7 +801,7 @@ namespace RJ_Academic_Situation
                 {
                     ObservableCollection<model.Student> stus = lb.ItemsSource as ObservableCollection<model.Student>;
 
-                    bool flag = false;
+                    bool matchedSavedGroup = false;
                     foreach (var item in dicSource)
                     {
                         int number = Convert.ToInt32(item.Key.Substring(0, item.Key.IndexOf("&")));
@@ -831,7 +826,7 @@ namespace RJ_Academic_Situation
                                         groupDetail.groupNumber = i + 1;
                                     }
 
-                                    flag = true;
+                                    matchedSavedGroup = true;
                                     break;
                                 }
                             }
@@ -848,21 +843,20 @@ namespace RJ_Academic_Situation
                                     groupDetail.groupDetailName = tb_group.Text;
                                     groupDetails1.Add(groupDetail);
 
-                                    flag = true;
+                                    matchedSavedGroup = true;
                                     break;
                                 }
                             }
                         }
                     }
 
-                    if (flag)
+                    if (matchedSavedGroup)
                     {
                         continue;
                     }
 
                     GroupDetail groupDetail1 = new GroupDetail();
-                    long n = newWindow.group_id;
-                    groupDetail1.groupId = n;
+                    groupDetail1.groupId = newWindow.group_id;
                     groupDetail1.groupNumber = i + 1;
                     groupDetail1.groupDetailName = tb_group.Text;
                     groupDetails1.Add(groupDetail1);
@@ -945,8 +939,7 @@ namespace RJ_Academic_Situation
                 if (newWindow.is_have_group)
                 {
                     GroupDetail groupDetail = new GroupDetail();
-                    long n = newWindow.group_id;
-                    groupDetail.groupId = n;
+                    groupDetail.groupId = newWindow.group_id;
                     groupDetail.groupNumber = i + 1;
                     groupDetail.groupDetailName = tb_group.Text;
                     groupDetails1.Add(groupDetail);
@@ -977,8 +970,7 @@ namespace RJ_Academic_Situation
                     group.createBy = long.Parse(newWindow.teacherUserId);
 
                     GroupDetail groupDetail = new GroupDetail();
-                    long n = newWindow.group_id;
-                    groupDetail.groupId = n;
+                    groupDetail.groupId = newWindow.group_id;
                     groupDetail.groupDetailName = tb_group.Text;
                     groupDetail.groupNumber = i + 1;
                     groupDetails1.Add(groupDetail);
@@ -1049,7 +1041,7 @@ namespace RJ_Academic_Situation
         }
 
         /// <summary>
-        /// Adds an empty group. When f is true it goes in front of the unassigned column, which
+        /// Adds an empty group. When hasUnassignedColumn is true it goes in front of the unassigned column, which
         /// must stay last, and is numbered Count - 1. Otherwise it goes at the end.
         /// </summary>
         private void btn_add_Click(object sender, RoutedEventArgs e)
@@ -1064,7 +1056,7 @@ namespace RJ_Academic_Situation
             lb1.ApplyTemplate();
 
            
-            if (f)
+            if (hasUnassignedColumn)
             {
                 ListBox lb = parent[parent.Count - 1] as ListBox;
                 parent.Remove(lb);
@@ -1085,8 +1077,8 @@ namespace RJ_Academic_Situation
 
             lb1.ItemTemplate = template;
             TextBox tb_group = lb1.Template.FindName("tb_group1", lb1) as TextBox;
-            TextBlock tb_group1 = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
-            if (f)
+            TextBlock tb_count = lb1.Template.FindName("tb_group2", lb1) as TextBlock;
+            if (hasUnassignedColumn)
             {
                 tb_group.Text = "第" + (parent.Count - 1).ToString() + "组";
             }
@@ -1106,7 +1098,7 @@ namespace RJ_Academic_Situation
             lb1.DragOver += Lb_DragOver;
             lb1.AllowDrop = true;
 
-            tb_group1.Text = "0人";
+            tb_count.Text = "0人";
 
             if (newWindow.is_big_screen)
             {
@@ -1121,7 +1113,7 @@ namespace RJ_Academic_Situation
             // "第n组", and delete icons are hidden, which leaves delete mode.
             int count = parent.Count;
 
-            if (f)
+            if (hasUnassignedColumn)
             {
                 count -= 2;
             }
@@ -1133,8 +1125,8 @@ namespace RJ_Academic_Situation
             for (int i = 0; i < count; i++)
             {
                 ListBox lb = parent[i] as ListBox;
-                TextBox tb_group2 = lb.Template.FindName("tb_group1", lb) as TextBox;
-                tb_group2.Text = string.IsNullOrEmpty(tb_group2.Text) ? "第" + (i + 1).ToString() + "组" : tb_group2.Text;
+                TextBox tb_name = lb.Template.FindName("tb_group1", lb) as TextBox;
+                tb_name.Text = string.IsNullOrEmpty(tb_name.Text) ? "第" + (i + 1).ToString() + "组" : tb_name.Text;
                 Image img1 = lb.Template.FindName("btn_img", lb) as Image;
                 img1.Visibility = Visibility.Hidden;
             }
@@ -1151,7 +1143,7 @@ namespace RJ_Academic_Situation
             ListBox lb = (ListBox)sender;
             lb.AllowDrop = false;
             dragSource = lb;
-            students2 = lb.ItemsSource as ObservableCollection<model.Student>;
+            dragSourceStudents = lb.ItemsSource as ObservableCollection<model.Student>;
             Point curPos = e.GetTouchPoint(lb).Position;
             object data = GetDataFromListBox(dragSource, curPos);
             if (data != null)

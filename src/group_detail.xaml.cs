@@ -86,11 +86,11 @@ namespace RJ_Academic_Situation
                 {
                     if (list != null && list.Count > 0)
                     {
-                        GroupDetail groupDetail3 = list.Find(l => l.studentId.ToString().Equals(c.studentId.ToString()));
-                        if (groupDetail3 != null)
+                        GroupDetail member = list.Find(l => l.studentId.ToString().Equals(c.studentId.ToString()));
+                        if (member != null)
                         {
-                            name = string.IsNullOrEmpty(groupDetail3.groupDetailName) ? "第" + groupDetail3.groupNumber + "组" : groupDetail3.groupDetailName;
-                            c.avatar = groupDetail3.img;
+                            name = string.IsNullOrEmpty(member.groupDetailName) ? "第" + member.groupNumber + "组" : member.groupDetailName;
+                            c.avatar = member.img;
                             return true;
                         }
                         else
@@ -345,15 +345,15 @@ namespace RJ_Academic_Situation
             // Each card is 150 wide. With Width 900 the limit is 852: 5 members give 750, so the
             // panel is 750 and the top row stays 100. 6 members give 900 > 852, so the panel is
             // capped at 852, fits 5 cards per row, and the top row shrinks to 10.
-            double width2 = 150 * group_Panel.Children.Count;
-            if (width2 > this.Width - 48)
+            double panelWidth = 150 * group_Panel.Children.Count;
+            if (panelWidth > this.Width - 48)
             {
                 group_Panel.Width = this.Width - 48;
                 r1.Height = new GridLength(10);
             }
             else
             {
-                group_Panel.Width = width2;
+                group_Panel.Width = panelWidth;
                 r1.Height = new GridLength(100);
             }
             if (window1.is_big_screen)
