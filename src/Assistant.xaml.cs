@@ -81,7 +81,7 @@ namespace RJ_Academic_Situation
         /// 选中框
         /// </summary>
         TreeViewItem selectedItem;
-        TreeViewItem selectedItem2;
+        TreeViewItem copiedItem;
         /// <summary>
         /// 业务类型名
         /// </summary>
@@ -105,23 +105,23 @@ namespace RJ_Academic_Situation
         /// <summary>
         /// 复制资源
         /// </summary>
-        Resource selectedResource2 = new Resource();
+        Resource copiedResource = new Resource();
         /// <summary>
         /// 父窗口
         /// </summary>
-        MainWindow newWindow;
+        MainWindow mainWindow;
 
         bool is_change = true;
         bool is_first_time = true;
         public Assistant()
         {
             InitializeComponent();
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-            this.Height = newWindow.Height * 0.85;
-            this.Width = newWindow.Width * 0.9;
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+            this.Height = mainWindow.Height * 0.85;
+            this.Width = mainWindow.Width * 0.9;
 
-            XTag tt = new XTag() { categoryId = 1000, status = 0, tagId = 9730, tagName = "我的云盘" };
-            personal.Tag = tt;
+            XTag cloudTag = new XTag() { categoryId = 1000, status = 0, tagId = 9730, tagName = "我的云盘" };
+            personal.Tag = cloudTag;
 
             personal.PreviewMouseRightButtonDown += new MouseButtonEventHandler(TreeViewItem_PreviewMouseRightButtonDown);
 
@@ -228,7 +228,7 @@ namespace RJ_Academic_Situation
             foreach (var item in list2)
             {
                 var list3 = tagList.FindAll(c => c.categoryId.ToString().Equals(item.categoryId.ToString()) && c.parentId == item.tagId);
-                List<Resource> list4 = ShowResCount(item);
+                List<Resource> list4 = GetTagResources(item);
                 double res = 0;
                 foreach (var res1 in list4)
                 {
@@ -284,7 +284,7 @@ namespace RJ_Academic_Situation
                 tv.Items.Add(CreateTreeItem(item, 0));
             }
         }
-        private void LoadData(bool flag=false, bool flag1 = false, bool flag2 = false)
+        private void LoadData(bool loadCategories=false, bool loadTags = false, bool loadResources = false)
         {
             try
             {
@@ -307,7 +307,7 @@ namespace RJ_Academic_Situation
                     }
                 }else
                 {
-                    if (flag){
+                    if (loadCategories){
                         this.Dispatcher.Invoke(new Action(() =>
                         {
                             string getCategoryUri = "schoolApp/cms/category/list";
@@ -320,7 +320,7 @@ namespace RJ_Academic_Situation
                         }));
                     }
                     
-                    if (flag1)
+                    if (loadTags)
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
@@ -334,7 +334,7 @@ namespace RJ_Academic_Situation
                         }));
                     }
                     
-                    if (flag2)
+                    if (loadResources)
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
@@ -459,7 +459,7 @@ namespace RJ_Academic_Situation
                             foreach (var item1 in list2)
                             {
                                 var list3 = tagList.FindAll(c => c.categoryId == item1.categoryId && c.parentId == item1.tagId);
-                                var list4 = ShowResCount(item1);
+                                var list4 = GetTagResources(item1);
                                 int num = list4.Count;
                                 if (list3 != null && list3.Count > 0)
                                 {
@@ -492,10 +492,9 @@ namespace RJ_Academic_Situation
         /// </summary>
         /// <param name="xTag"></param>
         /// <returns></returns>
-        List<Resource> ShowResCount(XTag xTag)
+        List<Resource> GetTagResources(XTag xTag)
         {
-            var list2 = resourcesList.FindAll(c => c.tagId != null && c.tagId == xTag.tagId); // 查询xTag的业务类型的资源
-            return list2;
+            return resourcesList.FindAll(c => c.tagId != null && c.tagId == xTag.tagId); // 查询xTag的业务类型的资源
         }
 
         /// <summary>
@@ -517,7 +516,7 @@ namespace RJ_Academic_Situation
                 {
                     foreach (var item in xTags)
                     {
-                        var list4 = ShowResCount(item);
+                        var list4 = GetTagResources(item);
                         double res = 0;
                         foreach (var res1 in list4)
                         {
@@ -545,15 +544,15 @@ namespace RJ_Academic_Situation
                 resource.status = 0;
                 try
                 {
-                    var res15 = resourcesList.FindAll(c => c.tagId != null && c.tagId == xTag.tagId);
+                    var tagResources = resourcesList.FindAll(c => c.tagId != null && c.tagId == xTag.tagId);
                     if (!string.IsNullOrEmpty(resource.userId))
                     {
-                        res15 = res15.FindAll(c => c.userId.Equals(resource.userId));
+                        tagResources = tagResources.FindAll(c => c.userId.Equals(resource.userId));
                     }
-                    if (res15 != null && res15.Count > 0)
+                    if (tagResources != null && tagResources.Count > 0)
                     {
-                        res15 = res15.OrderBy(c => c.id).ToList();
-                        objs.AddRange(res15);
+                        tagResources = tagResources.OrderBy(c => c.id).ToList();
+                        objs.AddRange(tagResources);
                         dg1.ItemsSource = new ObservableCollection<Resource>(objs);
                     }
                     else
@@ -870,10 +869,10 @@ namespace RJ_Academic_Situation
                                 LoadData(false, true);
                             }));
                             MessageBox.Show("新增成功");
-                            var tag = sender as TreeViewItem;
-                            var tag1 = tag.Parent as TreeViewItem;
-                            var xTag2 = tag1.Tag as XTag;
-                            UpdateItem(tag1, xTag2);
+                            var newItem = sender as TreeViewItem;
+                            var parentItem = newItem.Parent as TreeViewItem;
+                            var parentTag = parentItem.Tag as XTag;
+                            UpdateItem(parentItem, parentTag);
                         }));
                     }
                     else
@@ -895,40 +894,40 @@ namespace RJ_Academic_Situation
         /// 更新类型名数
         /// </summary>
         /// <param name="parent">父元素</param>
-        private void UpdateItem(TreeViewItem parent, XTag xTag2, bool flag = true)
+        private void UpdateItem(TreeViewItem parent, XTag xTag, bool increment = true)
         {
-            if (xTag2.tagId == 9730) // 我的云盘
+            if (xTag.tagId == 9730) // 我的云盘
             {
-                int ll = personal2.Text.Length;
-                var num1 = personal2.Text.Substring(1).Substring(0, ll - 2); // 获取数目
-                int int1 = Convert.ToInt32(num1);
-                if (flag)
+                int length = personal2.Text.Length;
+                var countText = personal2.Text.Substring(1).Substring(0, length - 2); // 获取数目
+                int count = Convert.ToInt32(countText);
+                if (increment)
                 {
-                    int1 += 1;
+                    count += 1;
                 }
                 else
                 {
-                    int1 -= 1;
+                    count -= 1;
                 }
-                personal2.Text = "(" + int1.ToString() + ")";
+                personal2.Text = "(" + count.ToString() + ")";
             }
             else
             {
                 var header2 = parent.Header as StackPanel;
                 var sp1 = Common.GetChildObject<StackPanel>(header2, "sp1");
                 var txt = sp1.Children[2] as TextBlock; // 获取数目控件
-                int l = txt.Text.Length;
-                var num = txt.Text.Substring(1).Substring(0, l - 2); // 获取数目
-                int int2 = Convert.ToInt32(num);
-                if (flag)
+                int length = txt.Text.Length;
+                var countText = txt.Text.Substring(1).Substring(0, length - 2); // 获取数目
+                int count = Convert.ToInt32(countText);
+                if (increment)
                 {
-                    int2 += 1;
+                    count += 1;
                 }
                 else
                 {
-                    int2 -= 1;
+                    count -= 1;
                 }
-                txt.Text = "(" + int2.ToString() + ")";
+                txt.Text = "(" + count.ToString() + ")";
                 var sp2 = Common.GetChildObject<StackPanel>(header2, "sp2");
                 var txt2 = sp2.Children[2] as TextBlock; // 获取数目控件
                 txt2.Text = txt.Text;
@@ -978,7 +977,7 @@ namespace RJ_Academic_Situation
         /// <param name="e"></param>
         private void open_Click(object sender, RoutedEventArgs e)
         {
-            newWindow.bi.Topmost = true;
+            mainWindow.bi.Topmost = true;
             if ("folder".Equals(selectedResource.resourceType))
             {
                 // 展开目录
@@ -1041,8 +1040,8 @@ namespace RJ_Academic_Situation
                     thread.Priority = ThreadPriority.Highest;
                     thread.Start();
                     Thread.Sleep(300);
-                    string v = choseType(selectedResource.fileUrl.Substring(selectedResource.fileUrl.LastIndexOf(".") + 1));
-                    if ("video".Equals(v))
+                    string fileType = choseType(selectedResource.fileUrl.Substring(selectedResource.fileUrl.LastIndexOf(".") + 1));
+                    if ("video".Equals(fileType))
                     {
                         double size = double.Parse(selectedResource.Size.Substring(0, selectedResource.Size.Length - 2));
                         if (100.1 > size)
@@ -1215,8 +1214,8 @@ namespace RJ_Academic_Situation
                     }
                     if (!xTag.categoryId.ToString().Equals("1000"))
                     {
-                        var list3 = GlobalAll.teacher.Find(c => c.schoolId.ToString().Equals("1000010"));
-                        if (list3 == null)
+                        var schoolTeacher = GlobalAll.teacher.Find(c => c.schoolId.ToString().Equals("1000010"));
+                        if (schoolTeacher == null)
                             return;
                     }
                     selectedResource = new Resource()
@@ -1343,12 +1342,12 @@ namespace RJ_Academic_Situation
         /// <summary>
         /// 统一实体类型
         /// </summary>
-        /// <param name="v"></param>
+        /// <param name="extension"></param>
         /// <returns></returns>
-        string choseType(string v)
+        string choseType(string extension)
         {
             string type = "other";
-            switch (v)
+            switch (extension)
             {
                 case "doc":
                     type = "word";
@@ -1510,7 +1509,7 @@ namespace RJ_Academic_Situation
 
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string downFileUrl = dialog.FileName;
+                string savePath = dialog.FileName;
 
                 ManualResetEventSlim stored = new ManualResetEventSlim();
                 Thread thread = new Thread(new ThreadStart(() =>
@@ -1524,7 +1523,7 @@ namespace RJ_Academic_Situation
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 stored.Wait();
-                OpenFileMethod(selectedResource.fileUrl, downFileUrl, false);
+                OpenFileMethod(selectedResource.fileUrl, savePath, false);
             }
         }
 
@@ -1576,8 +1575,8 @@ namespace RJ_Academic_Situation
                     var collection = dg1.ItemsSource as ObservableCollection<Resource>;
                     if (collection != null && collection.Count > 0)
                     {
-                        var list3 = collection.ToList().Find(c => c.title.Equals(name));
-                        if (list3 != null)
+                        var sameTitle = collection.ToList().Find(c => c.title.Equals(name));
+                        if (sameTitle != null)
                         {
                             MessageBox.Show("标题不能重复");
                             return;
@@ -1691,7 +1690,7 @@ namespace RJ_Academic_Situation
             is_copy = true;
             is_cut = false;
             selectedContent = "文件夹";
-            selectedItem2 = selectedItem as TreeViewItem;
+            copiedItem = selectedItem;
             var menu = Resources["ContextMenu1"] as ContextMenu;
             MenuItem menuItem = menu.Items[8] as MenuItem;
             menuItem.Visibility = Visibility.Visible;
@@ -1714,13 +1713,13 @@ namespace RJ_Academic_Situation
         /// <param name="item">要剪贴的类型</param>
         private void Paste(TreeViewItem item)
         {
-            if (item.Tag.Equals(selectedItem2.Tag))
+            if (item.Tag.Equals(copiedItem.Tag))
             {
                 MessageBox.Show("不能复制到相同位置");
                 return;
             }
             var tag = item.Tag as XTag;
-            var tag2 = selectedItem2.Tag as XTag;
+            var tag2 = copiedItem.Tag as XTag;
             if ("文件夹".Equals(selectedContent) && tag.tagId.Equals(tag2.parentId))
             {
                 MessageBox.Show("不能复制到同一目录下");
@@ -1730,8 +1729,8 @@ namespace RJ_Academic_Situation
             {
                 // 目录需要不重复
                 var list = tagList.FindAll(c => c.parentId.ToString().Equals(tag.tagId.ToString()) && c.categoryId == tag.categoryId);
-                var list2 = list.Find(c => c.tagName.Equals(tag2.tagName));
-                if (list2 != null)
+                var sameName = list.Find(c => c.tagName.Equals(tag2.tagName));
+                if (sameName != null)
                 {
                     MessageBox.Show("文件夹名不能重复");
                     return;
@@ -1751,7 +1750,7 @@ namespace RJ_Academic_Situation
                     thread.Start();
                     stored.Wait();
                     var tag3 = selectedItem.Tag as XTag;
-                    var tag4 = selectedItem2.Tag as XTag;
+                    var tag4 = copiedItem.Tag as XTag;
                     tag4.categoryId = tag3.categoryId;
                     tag4.parentId = tag3.tagId;
                     // 更新xTag
@@ -1777,11 +1776,11 @@ namespace RJ_Academic_Situation
                         }));
                         MessageBox.Show("剪切成功");
                         var parent = selectedItem.Parent as TreeViewItem;
-                        var parent2 = selectedItem2.Parent as TreeViewItem;
+                        var parent2 = copiedItem.Parent as TreeViewItem;
                         treeView_Expanded(parent, null);
                         treeView_Expanded(parent2, null);
                         UpdateItem(selectedItem, tag3);
-                        UpdateItem(selectedItem2.Parent as TreeViewItem, (selectedItem2.Parent as TreeViewItem).Tag as XTag, false);
+                        UpdateItem(copiedItem.Parent as TreeViewItem, (copiedItem.Parent as TreeViewItem).Tag as XTag, false);
                     }
                     else
                     {
@@ -1837,8 +1836,8 @@ namespace RJ_Academic_Situation
                 var response1 = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<Resource>>>(url, resource)).Result;
                 if (response1.Data != null && response1.Data.Count > 0)
                 {
-                    var list = response1.Data.Find(c => c.title.Equals(selectedResource2.title));
-                    if (list != null)
+                    var sameTitle = response1.Data.Find(c => c.title.Equals(copiedResource.title));
+                    if (sameTitle != null)
                     {
                         MessageBox.Show("文件名不能重复");
                         return;
@@ -1846,10 +1845,10 @@ namespace RJ_Academic_Situation
                 }
                 if (is_cut)
                 {
-                    selectedResource2.tagId = tag.tagId;
-                    selectedResource2.categoryId = tag.categoryId;
+                    copiedResource.tagId = tag.tagId;
+                    copiedResource.categoryId = tag.categoryId;
                     string uri = "schoolApp/cms/resource/edit";
-                    var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(uri, selectedResource2)).Result;
+                    var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(uri, copiedResource)).Result;
                     if (response.Code == 1)
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
@@ -1859,7 +1858,7 @@ namespace RJ_Academic_Situation
                         MessageBox.Show("剪切成功");
                         refresh_Click(null, null);
                         UpdateItem(item, tag);
-                        UpdateItem(selectedItem2, selectedItem2.Tag as XTag, false);
+                        UpdateItem(copiedItem, copiedItem.Tag as XTag, false);
                     }
                     else
                     {
@@ -1868,14 +1867,14 @@ namespace RJ_Academic_Situation
                 }
                 else
                 {
-                    selectedResource2.tagId = tag.tagId;
-                    selectedResource2.categoryId = tag.categoryId;
+                    copiedResource.tagId = tag.tagId;
+                    copiedResource.categoryId = tag.categoryId;
                     TimeSpan ts = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0); // 计时器开始
                     string t = "0" + Convert.ToInt64(ts.TotalMilliseconds).ToString(); // 毫秒
-                    selectedResource2.id = DateTime.Now.ToString("yyyyMMdd") + t; // 重新生成id
+                    copiedResource.id = DateTime.Now.ToString("yyyyMMdd") + t; // 重新生成id
 
                     string uri = "schoolApp/cms/resource/add";
-                    var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(uri, selectedResource2)).Result;
+                    var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(uri, copiedResource)).Result;
                     if (response.Code == 1)
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
@@ -2019,10 +2018,10 @@ namespace RJ_Academic_Situation
             if (tagNameDic.ContainsKey(xTag.tagId))
             {
                 var list = tagNameDic[xTag.tagId];
-                var txtbox = selectedItem.Tag as XTag;
-                if (txtbox != null)
+                var deletedTag = selectedItem.Tag as XTag;
+                if (deletedTag != null)
                 {
-                    list.Remove(txtbox.tagName);
+                    list.Remove(deletedTag.tagName);
                 }
             }
             DeleteFold(selectedItem.Tag as XTag);
@@ -2118,8 +2117,8 @@ namespace RJ_Academic_Situation
 
             if (attachIds.Length > 0)
             {
-                string attachUri = attachIds.ToString().Substring(0, attachIds.Length - 1);
-                string deleteFile = "schoolApp/v1/api-public/batchDelAttachment?ids=" + attachUri;
+                string attachIdText = attachIds.ToString().Substring(0, attachIds.Length - 1);
+                string deleteFile = "schoolApp/v1/api-public/batchDelAttachment?ids=" + attachIdText;
                 var response2 = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<Object>>(deleteFile, null));
             }
             string uri = "schoolApp/cms/resource/remove?ids=" + resIds.ToString().Substring(0, resIds.Length - 1);
@@ -2139,25 +2138,25 @@ namespace RJ_Academic_Situation
                 selectedContent = "文件夹";
                 foreach (var item in selectedItem.Items)
                 {
-                    var tag = item as TreeViewItem;
-                    var xTag = tag.Tag as XTag;
+                    var child = item as TreeViewItem;
+                    var xTag = child.Tag as XTag;
                     if (xTag != null)
                     {
                         if (xTag.tagId == selectedResource.tagId)
                         {
-                            selectedItem2 = tag as TreeViewItem;
+                            copiedItem = child;
                             break;
                         }
                     }
                     else
                     {
-                        var category = tag.Tag as Category;
+                        var category = child.Tag as Category;
                         if (category != null)
                         {
                             if (category.categoryId == selectedResource.categoryId)
                             {
 
-                                selectedItem2 = tag as TreeViewItem;
+                                copiedItem = child;
                                 break;
                             }
                         }
@@ -2167,7 +2166,7 @@ namespace RJ_Academic_Situation
             else
             {
                 selectedContent = "文件";
-                selectedResource2 = new Resource()
+                copiedResource = new Resource()
                 {
                     id = selectedResource.id,
                     attachmentId = selectedResource.attachmentId,
@@ -2186,7 +2185,7 @@ namespace RJ_Academic_Situation
                     size2 = selectedResource.size2,
                     status = 0
                 };
-                selectedItem2 = expanded as TreeViewItem;
+                copiedItem = expanded;
             }
             var menu = Resources["ContextMenu1"] as ContextMenu;
             MenuItem menuItem = menu.Items[8] as MenuItem;
@@ -2282,10 +2281,10 @@ namespace RJ_Academic_Situation
                     App.Dic.Remove("loading");
                 }
             }
-            MainWindow newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-            if (newWindow != null)
+            MainWindow mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+            if (mainWindow != null)
             {
-                newWindow.Activate();
+                mainWindow.Activate();
                 GlobalAll.FlushMemory();
             }
         }
@@ -2319,8 +2318,8 @@ namespace RJ_Academic_Situation
                     App.Dic.Remove("loading");
                 }
             }
-            var list2s = GlobalAll.teacher.Find(c=>c.schoolId.ToString().Equals("1000010"));
-            if(list2s != null)
+            var schoolTeacher = GlobalAll.teacher.Find(c=>c.schoolId.ToString().Equals("1000010"));
+            if(schoolTeacher != null)
             {
                 var menu1 = Resources["ContextMenu3"] as ContextMenu;
                 MenuItem menuItem = menu1.Items[2] as MenuItem;
@@ -2366,8 +2365,8 @@ namespace RJ_Academic_Situation
                     }
                     if (!xTag.categoryId.ToString().Equals("1000"))
                     {
-                        var list3 = GlobalAll.teacher.Find(c => c.schoolId.ToString().Equals("1000010"));
-                        if (list3 == null)
+                        var schoolTeacher = GlobalAll.teacher.Find(c => c.schoolId.ToString().Equals("1000010"));
+                        if (schoolTeacher == null)
                             return;
                     }
                     selectedResource = new Resource()
