@@ -39,20 +39,20 @@ namespace RJ_Academic_Situation
             // the custom score box, nine children in all.
             List<int> list = new List<int>() { 10, 20, 30, 40, 50, 60, 70, 80 };
             //序列化UI对象
-            string str = XamlWriter.Save(grid_temp);
+            string templateXaml = XamlWriter.Save(grid_temp);
             //序列化的UI对象有一个关联问题父对象
-            UIElement childTemp = wp.Children[wp.Children.Count - 1];
+            UIElement customScoreBox = wp.Children[wp.Children.Count - 1];
             //清除对象的父对象
             wp.Children.RemoveAt(wp.Children.Count - 1);
             for (int i = 0; i < list.Count; i++)
             {
                 var num = list[i];
                 //成成新的UI对象，前提是数据变化了
-                var childStr = new StringReader(str);
+                var childStr = new StringReader(templateXaml);
                 XmlReader childReader = XmlReader.Create(childStr);
                 UIElement element = (UIElement)XamlReader.Load(childReader);
                 Grid child = element as Grid;
-                TextBlock childText = Common.GetChildObject<TextBlock>(child, "tb_num1") as TextBlock;
+                TextBlock childText = Common.GetChildObject<TextBlock>(child, "tb_num1");
 
                 childText.Text = num + "";
                 // The copies keep the template's Collapsed state and must be made visible.
@@ -63,7 +63,7 @@ namespace RJ_Academic_Situation
                 
             }
 
-            wp.Children.Add(childTemp);
+            wp.Children.Add(customScoreBox);
 
 
         }
@@ -99,15 +99,15 @@ namespace RJ_Academic_Situation
             {
                 TextBlock tb_num = Common.GetChildObject<TextBlock>(this.beforeGrid, "tb_num1");
                 tb_num.Foreground = (Brush)bc.ConvertFrom("#333333");
-                Ellipse outer = Common.GetChildObject<Ellipse>(this.beforeGrid, "outer") as Ellipse;
+                Ellipse outer = Common.GetChildObject<Ellipse>(this.beforeGrid, "outer");
                 outer.Fill = (Brush)bc.ConvertFrom("#ffffff");
             }
 
             Grid grid = sender as Grid;
-            TextBlock tb_num_ = Common.GetChildObject<TextBlock>(grid, "tb_num1");
-            tb_num_.Foreground = (Brush)bc.ConvertFrom("#0BC99D");
-            Ellipse outer_ = Common.GetChildObject<Ellipse>(grid, "outer") as Ellipse;
-            outer_.Fill = (Brush)bc.ConvertFrom("#E3FEF8");
+            TextBlock selectedNum = Common.GetChildObject<TextBlock>(grid, "tb_num1");
+            selectedNum.Foreground = (Brush)bc.ConvertFrom("#0BC99D");
+            Ellipse selectedOuter = Common.GetChildObject<Ellipse>(grid, "outer");
+            selectedOuter.Fill = (Brush)bc.ConvertFrom("#E3FEF8");
             // The send step reads the chosen score from this circle.
             this.beforeGrid = grid;
         }

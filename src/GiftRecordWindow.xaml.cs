@@ -163,10 +163,10 @@ namespace RJ_Academic_Situation
         {
             ChangeColor(true);
             RightNowColor(btn_month);
-            DateTime weekStartTime = MyTool.GetTimeStartByType(DateTime.Now, "Month");
-            DateTime weekEndTime = MyTool.GetTimeEndByType(DateTime.Now, "Month");
-            startTime = weekStartTime.ToString("yyyy-MM-dd 00:00:00");
-            endTime = weekEndTime.ToString("yyyy-MM-dd 23:59:59");
+            DateTime monthStartTime = MyTool.GetTimeStartByType(DateTime.Now, "Month");
+            DateTime monthEndTime = MyTool.GetTimeEndByType(DateTime.Now, "Month");
+            startTime = monthStartTime.ToString("yyyy-MM-dd 00:00:00");
+            endTime = monthEndTime.ToString("yyyy-MM-dd 23:59:59");
             beforeButton = btn_month;
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
@@ -296,13 +296,13 @@ namespace RJ_Academic_Situation
             button.Foreground = (Brush)bc.ConvertFrom("#0ECA9E");
         }
 
-        private void ChangeColor(bool flag =true)
+        private void ChangeColor(bool hideDatePickers =true)
         {
             BrushConverter bc = new BrushConverter();
             beforeButton.Background = (Brush)bc.ConvertFrom("#EEEEEE");
             beforeButton.BorderBrush = (Brush)bc.ConvertFrom("#F2F2F2");
             beforeButton.Foreground = (Brush)bc.ConvertFrom("#A3A3A3");
-            if (flag)
+            if (hideDatePickers)
             {
                 startDate.Visibility = Visibility.Hidden;
                 endDate.Visibility = Visibility.Hidden;
@@ -458,21 +458,21 @@ namespace RJ_Academic_Situation
             // The selected class name is the fallback; a teacher entry that matches both the class
             // id and the subject id takes precedence.
             string className = newWindow.selectedclassName;
-            var tempClass = GlobalAll.teacher.Find(c => c.classId.ToString().Equals(newWindow.class_id) && c.subjectClassId.ToString().Equals(newWindow.subject_id));
-            if (tempClass != null)
+            var teacherClass = GlobalAll.teacher.Find(c => c.classId.ToString().Equals(newWindow.class_id) && c.subjectClassId.ToString().Equals(newWindow.subject_id));
+            if (teacherClass != null)
             {
-                className = tempClass.className;
+                className = teacherClass.className;
             }
             foreach (var item in list)
             {
                 // studentId is compared as text, so the numeric id on the student is converted
                 // with ToString to match the record's string id.
-                var tempS = newWindow.stuList.Find(c => c.studentId.ToString().Equals(item.studentId));
-                if (tempS != null)
+                var student = newWindow.stuList.Find(c => c.studentId.ToString().Equals(item.studentId));
+                if (student != null)
                 {
                     // The score is shown as a deduction, e.g. a giftScore of 5 becomes "-5分".
                     item.giftScoreName = "-" + item.giftScore.ToString()+"分";
-                    item.giftName = "兑换" + item.giftName + "给" + className + "的" + tempS.userName + "同学";
+                    item.giftName = "兑换" + item.giftName + "给" + className + "的" + student.userName + "同学";
                 }
             }
             dg1.ItemsSource = list;

@@ -17,8 +17,8 @@ namespace RJ_Academic_Situation
     public partial class Glory : Window
     {
         private MainWindow mainWindow;
-        Grid grid1 = null;
-        Grid grid2 = null;
+        Grid touchedGroupGrid = null;
+        Grid touchedStudentGrid = null;
         private int lastTouchTimestamp = 0;
         GridLength gridLength;
         private uint _currentTouchCount = 0;
@@ -212,13 +212,13 @@ namespace RJ_Academic_Situation
             foreach (var group in groupedList)
             {
                 int count = 0;
-                foreach (var business in group)
+                foreach (var student in group)
                 {
                     
                     count++;
-                    business.sort = currentSort.ToString();
-                    business.rank = null;
-                    list.Add(business);
+                    student.sort = currentSort.ToString();
+                    student.rank = null;
+                    list.Add(student);
                 }
                 currentSort += count;
 
@@ -302,16 +302,16 @@ namespace RJ_Academic_Situation
                 int sum = 0;
                 int count = 0;
                 GroupDetail groupDetail = null;
-                foreach (var business in group)
+                foreach (var row in group)
                 {
-                    sum += business.totalScore;
+                    sum += row.totalScore;
                     if(count == 0)
                     {
-                        groupDetail = business;
+                        groupDetail = row;
                     }
                     else
                     {
-                        business.totalScore = 0;
+                        row.totalScore = 0;
                     }
                     count++;
                 }
@@ -323,25 +323,25 @@ namespace RJ_Academic_Situation
 
 
             }
-            var groupedGroupList1 = listGroup
+            var groupsByScore = listGroup
           .OrderByDescending(c => c.totalScore)
           .GroupBy(c => c.totalScore);
-            List<GroupDetail> listGroup1 = new List<GroupDetail>();
+            List<GroupDetail> rankedGroups = new List<GroupDetail>();
             int currentSort = 1;
-            foreach (var group in groupedGroupList1)
+            foreach (var group in groupsByScore)
             {
                 int count = 0;
-                foreach (var business in group)
+                foreach (var groupDetail in group)
                 {
 
                     count++;
-                    business.sort = currentSort.ToString();
-                    business.rank = null;
-                    listGroup1.Add(business);
+                    groupDetail.sort = currentSort.ToString();
+                    groupDetail.rank = null;
+                    rankedGroups.Add(groupDetail);
                 }
                 currentSort += count;
             }
-            foreach (GroupDetail groupDetail in listGroup1)
+            foreach (GroupDetail groupDetail in rankedGroups)
             {
                 if (groupDetail.sort.Equals("1"))
                 {
@@ -359,7 +359,7 @@ namespace RJ_Academic_Situation
                     groupDetail.sort = "";
                 }
             }
-            GroupList.ItemsSource = new System.Collections.ObjectModel.ObservableCollection<GroupDetail>(listGroup1);
+            GroupList.ItemsSource = new System.Collections.ObjectModel.ObservableCollection<GroupDetail>(rankedGroups);
         }
    
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -399,15 +399,15 @@ namespace RJ_Academic_Situation
             ResponseModel<List<PersonalScore>> ret = task.Result;
             if (ret.Data != null)
             {
-                List<PersonalScore> dList = ret.Data;
+                List<PersonalScore> scores = ret.Data;
                 // Ids are compared as strings. A student missing from the response keeps the total
                 // they already had.
                 foreach (Student item in mainWindow.stuList)
                 {
-                    PersonalScore personalScore1 = dList.Find(c => c.identityId.ToString().Equals(item.studentId.ToString()));
-                    if (personalScore1 != null)
+                    PersonalScore personalScore = scores.Find(c => c.identityId.ToString().Equals(item.studentId.ToString()));
+                    if (personalScore != null)
                     {
-                        item.totalScore = personalScore1.score;
+                        item.totalScore = personalScore.score;
                     }
 
                 }
@@ -443,11 +443,11 @@ namespace RJ_Academic_Situation
             if (list != null && list.Count > 0)
             {
                 // Only students whose id appears among this group's rows are passed to the dialog.
-                List<Student> stuentlist = mainWindow.stuList.FindAll(c => {
+                List<Student> groupStudents = mainWindow.stuList.FindAll(c => {
                     if (list != null && list.Count > 0)
                     {
-                        GroupDetail groupDetail1 = list.Find(l => l.studentId.ToString().Equals(c.studentId.ToString()));
-                        if (groupDetail1 != null)
+                        GroupDetail memberRow = list.Find(l => l.studentId.ToString().Equals(c.studentId.ToString()));
+                        if (memberRow != null)
                         {
                             return true;
                         }
@@ -463,7 +463,7 @@ namespace RJ_Academic_Situation
                     }
                 });
 
-                ScoreWindow scoreWindow = new ScoreWindow(mainWindow.stu_name, stuentlist, list);
+                ScoreWindow scoreWindow = new ScoreWindow(mainWindow.stu_name, groupStudents, list);
                 scoreWindow.ShowDialog();
                 Common.DoEvents();
             }
@@ -472,21 +472,21 @@ namespace RJ_Academic_Situation
         private void Grid_TouchDown(object sender, TouchEventArgs e)
         {
             e.Handled = true;
-            grid2 = sender as Grid;
+            touchedStudentGrid = sender as Grid;
             // A touch is also promoted to a mouse event. The mouse handler is detached here so the
             // same tap does not open a second dialog, and Timer_Tick1 reattaches it after 0.3 s.
-            grid2.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
+            touchedStudentGrid.MouseLeftButtonDown -= Grid_MouseLeftButtonDown;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(0.3);
             timer.Tick += Timer_Tick1;
             timer.Start();
             
             e.Handled = true;
-            Grid_MouseLeftButtonDown(grid2, null);
+            Grid_MouseLeftButtonDown(touchedStudentGrid, null);
         }
         private void Timer_Tick1(object sender, EventArgs e)
         {
-            grid2.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
+            touchedStudentGrid.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
 
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();
@@ -497,21 +497,21 @@ namespace RJ_Academic_Situation
         private void Grid_TouchDown_1(object sender, TouchEventArgs e)
         {
             e.Handled = true;
-            grid1 = sender as Grid;
+            touchedGroupGrid = sender as Grid;
             // Same touch guard as Grid_TouchDown, for group rows. Timer_Tick reattaches the
             // handler.
-            grid1.MouseLeftButtonDown -= Grid_MouseLeftButtonDown_1;
+            touchedGroupGrid.MouseLeftButtonDown -= Grid_MouseLeftButtonDown_1;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(0.3);
             timer.Tick += Timer_Tick;
             timer.Start();
 
             e.Handled = true;
-            Grid_MouseLeftButtonDown_1(grid1, null);
+            Grid_MouseLeftButtonDown_1(touchedGroupGrid, null);
         }
         private void Timer_Tick(object sender, EventArgs e)
         {
-            grid1.MouseLeftButtonDown += Grid_MouseLeftButtonDown_1;
+            touchedGroupGrid.MouseLeftButtonDown += Grid_MouseLeftButtonDown_1;
 
             DispatcherTimer timer = (DispatcherTimer)sender;
             timer.Stop();

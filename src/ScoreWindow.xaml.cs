@@ -41,15 +41,15 @@ namespace RJ_Academic_Situation
         private string class_id;
         private string subject_id;
         public string user_name;
-        private string xaml1;
-        private string xaml2;
+        private string positiveTemplateXaml;
+        private string negativeTemplateXaml;
         public string score;
         public string img;
         public string question;
         private string typeName;
         private string type = null;
-        private object objItem;
-        private object object2;
+        private object targetStudents;
+        private object targetGroups;
         private Group_Detail gd;//判断是小组内的反馈
         private bool isGroup = false;
         public ScoreWindow()
@@ -59,8 +59,8 @@ namespace RJ_Academic_Situation
             // XamlWriter.Save must run after InitializeComponent, because the named template grids
             // exist only then. Loaded later clears both panels, so these strings are the only copy
             // of the templates left.
-            xaml1 = XamlWriter.Save(performance);
-            xaml2 = XamlWriter.Save(bad_performance);
+            positiveTemplateXaml = XamlWriter.Save(performance);
+            negativeTemplateXaml = XamlWriter.Save(bad_performance);
         }
         public ScoreWindow(string stu_id,string class_id,string sub_id,string name,bool isGroup = false)
         {
@@ -72,8 +72,8 @@ namespace RJ_Academic_Situation
             this.subject_id = sub_id;
             this.user_name = name;
             this.isGroup = isGroup;
-            xaml1 = XamlWriter.Save(performance);
-            xaml2 = XamlWriter.Save(bad_performance);
+            positiveTemplateXaml = XamlWriter.Save(performance);
+            negativeTemplateXaml = XamlWriter.Save(bad_performance);
         }
         public ScoreWindow(string type_name, object obj, object obj2 = null)
         {
@@ -81,11 +81,11 @@ namespace RJ_Academic_Situation
             newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;//新的主窗口
             tag = "表扬";
             InitializeComponent();
-            xaml1 = XamlWriter.Save(performance);
-            xaml2 = XamlWriter.Save(bad_performance);
+            positiveTemplateXaml = XamlWriter.Save(performance);
+            negativeTemplateXaml = XamlWriter.Save(bad_performance);
             typeName = type_name;
-            objItem = obj;
-            object2 = obj2;
+            targetStudents = obj;
+            targetGroups = obj2;
             // Passing obj2 marks this as group feedback, and the main window's showAni flag is
             // turned off for it.
             if (obj2 != null)
@@ -156,14 +156,14 @@ namespace RJ_Academic_Situation
             GlobalAll.groupScore = null;
             if (!string.IsNullOrEmpty(typeName))
             {
-                // Targets come from objItem as a list of students. For 随机 without groups, the list
+                // Targets come from targetStudents as a list of students. For 随机 without groups, the list
                 // must hold at least one student, since itemList[0] is read.
-                List<Student> itemList = objItem as List<Student>;
+                List<Student> itemList = targetStudents as List<Student>;
                 // The order of these checks matters. A group name that contains 等 is treated as a
                 // roll call, not as a group score.
                 if("随机".Equals(typeName)){
                     type = "InteractiveClass_RandomRollCall";
-                    if(object2 == null)
+                    if(targetGroups == null)
                     {
                      if(itemList.Count > 1)
                      {
@@ -394,9 +394,9 @@ namespace RJ_Academic_Situation
             }
             // When groups are passed in, the group score is posted before the personal scores. Its
             // fields come from the first personal score and the first group detail only.
-            if (object2 != null)
+            if (targetGroups != null)
             {
-                List<GroupDetail> gds = object2 as List<GroupDetail>;
+                List<GroupDetail> gds = targetGroups as List<GroupDetail>;
                 string action2 = "schoolApp/v1/hdkt_pc/addGroupScore?type=" + type;
                 // type is cleared after it has been copied into action2. The personal-score
                 // request that follows therefore carries an empty type value.
@@ -666,7 +666,7 @@ namespace RJ_Academic_Situation
                 Assessment assessment = list[i];
                 if (assessment.assessmentType == 1)
                 {
-                    StringReader stringReader1 = new StringReader(xaml1);
+                    StringReader stringReader1 = new StringReader(positiveTemplateXaml);
                     System.Xml.XmlReader xmlReader1 = System.Xml.XmlReader.Create(stringReader1);
                     // Each assessment gets its own clone of the saved template. XamlWriter does
                     // not save event handlers, so the Click and MouseLeftButtonDown wiring from
@@ -677,7 +677,7 @@ namespace RJ_Academic_Situation
                 }
                 else
                 {
-                    StringReader stringReader2 = new StringReader(xaml2);
+                    StringReader stringReader2 = new StringReader(negativeTemplateXaml);
                     System.Xml.XmlReader xmlReader2 = System.Xml.XmlReader.Create(stringReader2);
                     UIElement uIElement2 = (UIElement)XamlReader.Load(xmlReader2);
                     bad.Children.Add(uIElement2);
@@ -762,13 +762,13 @@ namespace RJ_Academic_Situation
             {
                 if ("随机".Equals(typeName))
                 {
-                    if (object2 != null)
+                    if (targetGroups != null)
                     {
-                        List<GroupDetail> groups = object2 as List<GroupDetail>;
+                        List<GroupDetail> groups = targetGroups as List<GroupDetail>;
                         Title = "发送反馈给" + groups[0].groupDetailName;
                     }
                     else {
-                        List<Student> itemList = objItem as List<Student>;
+                        List<Student> itemList = targetStudents as List<Student>;
                         if (itemList != null)
                         {
                             if (itemList.Count > 1)

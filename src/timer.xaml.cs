@@ -22,7 +22,7 @@ namespace RJ_Academic_Situation
         }
         private DispatcherTimer m_Timer1s = null; //定义一个定时器
         TimeSpan _timeSpan = new TimeSpan(0, 0, 0, 0, 0); // 初始化起始时间秒表工作
-        private string txt;
+        private string selectedMode;
         /// <summary>
         /// Names of the modes whose tick handler is attached to m_Timer1s. The strings must equal
         /// the button contents, since mode switches look them up by button Content.
@@ -46,8 +46,8 @@ namespace RJ_Academic_Situation
 
             // Timer1s_Tick is hooked below, so the list starts with the stopwatch mode; this text
             // must match button11's Content.
-            txt = "秒表";
-            eventList.Add(txt);
+            selectedMode = "秒表";
+            eventList.Add(selectedMode);
             m_Timer1s.IsEnabled = false;
             // Start() sets IsEnabled back to true, so the timer ticks from load; in End state each
             // tick just redraws zero.
@@ -134,22 +134,22 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void button1_Click(object sender, RoutedEventArgs e)
         {
-            // txt holds the selected mode; matching button21 means countdown.
-            if (txt.Equals(button21.Content.ToString()))
+            // selectedMode holds the selected mode; matching button21 means countdown.
+            if (selectedMode.Equals(button21.Content.ToString()))
             {
                 App.stringbuilder.AppendLine("倒计时");
                 // Digits a1 to a4 are minute tens, minute units, second tens and second units:
                 // 2,5,3,0 gives 25 min 30 s, so 1530 s. The arrows cap input at 59:59, which is
                 // 3599 s.
-                int t1 = Convert.ToInt32(a1.Text) * 10 + Convert.ToInt32(a2.Text);
-                int t2 = Convert.ToInt32(a3.Text) * 10 + Convert.ToInt32(a4.Text);
+                int minutes = Convert.ToInt32(a1.Text) * 10 + Convert.ToInt32(a2.Text);
+                int seconds = Convert.ToInt32(a3.Text) * 10 + Convert.ToInt32(a4.Text);
                 // A new count is built from the digits on each start, so a paused countdown
                 // resumes from whatever they show; the count of the earlier start is unhooked.
                 if (processCount != null)
                 {
                     CountDown -= processCount.ProcessCountDown;
                 }
-                processCount = new ProcessCount(t1 * 60 + t2);
+                processCount = new ProcessCount(minutes * 60 + seconds);
                 CountDown += processCount.ProcessCountDown;
                 // Arrows are hidden so the digits cannot be edited while counting; reset shows
                 // them again.
@@ -197,7 +197,7 @@ namespace RJ_Academic_Situation
             grid11.Visibility = Visibility.Visible;
             grid2.Visibility = Visibility.Collapsed;
             // Arrows come back only in countdown mode; the stopwatch never hides them.
-            if (txt.Equals(button21.Content.ToString()))
+            if (selectedMode.Equals(button21.Content.ToString()))
             {
                 s1.Visibility = Visibility.Visible;
                 s2.Visibility = Visibility.Visible;
@@ -212,10 +212,10 @@ namespace RJ_Academic_Situation
 
         private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Image ma = sender as Image;
+            Image arrow = sender as Image;
             // One handler serves all four up arrows, told apart by image name. Tens digits wrap
             // from 5 to 0 and units from 9 to 0, keeping each field within 00 to 59.
-            switch (ma.Name)
+            switch (arrow.Name)
             {
                 case "s1":
                     {
@@ -244,9 +244,9 @@ namespace RJ_Academic_Situation
 
         private void Image_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
         {
-            Image ma = sender as Image;
+            Image arrow = sender as Image;
             // Down arrows wrap the other way: 0 goes to 5 for tens and to 9 for units.
-            switch (ma.Name)
+            switch (arrow.Name)
             {
                 case "d1":
                     {
@@ -277,16 +277,16 @@ namespace RJ_Academic_Situation
         {
             //保存事件
             eventList = m_Timer1s.Tag as List<string>;
-            txt = this.button21.Content.ToString();
+            selectedMode = this.button21.Content.ToString();
             BrushConverter brushConverter = new BrushConverter();
             button21.Background = (Brush)brushConverter.ConvertFrom("#00E8B6");
             button11.Background = new SolidColorBrush(Colors.White);
             // The eventList check keeps timer_Tick from being attached twice when this mode is
             // picked again.
-            if (!eventList.Contains(txt))
+            if (!eventList.Contains(selectedMode))
             {
                 m_Timer1s.Tick += timer_Tick;
-                eventList.Add(txt);
+                eventList.Add(selectedMode);
             }
             if (eventList.Contains(button11.Content.ToString()))
             {
@@ -304,11 +304,11 @@ namespace RJ_Academic_Situation
         private void button11_Click(object sender, RoutedEventArgs e)
         {
             //保存事件
-            txt = this.button11.Content.ToString();
-            if (!eventList.Contains(txt))
+            selectedMode = this.button11.Content.ToString();
+            if (!eventList.Contains(selectedMode))
             {
                 m_Timer1s.Tick += Timer1s_Tick;
-                eventList.Add(txt);
+                eventList.Add(selectedMode);
             }
             if (eventList.Contains(button21.Content.ToString()))
             {
