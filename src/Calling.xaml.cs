@@ -36,7 +36,7 @@ namespace RJ_Academic_Situation
     {
 
         private List<Student> list = new List<Student>();
-        private List<GroupDetail> list2 = new List<GroupDetail>();
+        private List<GroupDetail> groupList = new List<GroupDetail>();
         public List<Student> selectedList;
         public List<GroupDetail> selectedList2;
         /// <summary>
@@ -47,7 +47,7 @@ namespace RJ_Academic_Situation
         private int selectedCount = 0;
 
         private MainWindow mainWindow;
-        private DateTime date;
+        private DateTime drawStart;
         private DispatcherTimer timer = new DispatcherTimer();
         private DispatcherTimer timer2 = new DispatcherTimer();
         private string xaml;
@@ -109,18 +109,18 @@ namespace RJ_Academic_Situation
             pic.Visibility = Visibility.Hidden;
             button2.IsEnabled = false;
             button3.IsEnabled = false;
-            date = DateTime.Now;
+            drawStart = DateTime.Now;
             is_open_music = true;
             mp.Source = new Uri("music/calling.mp3", UriKind.Relative);
             mp.Play();
-            list2.Clear();
+            groupList.Clear();
             foreach (var item in mainWindow.groupDetails)
             {
                 // groupDetails holds one row per group member, all sharing the group id. Only the
                 // first row for each id is kept, so each group has one equal chance.
-                if (!list2.Exists(c => c.id.ToString().Equals(item.id.ToString())))
+                if (!groupList.Exists(c => c.id.ToString().Equals(item.id.ToString())))
                 {
-                    list2.Add(item);
+                    groupList.Add(item);
                 }
             }
             timer2.Start();
@@ -136,7 +136,7 @@ namespace RJ_Academic_Situation
             person1.Visibility = Visibility.Visible;
             button2.IsEnabled = false;
             button3.IsEnabled = false;
-            date = DateTime.Now;
+            drawStart = DateTime.Now;
             is_open_music = true;
             list.Clear();
             list.AddRange(mainWindow.stuList);
@@ -168,7 +168,7 @@ namespace RJ_Academic_Situation
                 // The shuffle loop runs on the UI thread and stops when the clock, compared to the
                 // second, reaches three seconds after the start. For example, a start at
                 // 10:00:00.700 stops on the first pass during 10:00:03.
-                if (date.AddSeconds(3).ToString("yyyy-MM-dd HH:mm:ss").Equals(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")))
+                if (drawStart.AddSeconds(3).ToString("yyyy-MM-dd HH:mm:ss").Equals(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")))
                 {
                     {
                         is_open_music = false;
@@ -178,14 +178,14 @@ namespace RJ_Academic_Situation
                         mp.Stop();
                         selectedList.Clear();
                         timer.Stop();
-                        int totalCount = Convert.ToInt32(num.Text);
+                        int requestedCount = Convert.ToInt32(num.Text);
                         // Students picked in earlier draws are left out, so repeats are avoided
                         // across draws.
                         List<Student> copyList = list.Except(mainWindow.exceptList).ToList();
                         // If too few unpicked students remain, the history is cleared and the
                         // whole class is eligible again. For example, with 30 students, 28 already
                         // picked and 3 requested, the history resets.
-                        if (copyList.Count < totalCount)//不够用，重置已抽取名单
+                        if (copyList.Count < requestedCount)//不够用，重置已抽取名单
                         {
                             mainWindow.exceptList = new List<Student>();
                             copyList = list.Except(mainWindow.exceptList).ToList();
@@ -221,12 +221,12 @@ namespace RJ_Academic_Situation
                             return;
                         }
                         Random ra = new Random();
-                        for (int j = 0; j < totalCount; j++)
+                        for (int j = 0; j < requestedCount; j++)
                         {
                             int indexRa = ra.Next(copyList.Count);
                             selectedList.Add(copyList[indexRa]);
                             // Each pick is removed from the pool, so one draw never holds the same
-                            // student twice. This needs totalCount to be no more than
+                            // student twice. This needs requestedCount to be no more than
                             // copyList.Count, which the reset above provides.
                             copyList.Remove(copyList[indexRa]);
                         }
@@ -241,9 +241,9 @@ namespace RJ_Academic_Situation
                 }
                 {
                     Random rd = new Random();
-                    int temp = rd.Next(list.Count);
-                    string name = list[temp].userName;
-                    string imgpath = list[temp].avatar;
+                    int index = rd.Next(list.Count);
+                    string name = list[index].userName;
+                    string imgpath = list[index].avatar;
                     student.Text = name;
                     byte[] bt = File.ReadAllBytes(imgpath);
                     MemoryStream ms = new MemoryStream(bt);
@@ -265,7 +265,7 @@ namespace RJ_Academic_Situation
             timer2.Stop();
             while (true)
             {
-                if (date.AddSeconds(3).ToString("yyyy-MM-dd HH:mm:ss").Equals(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")))
+                if (drawStart.AddSeconds(3).ToString("yyyy-MM-dd HH:mm:ss").Equals(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")))
                 {
                     is_open_music = false;
                     mp.Source = null;
@@ -275,21 +275,21 @@ namespace RJ_Academic_Situation
                     if (num.Text.Equals("1"))
                     {
                         Random rd = new Random();
-                        int index = rd.Next(list2.Count);
-                        string name = list2[index].groupDetailName;
+                        int index = rd.Next(groupList.Count);
+                        string name = groupList[index].groupDetailName;
                         mainWindow.stu_name = name;
                         student.Text = name;
                         button2.IsEnabled = true;
                         button3.IsEnabled = true;
-                        selectedList2.Add(list2[index]);
+                        selectedList2.Add(groupList[index]);
                         Common.DoEvents();
                         return;
                     }
                 }
                 {
                     Random rd = new Random();
-                    int temp = rd.Next(list2.Count);
-                    string name = list2[temp].groupDetailName;
+                    int index = rd.Next(groupList.Count);
+                    string name = groupList[index].groupDetailName;
                     student.Text = name;
                     Common.DoEvents();
                 }
@@ -315,9 +315,9 @@ namespace RJ_Academic_Situation
                 Grid i_s = group_Panel.Children[i] as Grid;
                 i_s.MouseLeftButtonDown += Grid_MouseLeftButtonDown;
                 i_s.TouchDown += Grid_TouchDown;
-                TextBlock tb = Common.GetChildObject<TextBlock>(i_s, "tb_1");
-                TextBlock tb2 = Common.GetChildObject<TextBlock>(i_s, "tb_2");
-                TextBlock tb3 = Common.GetChildObject<TextBlock>(i_s, "tb_id");
+                TextBlock tbName = Common.GetChildObject<TextBlock>(i_s, "tb_1");
+                TextBlock tbStuNo = Common.GetChildObject<TextBlock>(i_s, "tb_2");
+                TextBlock tbId = Common.GetChildObject<TextBlock>(i_s, "tb_id");
                 Image img = Common.GetChildObject<Image>(i_s, "img1");
                 string path = selectedList[i].avatar;
                 byte[] bt = File.ReadAllBytes(path);
@@ -327,26 +327,26 @@ namespace RJ_Academic_Situation
                 ms.Close();
                 bit.Dispose();
                 img.Source = bs;
-                tb.Text = selectedList[i].userName;
+                tbName.Text = selectedList[i].userName;
                 // stuNo may be null, and then it shows blank.
-                tb2.Text = selectedList[i].stuNo == null ? "" : selectedList[i].stuNo.ToString();
+                tbStuNo.Text = selectedList[i].stuNo == null ? "" : selectedList[i].stuNo.ToString();
                 // The hidden tb_id keeps the studentId, so button3_Click can map ticked cards back
                 // to students.
-                tb3.Text = selectedList[i].studentId.ToString();
+                tbId.Text = selectedList[i].studentId.ToString();
             }
             // Each card takes 150 px, which is its 140 px width plus 5 px margin on each side. The
             // panel is capped at the window width minus 48 so cards wrap. For example, 6 cards
             // need 900 px, which is more than 800 − 48 = 752, so the panel is 752 wide and the top
             // margin shrinks to make room for the rows.
-            int _width = 150 * group_Panel.Children.Count;
-            if (_width > this.Width - 48)
+            int panelWidth = 150 * group_Panel.Children.Count;
+            if (panelWidth > this.Width - 48)
             {
                 group_Panel.Width = this.Width - 48;
                 scr.Margin = new Thickness(0, 10, 0, 0);
             }
             else
             {
-                group_Panel.Width = _width;
+                group_Panel.Width = panelWidth;
                 scr.Margin = new Thickness(0, 100, 0, 0);
             }
             // On a big screen the card ScrollViewer is moved into a Viewbox, so the cards scale
@@ -354,12 +354,12 @@ namespace RJ_Academic_Situation
             // in the Viewbox already.
             if (mainWindow.is_big_screen && scr.Parent == option2)
             {
-                ScrollViewer ovie = option2.Children[0] as ScrollViewer;
+                ScrollViewer scrollViewer = option2.Children[0] as ScrollViewer;
                 option2.Children.RemoveAt(0);
                 Viewbox box = new Viewbox();
                 option2.Children.Add(box);
                 box.SetValue(Grid.RowProperty, 0);
-                box.Child = ovie;
+                box.Child = scrollViewer;
             }
             scr.Visibility = Visibility.Visible;
         }

@@ -28,7 +28,7 @@ namespace RJ_Academic_Situation
         /// network calls. It rewrites item.avatar, item.decoration and item.totalScore, rotates
         /// bigImgList, caches giftRecords and may replace bitmapImage1.
         /// </summary>
-        private void ShowAvatar(List<Student> stu)
+        private void ShowAvatar(List<Student> students)
         {
             int index = 0;
 
@@ -39,7 +39,7 @@ namespace RJ_Academic_Situation
                 storyboard.Completed += Storyboard_Completed;
             }
 
-            foreach (Student item in stu)
+            foreach (Student item in students)
             {
                 // Position in stuList decides the grid: Children[0] is the class summary, so
                 // student i sits at Children[i + 1]. item must therefore be in stuList.
@@ -90,9 +90,9 @@ namespace RJ_Academic_Situation
                         // the await from trying to resume on the blocked UI thread. The UI still
                         // waits for the response. A failed request or a reply without data gives
                         // an empty list, so the class totals show 0 and the students still load.
-                        ResponseModel<List<PersonalScore>> a = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
+                        ResponseModel<List<PersonalScore>> sumResponse = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
 
-                        List<PersonalScore> all = a?.Data ?? new List<PersonalScore>();
+                        List<PersonalScore> all = sumResponse?.Data ?? new List<PersonalScore>();
 
                         //显示全班头像
                         Grid topGrid = stu_Panel.Children[0] as Grid;
@@ -111,11 +111,11 @@ namespace RJ_Academic_Situation
                         // Type-1 entries feed the add button and type-0 entries the sub button.
                         // Every score must have a value, since .Value is read without a check.
                         // Entries of 3, 5 and 2 give 10.
-                        List<PersonalScore> stuScorea = all.FindAll(c => c.assessmentType == 1);
-                        if (stuScorea != null && stuScorea.Count > 0)
+                        List<PersonalScore> addScores = all.FindAll(c => c.assessmentType == 1);
+                        if (addScores != null && addScores.Count > 0)
                         {
                             int sum = 0;
-                            foreach (PersonalScore sc in stuScorea)
+                            foreach (PersonalScore sc in addScores)
                             {
                                 sum += sc.score.Value;
                             }
@@ -144,8 +144,8 @@ namespace RJ_Academic_Situation
                                             giftRecords = result.Data;
                                             // The sum skips null giftScore values. With records of
                                             // 3 and 5 and a type-1 sum of 20, the button shows 12.
-                                            var Exchange_score = giftRecords.Sum(t => t.giftScore);
-                                            sum = sum - (Exchange_score ?? 0);
+                                            var exchangedScore = giftRecords.Sum(t => t.giftScore);
+                                            sum = sum - (exchangedScore ?? 0);
                                         }
                                     }
                                     else
@@ -156,8 +156,8 @@ namespace RJ_Academic_Situation
                                 else
                                 {
                                     // Reuses the records cached earlier, so no request is made.
-                                    var Exchange_score = giftRecords.Sum(t => t.giftScore);
-                                    sum = sum - (Exchange_score ?? 0);
+                                    var exchangedScore = giftRecords.Sum(t => t.giftScore);
+                                    sum = sum - (exchangedScore ?? 0);
                                 }
                             }
 
@@ -170,11 +170,11 @@ namespace RJ_Academic_Situation
                             btnTopAdd.Content = 0;
                         }
 
-                        List<PersonalScore> classStu = all.FindAll(c => c.assessmentType.ToString().Equals("0"));
-                        if (classStu != null && classStu.Count > 0)
+                        List<PersonalScore> subScores = all.FindAll(c => c.assessmentType.ToString().Equals("0"));
+                        if (subScores != null && subScores.Count > 0)
                         {
                             int sum = 0;
-                            foreach (PersonalScore sc in classStu)
+                            foreach (PersonalScore sc in subScores)
                             {
                                 sum += sc.score.Value;
                             }
@@ -195,10 +195,10 @@ namespace RJ_Academic_Situation
                         byte[] arr = File.ReadAllBytes(@"image" + imgpath);
                         MemoryStream ms = new MemoryStream(arr);
                         Bitmap bitmap = new Bitmap(ms);
-                        BitmapSource a1 = ToBitmapSource(bitmap);
+                        BitmapSource classAvatarSource = ToBitmapSource(bitmap);
                         ms.Close();
                         bitmap.Dispose();
-                        topavatar.Source = a1;
+                        topavatar.Source = classAvatarSource;
 
                         // Handlers are added on every call, so a grid filled by several calls
                         // carries one subscription per call.
@@ -237,17 +237,17 @@ namespace RJ_Academic_Situation
                                 }
                                 else if (assessment_score > 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
+                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                 }
                                 else if (assessment_score < 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
                                     // The sign comes from ToString, so a leading space stands
                                     // where "+" would be: -3 renders as " -3".
-                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                 }
 
                                 // The big screen passes 40 and 150; the small layout passes 20 and
@@ -262,10 +262,10 @@ namespace RJ_Academic_Situation
                             int changeIndex = (imgNum - 1) <= i ? (i - (imgNum - 1)) : i;
 
                             //记录每个界面固定对应的图片路径
-                            PersonalScore stuScoreF = stuScore.Find(c => c.assessmentType == 1);
-                            if (stuScoreF != null)
+                            PersonalScore addScore = stuScore.Find(c => c.assessmentType == 1);
+                            if (addScore != null)
                             {
-                                int score = stuScoreF.score.Value;
+                                int score = addScore.score.Value;
                                 if (string.IsNullOrEmpty(startTime) && string.IsNullOrEmpty(endTime))
                                 {
                                     //非复盘数据要减去兑换的分数
@@ -288,13 +288,13 @@ namespace RJ_Academic_Situation
                                 btnBottomAdd.Content = 0;
                             }
 
-                            PersonalScore classStu = stuScore.Find(c => c.assessmentType == 0);
-                            if (classStu != null)
+                            PersonalScore subScore = stuScore.Find(c => c.assessmentType == 0);
+                            if (subScore != null)
                             {
-                                btnBottomSub.Content = classStu.score;
+                                btnBottomSub.Content = subScore.score;
                                 // Adds to totalScore rather than setting it, and only the type-0
                                 // score goes in. The no-score branches reset it to 0.
-                                item.totalScore += classStu.score.Value;
+                                item.totalScore += subScore.score.Value;
                             }
                             else
                             {
@@ -513,7 +513,7 @@ namespace RJ_Academic_Situation
 
                                 bottomavatar.Source = bitmapSource;
                                 //上传默认头像
-                                Student stuA = new Student
+                                Student avatarUpdate = new Student
                                 {
                                     id = item.id,
                                     avatar = ("/" + item.avatar),
@@ -526,7 +526,7 @@ namespace RJ_Academic_Situation
                                 // succeeded.
                                 do
                                 {
-                                    result = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, stuA)).Result;
+                                    result = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate)).Result;
                                     if (!result.Code.Equals(2001))
                                     {
                                         break;
@@ -572,15 +572,15 @@ namespace RJ_Academic_Situation
                                 }
                                 else if (assessment_score > 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
+                                    img_anmi.Source = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                 }
                                 else if (assessment_score < 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
-                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
+                                    img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                 }
 
                                 storyboard.Children.Add(CreatDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 40, 150));
@@ -801,7 +801,7 @@ namespace RJ_Academic_Situation
 
                                 bottomavatar.Source = bitmapSource;
 
-                                Student stuA = new Student
+                                Student avatarUpdate = new Student
                                 {
                                     id = item.id,
                                     avatar = ("/" + item.avatar),
@@ -809,7 +809,7 @@ namespace RJ_Academic_Situation
                                 // Here the default avatar is posted once, without waiting for the
                                 // result and without the 2001 retry used in the big-screen
                                 // two-score branch.
-                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, stuA);
+                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
                             }
 
                             bottomgrid.TouchDown += Grid_TouchDown1;
@@ -928,9 +928,9 @@ namespace RJ_Academic_Situation
 
                         // Blocks the UI thread until the class totals arrive; a failed request or
                         // a reply without data gives an empty list, as on the big screen.
-                        var a = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
+                        var sumResponse = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<PersonalScore>>>(action, dic)).Result;
 
-                        List<PersonalScore> all = a?.Data ?? new List<PersonalScore>();
+                        List<PersonalScore> all = sumResponse?.Data ?? new List<PersonalScore>();
 
                         //显示全班头像
                         Grid topGrid = stu_Panel.Children[0] as Grid;
@@ -948,11 +948,11 @@ namespace RJ_Academic_Situation
 
                         // Matching on the string form gives the same result as comparing the
                         // number to 1.
-                        List<PersonalScore> stuScorea = all.FindAll(c => c.assessmentType.ToString().Equals("1"));
-                        if (stuScorea != null && stuScorea.Count > 0)
+                        List<PersonalScore> addScores = all.FindAll(c => c.assessmentType.ToString().Equals("1"));
+                        if (addScores != null && addScores.Count > 0)
                         {
                             int sum = 0;
-                            foreach (PersonalScore sc in stuScorea)
+                            foreach (PersonalScore sc in addScores)
                             {
                                 sum += sc.score.Value;
                             }
@@ -978,8 +978,8 @@ namespace RJ_Academic_Situation
                                             giftRecords = result.Data;
                                             // Subtracts every student's gifts from the class
                                             // total; a sum of 30 with gifts of 4 and 6 shows 20.
-                                            var Exchange_score = giftRecords.Sum(t => t.giftScore);
-                                            sum = sum - (Exchange_score ?? 0);
+                                            var exchangedScore = giftRecords.Sum(t => t.giftScore);
+                                            sum = sum - (exchangedScore ?? 0);
                                         }
                                     }
                                     else
@@ -991,8 +991,8 @@ namespace RJ_Academic_Situation
                                 {
                                     // Cached records are reused for the class total without a new
                                     // request.
-                                    var Exchange_score = giftRecords.Sum(t => t.giftScore);
-                                    sum = sum - (Exchange_score ?? 0);
+                                    var exchangedScore = giftRecords.Sum(t => t.giftScore);
+                                    sum = sum - (exchangedScore ?? 0);
                                 }
                             }
 
@@ -1003,11 +1003,11 @@ namespace RJ_Academic_Situation
                             btnTopAdd.Content = 0;
                         }
 
-                        List<PersonalScore> classStu = all.FindAll(c => c.assessmentType.ToString().Equals("0"));
-                        if (classStu != null && classStu.Count > 0)
+                        List<PersonalScore> subScores = all.FindAll(c => c.assessmentType.ToString().Equals("0"));
+                        if (subScores != null && subScores.Count > 0)
                         {
                             int sum = 0;
-                            foreach (PersonalScore sc in classStu)
+                            foreach (PersonalScore sc in subScores)
                             {
                                 sum += sc.score.Value;
                             }
@@ -1023,10 +1023,10 @@ namespace RJ_Academic_Situation
                         byte[] arr = File.ReadAllBytes(@"image" + imgpath);
                         MemoryStream ms = new MemoryStream(arr);
                         Bitmap bitmap = new Bitmap(ms);
-                        BitmapSource a1 = ToBitmapSource(bitmap);
+                        BitmapSource classAvatarSource = ToBitmapSource(bitmap);
                         ms.Close();
                         bitmap.Dispose();
-                        topavatar.Source = a1;
+                        topavatar.Source = classAvatarSource;
 
                         topGrid.TouchDown += Grid_TouchDown1;
                         topGrid.MouseLeftButtonDown += Student1_MouseLeftButtonDown;
@@ -1061,18 +1061,18 @@ namespace RJ_Academic_Situation
                                 }
                                 else if (assessment_score > 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
+                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                     img_anmi.Source = bitmapImage1;
                                 }
                                 else if (assessment_score < 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
                                     // Font size 20 here against 28 on the big screen; -2 renders
                                     // as " -2".
-                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                     img_anmi.Source = bitmapImage1;
                                 }
 
@@ -1088,10 +1088,10 @@ namespace RJ_Academic_Situation
                             int changeIndex = (imgNum - 1) <= i ? (i - (imgNum - 1)) : i;
 
                             //记录每个界面固定对应的图片路径
-                            PersonalScore stuScoreF = stuScore.Find(c => c.assessmentType.ToString().Equals("1"));
-                            if (stuScoreF != null)
+                            PersonalScore addScore = stuScore.Find(c => c.assessmentType.ToString().Equals("1"));
+                            if (addScore != null)
                             {
-                                int score = stuScoreF.score.Value;
+                                int score = addScore.score.Value;
                                 if (string.IsNullOrEmpty(startTime) && string.IsNullOrEmpty(endTime))
                                 {
                                     //非复盘数据要减去兑换的分数
@@ -1113,12 +1113,12 @@ namespace RJ_Academic_Situation
                                 btnBottomAdd.Content = 0;
                             }
 
-                            PersonalScore classStu = stuScore.Find(c => c.assessmentType.ToString().Equals("0"));
-                            if (classStu != null)
+                            PersonalScore subScore = stuScore.Find(c => c.assessmentType.ToString().Equals("0"));
+                            if (subScore != null)
                             {
                                 // Assigned without .Value, so a null score leaves Content null
                                 // instead of throwing.
-                                btnBottomSub.Content = classStu.score;
+                                btnBottomSub.Content = subScore.score;
                             }
                             else
                             {
@@ -1322,14 +1322,14 @@ namespace RJ_Academic_Situation
 
                                 bottomavatar.Source = bitmapSource;
 
-                                Student stuA = new Student
+                                Student avatarUpdate = new Student
                                 {
                                     id = item.id,
                                     avatar = ("/" + item.avatar),
                                 };
                                 // Posted once without waiting; a 2001 response gets no token
                                 // refresh or retry on this path.
-                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, stuA);
+                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
                             }
 
                             bottomgrid.TouchDown += Grid_TouchDown1;
@@ -1358,16 +1358,16 @@ namespace RJ_Academic_Situation
                                 }
                                 else if (assessment_score > 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
+                                    bitmapImage1 = FancyText.BitmapImageFromText("+" + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                     img_anmi.Source = bitmapImage1;
                                 }
                                 else if (assessment_score < 0)
                                 {
-                                    System.Drawing.Color a = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-                                    System.Drawing.Color bg = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
-                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), bg, a, 4);
+                                    System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+                                    System.Drawing.Color textColor = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
+                                    bitmapImage1 = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 20, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                     img_anmi.Source = bitmapImage1;
                                 }
 
@@ -1592,13 +1592,13 @@ namespace RJ_Academic_Situation
 
                                 bottomavatar.Source = bitmapSource;
 
-                                Student stuA = new Student
+                                Student avatarUpdate = new Student
                                 {
                                     id = item.id,
                                     avatar = ("/" + item.avatar),
                                 };
                                 // Same single, unawaited post as in the two-score layout.
-                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, stuA);
+                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
                             }
 
                             bottomgrid.TouchDown += Grid_TouchDown1;
@@ -1671,14 +1671,14 @@ namespace RJ_Academic_Situation
 
                             bottomavatar.Source = bitmapSource;
 
-                            Student stuA = new Student
+                            Student avatarUpdate = new Student
                             {
                                 id = item.id,
                                 avatar = ("/" + item.avatar),
                             };
                             // Even students with no score entries report their default avatar on
                             // the small screen.
-                            HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, stuA);
+                            HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
                         }
 
                         Grid grid_bottom = stu_Panel.Children[i + 1] as Grid;

@@ -35,8 +35,8 @@ namespace RJ_Academic_Situation
             System.Windows.Forms.MenuItem exitItem = new System.Windows.Forms.MenuItem("退出");
             exitItem.Click += new EventHandler(Close);
 
-            System.Windows.Forms.MenuItem[] childen = new System.Windows.Forms.MenuItem[] { openItem, exitItem };
-            _notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(childen);
+            System.Windows.Forms.MenuItem[] menuItems = new System.Windows.Forms.MenuItem[] { openItem, exitItem };
+            _notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(menuItems);
             // Only a left double-click on the tray icon reopens the window.
             _notifyIcon.MouseDoubleClick += delegate (object sender, System.Windows.Forms.MouseEventArgs e)//托盘图标的双击事件
             {
@@ -171,10 +171,10 @@ namespace RJ_Academic_Situation
                     // The card's token is assigned before ShowClassDetail runs its requests.
                     HttpRequest.token2 = tbName4.Text;
                     Image image = Common.GetChildObject<Image>(grid, "img_grade");
-                    string demo = image.Source.ToString();
+                    string imageSource = image.Source.ToString();
                     // The image source must contain "/grade". The path is kept from that segment
                     // to the end.
-                    imgpath = demo.Substring(demo.IndexOf("/grade"));
+                    imgpath = imageSource.Substring(imageSource.IndexOf("/grade"));
                     subject_id = tbName3.Text;
                     // The gift records counted off the totals are the new class's own.
                     giftRecords = null;
@@ -369,8 +369,8 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void updateScore(List<PersonalScore> scores)
         {
-            Window glory = System.Windows.Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Glory) as Glory;
-            if (glory != null)
+            Window openGlory = System.Windows.Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Glory) as Glory;
+            if (openGlory != null)
             {
                 gloryWindow.updateStudent(null);
                 gloryWindow.Activate();
@@ -386,30 +386,30 @@ namespace RJ_Academic_Situation
                 // Students are grouped by the first letter of their name's spelling. Each group
                 // holds the distinct first characters, so 王明 and 王芳 add one entry, 王. userName
                 // must be non-empty.
-                string demo = PingYinHelper.GetFirstSpell(student.userName)[0].ToString();
-                if (dicSearch.ContainsKey(demo))
+                string letter = PingYinHelper.GetFirstSpell(student.userName)[0].ToString();
+                if (dicSearch.ContainsKey(letter))
                 {
-                    dicSearch[demo].Add(student.userName.Substring(0, 1));
+                    dicSearch[letter].Add(student.userName.Substring(0, 1));
                 }
                 else
                 {
-                    HashSet<string> list2 = new HashSet<string>();
-                    list2.Add(student.userName.Substring(0, 1));
-                    dicSearch.Add(demo, list2);
+                    HashSet<string> firstChars = new HashSet<string>();
+                    firstChars.Add(student.userName.Substring(0, 1));
+                    dicSearch.Add(letter, firstChars);
                 }
             }
 
             sp2.Children.Clear();
             List<string> keys = dicSearch.Keys.ToList();
             keys.Sort();
-            string xaml;
+            string buttonXaml;
             if (is_big_screen)
             {
-                xaml = demo2;
+                buttonXaml = demo2;
             }
             else
             {
-                xaml = demo;
+                buttonXaml = demo;
             }
             // btn_search's own margin places it in the main bar and would leave its copies no
             // width, so on a screen that is not big the copies take none.
@@ -430,7 +430,7 @@ namespace RJ_Academic_Situation
                     {
                         // Each button is parsed from the XAML string again, because one element
                         // cannot sit in two panels.
-                        StringReader stringReader = new StringReader(xaml);
+                        StringReader stringReader = new StringReader(buttonXaml);
                         XmlReader xmlReader = XmlReader.Create(stringReader);
                         UIElement container = (UIElement)XamlReader.Load(xmlReader);
                         Button btn = container as Button;
@@ -454,7 +454,7 @@ namespace RJ_Academic_Situation
                     }
                     index++;
 
-                    StringReader stringReader2 = new StringReader(xaml);
+                    StringReader stringReader2 = new StringReader(buttonXaml);
                     XmlReader xmlReader2 = XmlReader.Create(stringReader2);
                     UIElement container2 = (UIElement)XamlReader.Load(xmlReader2);
                     Button button = container2 as Button;
@@ -587,7 +587,7 @@ namespace RJ_Academic_Situation
                         }
                         else
                         {
-                            btn.Background = (Brush)System.Windows.Media.Brushes.White;
+                            btn.Background = System.Windows.Media.Brushes.White;
                             btn.Foreground = (Brush)brushConverter.ConvertFrom("#000000");
                         }
                     }

@@ -66,9 +66,9 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void Storyboard_Completed(object sender, EventArgs e)
         {
-            foreach (UIElement uIElement in images)
+            foreach (UIElement element in images)
             {
-                uIElement.Visibility = Visibility.Hidden;
+                element.Visibility = Visibility.Hidden;
             }
             images = new List<UIElement>();
             GlobalAll.FlushMemory();
@@ -76,9 +76,9 @@ namespace RJ_Academic_Situation
         }
         public void VisibieImg()
         {
-            foreach (UIElement uIElement in images)
+            foreach (UIElement element in images)
             {
-                uIElement.Visibility = Visibility.Visible;
+                element.Visibility = Visibility.Visible;
             }
         }
         /// <summary>
@@ -86,16 +86,16 @@ namespace RJ_Academic_Situation
         /// once over 0.8 s. With autoReverse it runs 1.6 s, so 0 to 1 goes 0, then 1, then back to
         /// 0.
         /// </summary>
-        private Timeline CreatDoubleAnimation(UIElement uIElement, bool autoReverse, RepeatBehavior repeatBehavior, object propertyPath, double from, double to)
+        private Timeline CreatDoubleAnimation(UIElement element, bool autoReverse, RepeatBehavior repeatBehavior, object propertyPath, double from, double to)
         {
-            images.Add(uIElement);
+            images.Add(element);
             DoubleAnimation doubleAnimation = new DoubleAnimation();
             doubleAnimation.From = new double?(from);
             doubleAnimation.To = new double?(to);
             doubleAnimation.Duration = TimeSpan.FromSeconds(0.8);
             doubleAnimation.RepeatBehavior = new RepeatBehavior(1);
             doubleAnimation.AutoReverse = autoReverse;
-            Storyboard.SetTarget(doubleAnimation, uIElement);
+            Storyboard.SetTarget(doubleAnimation, element);
             Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath(propertyPath));
             return doubleAnimation;
         }
@@ -361,7 +361,7 @@ namespace RJ_Academic_Situation
                 BrushConverter brushConverter = new BrushConverter();
                 mainGrid.Background = (Brush)brushConverter.ConvertFrom("#d6fef7");
                 button1.Background = (Brush)brushConverter.ConvertFrom("#00E8B6");
-                button2.Background = (Brush)new SolidColorBrush(Colors.White);
+                button2.Background = new SolidColorBrush(Colors.White);
                 group1.Visibility = Visibility.Collapsed;
                 lottery.Visibility = Visibility.Collapsed;
                 glory.Visibility = Visibility.Collapsed;
@@ -489,8 +489,8 @@ namespace RJ_Academic_Situation
 
             }
 
-            DateTime time = MyTool.GetTimeStartByType(DateTime.Now, "Week");
-            DateTime time1 = MyTool.GetTimeEndByType(DateTime.Now, "Week");
+            DateTime weekStart = MyTool.GetTimeStartByType(DateTime.Now, "Week");
+            DateTime weekEnd = MyTool.GetTimeEndByType(DateTime.Now, "Week");
 
             action = "schoolApp/v1/hdkt_pc/getSumByClassId";
 
@@ -523,30 +523,30 @@ namespace RJ_Academic_Situation
                             // start day's midnight to 23:59:59 of its end day. The same week range
                             // applies to every class, and startTime and endTime keep it for later
                             // use.
-                            dic.Add("startTime", time.ToString("yyyy-MM-dd 00:00:00"));
-                            dic.Add("endTime", time1.ToString("yyyy-MM-dd 23:59:59"));
+                            dic.Add("startTime", weekStart.ToString("yyyy-MM-dd 00:00:00"));
+                            dic.Add("endTime", weekEnd.ToString("yyyy-MM-dd 23:59:59"));
 
-                            startTime = time.ToString("yyyy-MM-dd 00:00:00");
-                            endTime = time1.ToString("yyyy-MM-dd 23:59:59");
+                            startTime = weekStart.ToString("yyyy-MM-dd 00:00:00");
+                            endTime = weekEnd.ToString("yyyy-MM-dd 23:59:59");
 
                             var res = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<List<model.PersonalScore>>>(action, dic)).Result;
 
                             var listscore = res.Data;
                             res = null;
-                            string action2 = "schoolApp/v1/hdkt_pc/getStuCount";
+                            string stuCountAction = "schoolApp/v1/hdkt_pc/getStuCount";
 
                             dic.Clear();
                             dic.Add("classIds", vm.classId.ToString());
                             dic.Add("schoolId", vm.schoolId.ToString());
-                            ResponseModel<string> res2 = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<string>>(action2, dic)).Result;
+                            ResponseModel<string> stuCountResponse = Task.Run(async () => await HttpRequest.TryGetAsync<ResponseModel<string>>(stuCountAction, dic)).Result;
 
                             var bd = this.wp1.Children[i] as Border;
                             i++;
 
                             TextBlock tb_name = Common.GetChildObject<TextBlock>(bd, "tbName");
-                            TextBlock tb_name1 = Common.GetChildObject<TextBlock>(bd, "tbName1");
+                            TextBlock tb_class_id = Common.GetChildObject<TextBlock>(bd, "tbName1");
                             TextBlock tb_name2 = Common.GetChildObject<TextBlock>(bd, "tbName2");
-                            TextBlock tb_class = Common.GetChildObject<TextBlock>(bd, "tbName3");
+                            TextBlock tb_subject_class_id = Common.GetChildObject<TextBlock>(bd, "tbName3");
                             TextBlock tb_token = Common.GetChildObject<TextBlock>(bd, "tbName4");
                             TextBlock tb_stu = Common.GetChildObject<TextBlock>(bd, "tbStu");
                             Button btn_score1 = Common.GetChildObject<Button>(bd, "btn_score1");
@@ -572,10 +572,10 @@ namespace RJ_Academic_Situation
 
                             img_grade.Source = new BitmapImage(new Uri("image" + imgpath, UriKind.RelativeOrAbsolute));
 
-                            tb_name1.Text = vm.classId.ToString();
+                            tb_class_id.Text = vm.classId.ToString();
                             tb_name2.Text = vm.gradeName + vm.className + vm.subjectName;
 
-                            tb_class.Text = vm.subjectClassId.ToString();
+                            tb_subject_class_id.Text = vm.subjectClassId.ToString();
                             tb_token.Text = vm.token;
 
                             Grid gridRefresh = Common.GetChildObject<Grid>(bd, "gridRefresh");
@@ -585,11 +585,11 @@ namespace RJ_Academic_Situation
 
                             tb_grade.Text = vm.gradeName + vm.className;
 
-                            string tlt = vm.subjectName + "老师";
+                            string roleLabel = vm.subjectName + "老师";
                             // Role 106 is labelled "班主任" instead of the subject teacher label.
                             if (vm.roleId == 106)
                             {
-                                tlt = "班主任";
+                                roleLabel = "班主任";
 
                             }
 
@@ -600,8 +600,8 @@ namespace RJ_Academic_Situation
                             {
                                 vm.teacherName = vm.teacherName.Substring(0, vm.teacherName.IndexOf("老师"));
                             }
-                            tb_name.Text = tlt + ": " + vm.teacherName;
-                            tb_stu.Text = res2.Data + "名学生";
+                            tb_name.Text = roleLabel + ": " + vm.teacherName;
+                            tb_stu.Text = stuCountResponse.Data + "名学生";
                             var converter = new BrushConverter();
                             if (listscore.Count > 0)
                             {

@@ -216,8 +216,8 @@ namespace RJ_Academic_Situation
                     else
                     {
                         firstGrid = (stu_Panel.Children[0] as Grid);
-                        firstGrid.TouchDown -= new EventHandler<TouchEventArgs>(Grid_TouchDown1);
-                        firstGrid.MouseLeftButtonDown -= new MouseButtonEventHandler(Student1_MouseLeftButtonDown);
+                        firstGrid.TouchDown -= Grid_TouchDown1;
+                        firstGrid.MouseLeftButtonDown -= Student1_MouseLeftButtonDown;
                         using (List<Student>.Enumerator enumerator = changeList.GetEnumerator())
                         {
                             while (enumerator.MoveNext())

@@ -103,8 +103,8 @@ namespace RJ_Academic_Situation
                         StringReader stringReader = new StringReader(xamlString);
                         XmlReader xmlReader = XmlReader.Create(stringReader);
                         UIElement mVisualTree = (UIElement)System.Windows.Markup.XamlReader.Load(xmlReader);
-                        Button t4 = mVisualTree as Button;
-                        t4.Visibility = Visibility.Visible;
+                        Button giftButton = mVisualTree as Button;
+                        giftButton.Visibility = Visibility.Visible;
                         TextBlock tb = Common.GetChildObject<TextBlock>(child, "id3");
                         if (tb != null)
                         {
@@ -116,11 +116,11 @@ namespace RJ_Academic_Situation
                             // Find takes the first match only, so one summed row per student is
                             // assumed. Example: totalScore 12 and giftScore 15 give -3, so the
                             // tile is tinted, disabled and listed as low.
-                            GiftRecord gitfRecord = giftRecords.Find(c => c.studentId.Equals(id));
+                            GiftRecord giftRecord = giftRecords.Find(c => c.studentId.Equals(id));
 
-                            if (gitfRecord != null)
+                            if (giftRecord != null)
                             {
-                                score -= gitfRecord.giftScore.Value;
+                                score -= giftRecord.giftScore.Value;
                             }
 
                             // totalScore is overwritten with the net value. getTotalScore must run
@@ -132,19 +132,19 @@ namespace RJ_Academic_Situation
                             if (score == 0)
                             {
                                 BrushConverter converter = new BrushConverter();
-                                t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
+                                giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
                             }
                             else if (score < 0)
                             {
                                 BrushConverter converter = new BrushConverter();
-                                t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
-                                t4.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
+                                giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
+                                giftButton.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
                                 child.IsEnabled = false;
                                 // The list is not cleared in this method, so each call appends the
                                 // same tiles again.
                                 lowScoreList.Add(child);
                             }
-                            t4.Content = (object)score;
+                            giftButton.Content = score;
 
                             // This assumes the score area is Children[0] of the tile's second
                             // child. Its columns and contents are cleared so the single gift
@@ -153,7 +153,7 @@ namespace RJ_Academic_Situation
                             Grid gridChild = grid.Children[0] as Grid;
                             gridChild.ColumnDefinitions.Clear();
                             gridChild.Children.Clear();
-                            gridChild.Children.Add(t4);
+                            gridChild.Children.Add(giftButton);
 
                         }
 
@@ -184,8 +184,8 @@ namespace RJ_Academic_Situation
                             StringReader stringReader = new StringReader(xamlString);
                             XmlReader xmlReader = XmlReader.Create(stringReader);
                             UIElement mVisualTree = (UIElement)System.Windows.Markup.XamlReader.Load(xmlReader);
-                            Button t4 = mVisualTree as Button;
-                            t4.Visibility = Visibility.Visible;
+                            Button giftButton = mVisualTree as Button;
+                            giftButton.Visibility = Visibility.Visible;
                         
 
                             TextBlock tb = Common.GetChildObject<TextBlock>(child, "id4");
@@ -194,33 +194,33 @@ namespace RJ_Academic_Situation
                                 string id = tb.Text;
                                 Student stu = stuList.Find(c => c.studentId.ToString().Equals(id));
                                 int score = stu.totalScore.Value;
-                                GiftRecord gitfRecord = giftRecords.Find(c => c.studentId.Equals(id));
+                                GiftRecord giftRecord = giftRecords.Find(c => c.studentId.Equals(id));
 
-                                if (gitfRecord != null)
+                                if (giftRecord != null)
                                 {
-                                    score -= gitfRecord.giftScore.Value;
+                                    score -= giftRecord.giftScore.Value;
                                 }
                                 stu.totalScore = score;
                                 if (score == 0)
                                 {
                                     BrushConverter converter = new BrushConverter();
-                                    t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
+                                    giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
                                 }
                                 else if (score < 0)
                                 {
                                     BrushConverter converter = new BrushConverter();
-                                    t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
-                                    t4.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
+                                    giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
+                                    giftButton.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
                                     child.IsEnabled = false;
                                     lowScoreList.Add(child);
                                 }
-                                t4.Content = (object)score;
+                                giftButton.Content = score;
 
                                 Grid grid = child.Children[1] as Grid;
                                 Grid gridChild = grid.Children[0] as Grid;
                                 gridChild.ColumnDefinitions.Clear();
                                 gridChild.Children.Clear();
-                                gridChild.Children.Add(t4);
+                                gridChild.Children.Add(giftButton);
 
                             }
                         }
@@ -261,8 +261,8 @@ namespace RJ_Academic_Situation
                         StringReader stringReader = new StringReader(xamlString);
                         XmlReader xmlReader = XmlReader.Create(stringReader);
                         UIElement mVisualTree = (UIElement)System.Windows.Markup.XamlReader.Load(xmlReader);
-                        Button t4 = mVisualTree as Button;
-                        t4.Visibility = Visibility.Visible;
+                        Button giftButton = mVisualTree as Button;
+                        giftButton.Visibility = Visibility.Visible;
 
                         TextBlock tb = Common.GetChildObject<TextBlock>(child, "id1");
                         if (tb != null)
@@ -270,33 +270,33 @@ namespace RJ_Academic_Situation
                             string id = tb.Text;
                             Student stu = stuList.Find(c => c.studentId.ToString().Equals(id));
                             int score = stu.totalScore.Value;
-                            GiftRecord gitfRecord = giftRecords.Find(c => c.studentId.Equals(id));
+                            GiftRecord giftRecord = giftRecords.Find(c => c.studentId.Equals(id));
 
-                            if (gitfRecord != null)
+                            if (giftRecord != null)
                             {
-                                score -= gitfRecord.giftScore.Value;
+                                score -= giftRecord.giftScore.Value;
                             }
                             stu.totalScore = score;
                             if (score == 0)
                             {
                                 BrushConverter converter = new BrushConverter();
-                                t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
+                                giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
                             }
                             else if (score < 0)
                             {
                                 BrushConverter converter = new BrushConverter();
-                                t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
-                                t4.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
+                                giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
+                                giftButton.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
                                 child.IsEnabled = false;
                                 lowScoreList.Add(child);
                             }
-                            t4.Content = (object)score;
+                            giftButton.Content = score;
 
                             Grid grid = child.Children[1] as Grid;
                             Grid gridChild = grid.Children[0] as Grid;
                             gridChild.ColumnDefinitions.Clear();
                             gridChild.Children.Clear();
-                            gridChild.Children.Add(t4);
+                            gridChild.Children.Add(giftButton);
 
                         }
 
@@ -327,8 +327,8 @@ namespace RJ_Academic_Situation
                             StringReader stringReader = new StringReader(xamlString);
                             XmlReader xmlReader = XmlReader.Create(stringReader);
                             UIElement mVisualTree = (UIElement)System.Windows.Markup.XamlReader.Load(xmlReader);
-                            Button t4 = mVisualTree as Button;
-                            t4.Visibility = Visibility.Visible;
+                            Button giftButton = mVisualTree as Button;
+                            giftButton.Visibility = Visibility.Visible;
 
                             TextBlock tb = Common.GetChildObject<TextBlock>(child, "id2");
                             if (tb != null)
@@ -336,11 +336,11 @@ namespace RJ_Academic_Situation
                                 string id = tb.Text;
                                 Student stu = stuList.Find(c => c.studentId.ToString().Equals(id));
                                 int score = stu.totalScore.Value;
-                                GiftRecord gitfRecord = giftRecords.Find(c => c.studentId.Equals(id));
+                                GiftRecord giftRecord = giftRecords.Find(c => c.studentId.Equals(id));
 
-                                if (gitfRecord != null)
+                                if (giftRecord != null)
                                 {
-                                    score -= gitfRecord.giftScore.Value;
+                                    score -= giftRecord.giftScore.Value;
                                 }
 
                                 stu.totalScore = score;
@@ -348,23 +348,23 @@ namespace RJ_Academic_Situation
                                 if (score == 0)
                                 {
                                     BrushConverter converter = new BrushConverter();
-                                    t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
+                                    giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#E6E6E6");
                                 }
                                 else if (score < 0)
                                 {
                                     BrushConverter converter = new BrushConverter();
-                                    t4.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
-                                    t4.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
+                                    giftButton.Background = (System.Windows.Media.Brush)converter.ConvertFrom("#FFF0F0");
+                                    giftButton.Foreground = (System.Windows.Media.Brush)converter.ConvertFrom("#FF9A9A");
                                     child.IsEnabled = false;
                                     lowScoreList.Add(child);
                                 }
-                                t4.Content = (object)score;
+                                giftButton.Content = score;
 
                                 Grid grid = child.Children[1] as Grid;
                                 Grid gridChild = grid.Children[0] as Grid;
                                 gridChild.ColumnDefinitions.Clear();
                                 gridChild.Children.Clear();
-                                gridChild.Children.Add(t4);
+                                gridChild.Children.Add(giftButton);
 
                             }
                         }
@@ -395,10 +395,10 @@ namespace RJ_Academic_Situation
                 foreach (Student item in stuList)
                 {
                     // Ids are compared as strings, so both sides must format the same way.
-                    PersonalScore temp = list.Find(c => c.identityId.ToString().Equals(item.studentId.ToString()));
-                    if (temp != null)
+                    PersonalScore personalScore = list.Find(c => c.identityId.ToString().Equals(item.studentId.ToString()));
+                    if (personalScore != null)
                     {
-                        item.totalScore = temp.score;
+                        item.totalScore = personalScore.score;
                     }
                 }
             }
@@ -778,13 +778,13 @@ namespace RJ_Academic_Situation
         {
             try
             {
-                IntPtr ip = bmp.GetHbitmap();
+                IntPtr hBitmap = bmp.GetHbitmap();
 
                 BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    ip, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 // GetHbitmap hands over a GDI handle that the caller must delete. Without this
                 // call every conversion leaks one handle.
-                DeleteObject(ip);
+                DeleteObject(hBitmap);
 
                 return bitmapSource;
             }
@@ -806,8 +806,8 @@ namespace RJ_Academic_Situation
             string directoryPath = path + @"image\avatar";
             // This throws if the avatar folder is missing. Directory.GetFiles does not guarantee
             // any file order.
-            String[] sp = Directory.GetFiles(directoryPath, "*.png");
-            foreach (String filenamepath in sp)
+            String[] pngFiles = Directory.GetFiles(directoryPath, "*.png");
+            foreach (String filenamepath in pngFiles)
             {
                 // This cuts the path at the first occurrence of "image". Example:
                 // "C:\app\image\avatar\a.png" gives "image\avatar\a.png". A base directory that

@@ -34,23 +34,23 @@ namespace RJ_Academic_Situation
             {
                 // This is set before the group delete, and only when a group score exists.
                 showAni = false;
-                string urls = "schoolApp/v1/hdkt_pc/delGroupScore";
-                List<string> lists = new List<string>();
-                lists.Add(GlobalAll.groupScore.id.ToString());
+                string url = "schoolApp/v1/hdkt_pc/delGroupScore";
+                List<string> ids = new List<string>();
+                ids.Add(GlobalAll.groupScore.id.ToString());
                 // The delete request is not awaited. The animation starts without waiting for the
                 // server's answer.
-                HttpRequest.TryPostAsync<ResponseModel<object>>(urls, lists.ToArray());
+                HttpRequest.TryPostAsync<ResponseModel<object>>(url, ids.ToArray());
             }
             if (GlobalAll.personalScores != null)
             {
-                string urls = "schoolApp/v1/hdkt_pc/delPersonalScore";
-                List<string> lists = new List<string>();
+                string url = "schoolApp/v1/hdkt_pc/delPersonalScore";
+                List<string> ids = new List<string>();
                 foreach (var item in GlobalAll.personalScores)
                 {
-                    lists.Add(item.id.ToString());
+                    ids.Add(item.id.ToString());
                 }
                 // All personal score ids go in one request, one id per array entry.
-                HttpRequest.TryPostAsync<ResponseModel<object>>(urls, lists.ToArray());
+                HttpRequest.TryPostAsync<ResponseModel<object>>(url, ids.ToArray());
                 // Only the first entry's score is used, negated, so the animation shows one value
                 // taken back for the whole batch. For example, a score of 3 gives -3.
                 assessment_score = -(int)GlobalAll.personalScores[0].score;
@@ -700,17 +700,17 @@ namespace RJ_Academic_Situation
         }
 
         /// <summary>
-        /// This greys whichever button was active before. With flag false, the custom date pickers
+        /// This greys whichever button was active before. With hideDatePickers false, the custom date pickers
         /// stay visible.
         /// </summary>
-        private void ChangeColor(bool flag = true)
+        private void ChangeColor(bool hideDatePickers = true)
         {
             // 切换周期
             var bc = new System.Windows.Media.BrushConverter();
             beforeButton.Background = (System.Windows.Media.Brush)bc.ConvertFrom("#EEEEEE");
             beforeButton.BorderBrush = (System.Windows.Media.Brush)bc.ConvertFrom("#F2F2F2");
             beforeButton.Foreground = (System.Windows.Media.Brush)bc.ConvertFrom("#A3A3A3");
-            if (flag)
+            if (hideDatePickers)
             {
                 this.startDate.Visibility = Visibility.Collapsed;
                 this.endDate.Visibility = Visibility.Collapsed;

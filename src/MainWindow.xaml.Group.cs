@@ -99,10 +99,10 @@ namespace RJ_Academic_Situation
                         return;
                     }
             
-                    List<ClassGroup> classGroup = response.Data;
+                    List<ClassGroup> classGroups = response.Data;
                     // With no groups, the group column is hidden and the right-click menu is
                     // removed.
-                    if(classGroup.Count == 0)
+                    if(classGroups.Count == 0)
                     {
                         tab.ColumnDefinitions[4].Width = new System.Windows.GridLength(0);
                         is_have_group = false;
@@ -117,7 +117,7 @@ namespace RJ_Academic_Situation
                         is_have_group = true;
                         // Only the first group set returned is shown. LoadGroup reads its id from
                         // group_id.
-                        group_id = classGroup[0].id;
+                        group_id = classGroups[0].id;
                         choose2.Visibility = Visibility.Collapsed;
                         choose1.Visibility = Visibility.Visible;
                         LoadGroup();
@@ -171,7 +171,7 @@ namespace RJ_Academic_Situation
                     groupDetails.Remove(item);
                 }
             }
-            Dictionary<string, int> StrenDic = new Dictionary<string, int>();
+            Dictionary<string, int> memberCounts = new Dictionary<string, int>();
 
             action = "schoolApp/v1/hdkt_pc/getSumGroupScore";
             // The score request reuses dic, so it sends groupId together with the optional time
@@ -192,20 +192,20 @@ namespace RJ_Academic_Situation
             {
                 if (!groupDetails[i].studentId.HasValue)
                 {
-                    StrenDic[groupDetails[i].id.ToString()] = 0;
+                    memberCounts[groupDetails[i].id.ToString()] = 0;
                 }
-                else if(StrenDic.ContainsKey(groupDetails[i].id.ToString()))
+                else if(memberCounts.ContainsKey(groupDetails[i].id.ToString()))
                 {
-                    StrenDic[groupDetails[i].id.ToString()] += 1;
+                    memberCounts[groupDetails[i].id.ToString()] += 1;
                 }
                 else
                 {
-                    StrenDic[groupDetails[i].id.ToString()] = 1;
+                    memberCounts[groupDetails[i].id.ToString()] = 1;
                 }
             }
 
             stu_Panel2.Children.Clear();
-            foreach (var item in StrenDic)
+            foreach (var item in memberCounts)
             {
                 // The template is parsed again for each group because a WPF element can have only
                 // one parent, so each group needs its own tree.
@@ -214,13 +214,13 @@ namespace RJ_Academic_Situation
                 UIElement panel = (UIElement)XamlReader.Load(xmlReader);
                 stu_Panel2.Children.Add(panel);
             }
-            int yy = 0;
-            foreach (KeyValuePair<string, int> item in StrenDic)
+            int panelIndex = 0;
+            foreach (KeyValuePair<string, int> item in memberCounts)
             {
                 // Panels were added in the same enumeration order, and the dictionary is not
-                // changed between the two loops, so the yy-th entry always lines up with the yy-th
+                // changed between the two loops, so the panelIndex-th entry always lines up with the panelIndex-th
                 // panel.
-                Border border = stu_Panel2.Children[yy] as Border;
+                Border border = stu_Panel2.Children[panelIndex] as Border;
                 if(item.Value != 0)
                 {
                     border.MouseLeftButtonDown += border1_MouseLeftButtonDown;
@@ -234,47 +234,47 @@ namespace RJ_Academic_Situation
                 TextBlock size = Common.GetChildObject<TextBlock>(border, "tb_size");
                 TextBlock Add = Common.GetChildObject<TextBlock>(border, "tb_add_score");
                 TextBlock Sub = Common.GetChildObject<TextBlock>(border, "tb_sub_score");
-                TextBlock img = Common.GetChildObject<TextBlock>(border, "tb_detail1");
+                TextBlock tbDetailId = Common.GetChildObject<TextBlock>(border, "tb_detail1");
                 ProgressBar pro = Common.GetChildObject<ProgressBar>(border, "pro_add");
                 ProgressBar pro2 = Common.GetChildObject<ProgressBar>(border, "pro_sub");
-                var b = groupDetails.Find(c => c.id.ToString().Equals(item.Key.ToString()));
+                var detail = groupDetails.Find(c => c.id.ToString().Equals(item.Key.ToString()));
                 // When a group has no name, it is named by its position on screen, starting at 1.
-                team.Text = string.IsNullOrEmpty(b.groupDetailName)?"第" + (yy + 1) + "组" : b.groupDetailName;
+                team.Text = string.IsNullOrEmpty(detail.groupDetailName)?"第" + (panelIndex + 1) + "组" : detail.groupDetailName;
                 size.Text = "组员:" + item.Value + "人";
                 // tb_detail1 holds the group detail id. border1_MouseLeftButtonDown reads it back
                 // to know which group to open.
-                img.Text = item.Key;
-                yy++;
+                tbDetailId.Text = item.Key;
+                panelIndex++;
                 if (groupScores != null && groupScores.Count > 0 )
                 {
-                    var list2 = groupScores.FindAll((c) => c.groupDetailId.ToString().Equals(item.Key) && c.assessmentType== 1);
+                    var plusScores = groupScores.FindAll((c) => c.groupDetailId.ToString().Equals(item.Key) && c.assessmentType== 1);
                     int max = 0;
                     // Plus totals (assessmentType 1) come positive and minus totals
                     // (assessmentType 0) come negative. Both bars share one maximum so their
                     // lengths can be compared. Example: plus 12 and minus -4 give max 16, bar
                     // values 12 and 4, and totalScore += 8.
-                    if (list2 != null && list2.Count > 0)
+                    if (plusScores != null && plusScores.Count > 0)
                     {
                         // Only the first matching score row of each type is used. Its value is
                         // added to the first detail row of the group, which comes fresh from the
                         // server on every load.
-                        b.totalScore += list2[0].score.Value;
-                        Add.Text = list2[0].score.ToString();
-                        max += list2[0].score.Value;
-                        pro.Value = list2[0].score.Value;
+                        detail.totalScore += plusScores[0].score.Value;
+                        Add.Text = plusScores[0].score.ToString();
+                        max += plusScores[0].score.Value;
+                        pro.Value = plusScores[0].score.Value;
                     }
                     else
                     {
                         Add.Text = "0";
                         pro.Value = 0;
                     }
-                    var list3 = groupScores.FindAll((c) => c.groupDetailId.ToString().Equals(item.Key) && c.assessmentType== 0);
-                    if(list3 != null && list3.Count > 0)
+                    var minusScores = groupScores.FindAll((c) => c.groupDetailId.ToString().Equals(item.Key) && c.assessmentType== 0);
+                    if(minusScores != null && minusScores.Count > 0)
                     {
-                        Sub.Text = list3[0].score.ToString();
-                        max += list3[0].score.Value * -1;
-                        b.totalScore += list3[0].score.Value;
-                        pro2.Value = list3[0].score.Value * -1;
+                        Sub.Text = minusScores[0].score.ToString();
+                        max += minusScores[0].score.Value * -1;
+                        detail.totalScore += minusScores[0].score.Value;
+                        pro2.Value = minusScores[0].score.Value * -1;
                     }
                     else
                     {
@@ -336,8 +336,8 @@ namespace RJ_Academic_Situation
         private void border1_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Border border = sender as Border;
-            TextBlock textBlock1 = Common.GetChildObject<TextBlock>(border, "tb_detail1");
-            App.stringbuilder.AppendLine("点击" + textBlock1.Text);
+            TextBlock tbDetailId = Common.GetChildObject<TextBlock>(border, "tb_detail1");
+            App.stringbuilder.AppendLine("点击" + tbDetailId.Text);
 
             // Avatars are copied onto the detail rows before the dialog gets the list. Rows
             // without a student are skipped.
@@ -353,7 +353,7 @@ namespace RJ_Academic_Situation
             }
 
             this.IsEnabled = false;
-            Group_Detail group_Detail = new Group_Detail(textBlock1.Text, groupDetails);
+            Group_Detail group_Detail = new Group_Detail(tbDetailId.Text, groupDetails);
             MainWindow mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
             // The backdrop is shown first at the main window's position, and the modal detail
             // dialog opens over it.
@@ -511,15 +511,15 @@ namespace RJ_Academic_Situation
                 gifImage.StopAnimate();
             }
             //示加分弹出框有没有，就是加分分数动画出现了吗，有的话延迟关闭属性，给动画留时
-            Backgroud_Window next_window = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Backgroud_Window) as Backgroud_Window;
-            if (next_window != null)
+            Backgroud_Window backgroundWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Backgroud_Window) as Backgroud_Window;
+            if (backgroundWindow != null)
             {
-                var menu = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Group_Detail) as Group_Detail;
+                var groupDetailWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Group_Detail) as Group_Detail;
                 // The backdrop stays open while a Group_Detail dialog exists, because that dialog
                 // still sits on top of it.
-                if (menu == null)
+                if (groupDetailWindow == null)
                 {
-                    next_window.Close();
+                    backgroundWindow.Close();
                 }
 
 

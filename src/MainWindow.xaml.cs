@@ -170,16 +170,16 @@ namespace RJ_Academic_Situation
 
             stu_Panel.Children.Clear();
 
-            System.Drawing.Color c = System.Drawing.ColorTranslator.FromHtml("#ffffff");
-            System.Drawing.Color c2 = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
-            System.Drawing.Color c3 = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
+            System.Drawing.Color haloColor = System.Drawing.ColorTranslator.FromHtml("#ffffff");
+            System.Drawing.Color gainColor = System.Drawing.ColorTranslator.FromHtml("#0bc99d");
+            System.Drawing.Color lossColor = System.Drawing.ColorTranslator.FromHtml("#FF9A9A");
             // The "+1" and "-1" bitmaps are rendered once here and reused. The 28pt pair is the
             // large version and the 20pt pair the small one. Green goes with a gain and pink with
             // a loss.
-            bitmapImage1 = FancyText.BitmapImageFromText("+1", new System.Drawing.Font("Microsoft YaHei", 28f, System.Drawing.FontStyle.Regular), c2, c, 4);
-            bitmapImage2 = FancyText.BitmapImageFromText("-1", new System.Drawing.Font("Microsoft YaHei", 28f, System.Drawing.FontStyle.Regular), c3, c, 4);
-            bitmapImage3 = FancyText.BitmapImageFromText("+1", new System.Drawing.Font("Microsoft YaHei", 20f, System.Drawing.FontStyle.Regular), c2, c, 4);
-            bitmapImage4 = FancyText.BitmapImageFromText(" -1", new System.Drawing.Font("Microsoft YaHei", 20f, System.Drawing.FontStyle.Regular), c3, c, 4);
+            bitmapImage1 = FancyText.BitmapImageFromText("+1", new System.Drawing.Font("Microsoft YaHei", 28f, System.Drawing.FontStyle.Regular), gainColor, haloColor, 4);
+            bitmapImage2 = FancyText.BitmapImageFromText("-1", new System.Drawing.Font("Microsoft YaHei", 28f, System.Drawing.FontStyle.Regular), lossColor, haloColor, 4);
+            bitmapImage3 = FancyText.BitmapImageFromText("+1", new System.Drawing.Font("Microsoft YaHei", 20f, System.Drawing.FontStyle.Regular), gainColor, haloColor, 4);
+            bitmapImage4 = FancyText.BitmapImageFromText(" -1", new System.Drawing.Font("Microsoft YaHei", 20f, System.Drawing.FontStyle.Regular), lossColor, haloColor, 4);
             // Toolbar items get both a TouchDown and a MouseLeftButtonDown handler, so they
             // respond on touch screens as well as to a mouse.
             stackPanel1.TouchDown += StackPanel1_TouchDown;
