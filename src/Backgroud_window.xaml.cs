@@ -10,16 +10,16 @@ namespace RJ_Academic_Situation
     /// </summary>
     public partial class Backgroud_Window:LayWindow
     {
-        MainWindow newWindow;
+        MainWindow mainWindow;
         /// <summary>
         /// A MainWindow must already be open, because its size is copied once, at construction.
         /// </summary>
         public Backgroud_Window()
         {
             InitializeComponent();
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-            this.Height = newWindow.Height;
-            this.Width = newWindow.Width;
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+            this.Height = mainWindow.Height;
+            this.Width = mainWindow.Width;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -10,7 +10,7 @@ namespace RJ_Academic_Situation
     /// </summary>
     public partial class ButtonImage :Window
     {
-        MainWindow newWindow;
+        MainWindow mainWindow;
         /// <summary>
         /// Cleared when a drag starts, so the mouse-up that ends the drag is not taken as a click.
         /// </summary>
@@ -39,7 +39,7 @@ namespace RJ_Academic_Situation
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
             double workAreaHeight = SystemParameters.WorkArea.Height;
             double workAreaWidth = SystemParameters.WorkArea.Width;
             // Places the button near the bottom right of the work area. For example, with a 1040

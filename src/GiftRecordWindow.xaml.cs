@@ -16,15 +16,15 @@ namespace RJ_Academic_Situation
     public partial class GiftRecordWindow : LayuiWPFStyle.LayWindow
     {
         private Button beforeButton;
-        private MainWindow  newWindow;
+        private MainWindow  mainWindow;
         private string startTime =null;
         private  string endTime = null;
         public GiftRecordWindow()
         {
             InitializeComponent();
             // Student list, class and subject ids are all read from the first open MainWindow, so
-            // this window assumes one is already open; otherwise newWindow is null.
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+            // this window assumes one is already open; otherwise mainWindow is null.
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
             // Starts on the "today" button because the XAML styles btn_day as selected and Loaded
             // fetches today's records; ChangeColor restyles this button on the first click.
             beforeButton = btn_day;
@@ -44,8 +44,8 @@ namespace RJ_Academic_Situation
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic.Add("classId", newWindow.class_id);
-            dic.Add("subjectId", newWindow.subject_id);
+            dic.Add("classId", mainWindow.class_id);
+            dic.Add("subjectId", mainWindow.subject_id);
             dic.Add("createBy", GlobalAll.user.userId);
             try
             {
@@ -87,8 +87,8 @@ namespace RJ_Academic_Situation
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic.Add("classId", newWindow.class_id);
-            dic.Add("subjectId", newWindow.subject_id);
+            dic.Add("classId", mainWindow.class_id);
+            dic.Add("subjectId", mainWindow.subject_id);
             dic.Add("startTime", startTime);
             dic.Add("endTime", endTime);
             dic.Add("createBy", GlobalAll.user.userId);
@@ -130,8 +130,8 @@ namespace RJ_Academic_Situation
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic.Add("classId", newWindow.class_id);
-            dic.Add("subjectId", newWindow.subject_id);
+            dic.Add("classId", mainWindow.class_id);
+            dic.Add("subjectId", mainWindow.subject_id);
             dic.Add("startTime", startTime);
             dic.Add("endTime", endTime);
             dic.Add("createBy", GlobalAll.user.userId);
@@ -171,8 +171,8 @@ namespace RJ_Academic_Situation
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic.Add("classId", newWindow.class_id);
-            dic.Add("subjectId", newWindow.subject_id);
+            dic.Add("classId", mainWindow.class_id);
+            dic.Add("subjectId", mainWindow.subject_id);
             dic.Add("startTime", startTime);
             dic.Add("endTime", endTime);
             dic.Add("createBy", GlobalAll.user.userId);
@@ -245,8 +245,8 @@ namespace RJ_Academic_Situation
             //获取数据
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic.Add("classId", newWindow.class_id);
-            dic.Add("subjectId", newWindow.subject_id);
+            dic.Add("classId", mainWindow.class_id);
+            dic.Add("subjectId", mainWindow.subject_id);
             dic.Add("startTime", startTime);
             dic.Add("endTime", endTime);
             dic.Add("createBy", GlobalAll.user.userId);
@@ -328,8 +328,8 @@ namespace RJ_Academic_Situation
                 {
                     string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
                     Dictionary<string, string> dic = new Dictionary<string, string>();
-                    dic.Add("classId", newWindow.class_id);
-                    dic.Add("subjectId", newWindow.subject_id);
+                    dic.Add("classId", mainWindow.class_id);
+                    dic.Add("subjectId", mainWindow.subject_id);
                     dic.Add("startTime", startTime);
                     dic.Add("endTime", endTime);
                     dic.Add("createBy", GlobalAll.user.userId);
@@ -377,8 +377,8 @@ namespace RJ_Academic_Situation
                 {
                     string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
                     Dictionary<string, string> dic = new Dictionary<string, string>();
-                    dic.Add("classId", newWindow.class_id);
-                    dic.Add("subjectId", newWindow.subject_id);
+                    dic.Add("classId", mainWindow.class_id);
+                    dic.Add("subjectId", mainWindow.subject_id);
                     dic.Add("startTime", startTime);
                     dic.Add("endTime", endTime);
                     dic.Add("createBy", GlobalAll.user.userId);
@@ -417,8 +417,8 @@ namespace RJ_Academic_Situation
 
             string Action = "schoolApp/v1/hdkt_pc/getGiftRecord";
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic.Add("classId", newWindow.class_id);
-            dic.Add("subjectId", newWindow.subject_id);
+            dic.Add("classId", mainWindow.class_id);
+            dic.Add("subjectId", mainWindow.subject_id);
             dic.Add("startTime", DateTime.Now.ToString("yyyy-MM-dd 00:00:00"));
             dic.Add("endTime", DateTime.Now.ToString("yyyy-MM-dd 23:59:59"));
             dic.Add("createBy", GlobalAll.user.userId);
@@ -457,8 +457,8 @@ namespace RJ_Academic_Situation
         {
             // The selected class name is the fallback; a teacher entry that matches both the class
             // id and the subject id takes precedence.
-            string className = newWindow.selectedclassName;
-            var teacherClass = GlobalAll.teacher.Find(c => c.classId.ToString().Equals(newWindow.class_id) && c.subjectClassId.ToString().Equals(newWindow.subject_id));
+            string className = mainWindow.selectedclassName;
+            var teacherClass = GlobalAll.teacher.Find(c => c.classId.ToString().Equals(mainWindow.class_id) && c.subjectClassId.ToString().Equals(mainWindow.subject_id));
             if (teacherClass != null)
             {
                 className = teacherClass.className;
@@ -467,7 +467,7 @@ namespace RJ_Academic_Situation
             {
                 // studentId is compared as text, so the numeric id on the student is converted
                 // with ToString to match the record's string id.
-                var student = newWindow.stuList.Find(c => c.studentId.ToString().Equals(item.studentId));
+                var student = mainWindow.stuList.Find(c => c.studentId.ToString().Equals(item.studentId));
                 if (student != null)
                 {
                     // The score is shown as a deduction, e.g. a giftScore of 5 becomes "-5分".

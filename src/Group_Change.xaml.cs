@@ -48,7 +48,7 @@ namespace RJ_Academic_Situation
         private Dictionary<string, List<model.Student>> dicSource = new Dictionary<string, List<model.Student>>();
         private bool isEmpty = false;
 
-        MainWindow newWindow;
+        MainWindow mainWindow;
         UIElementCollection parent;
         private int number = 0;
         public Group_Change()
@@ -71,9 +71,9 @@ namespace RJ_Academic_Situation
             isEmpty = is_empty;
             groupDetails = details;
 
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-            this.Height = newWindow.Height;
-            this.Width = newWindow.Width;
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+            this.Height = mainWindow.Height;
+            this.Width = mainWindow.Width;
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace RJ_Academic_Situation
                 // Panel width is the column count times the column width (200 on a big screen, 150
                 // otherwise). This keeps all columns on one row, which the outer ScrollViewer
                 // scrolls sideways.
-                if (newWindow.is_big_screen)
+                if (mainWindow.is_big_screen)
                 {
                     sp2.Width = parent.Count * 200;
                 }
@@ -185,7 +185,7 @@ namespace RJ_Academic_Situation
                     tb_group.Text = "第" + (i + 1).ToString() + "组";
                 }
 
-                if (newWindow.is_big_screen)
+                if (mainWindow.is_big_screen)
                 {
                     sp2.Width = parent.Count * 200;
                 }
@@ -221,7 +221,7 @@ namespace RJ_Academic_Situation
 
                 lb1.Visibility = Visibility.Visible;
 
-                if (newWindow.is_big_screen)
+                if (mainWindow.is_big_screen)
                 {
                     sp2.Width = parent.Count * 200;
                 }
@@ -238,7 +238,7 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void Lb_TouchUp(object sender, TouchEventArgs e)
         {
-            if (newWindow.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 for (int i = 0; i < sp2.Children.Count; i++)
                 {
@@ -270,7 +270,7 @@ namespace RJ_Academic_Situation
         {
             Image img = sender as Image;
             ListBox lb;
-            if (newWindow.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 lb = Common.GetParentObject<ListBox>(img, "lb3");
             }
@@ -342,7 +342,7 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            if (newWindow.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 sp2.Width = parent.Count * 200;
             }
@@ -462,7 +462,7 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void LayWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            if (newWindow.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 // Height - 260 leaves room for the +/- row and the save/cancel row.
                 lb3.Height = this.Height - 260;
@@ -490,7 +490,7 @@ namespace RJ_Academic_Situation
                     // If every student already appears in a detail, no unassigned column is needed
                     // and there is one column per group. Otherwise one more column is made, and hasUnassignedColumn
                     // marks it as the unassigned one.
-                    if (listDetail.Count == newWindow.stuList.Count)
+                    if (listDetail.Count == mainWindow.stuList.Count)
                     {
                         groupNumber = groupCollects.Count - 1;
                     }
@@ -539,7 +539,7 @@ namespace RJ_Academic_Situation
                 StringReader sr = new StringReader(xaml);
                 XmlReader xr = XmlReader.Create(sr);
                 UIElement rootElement = (UIElement)XamlReader.Load(xr);
-                if (newWindow.is_big_screen)
+                if (mainWindow.is_big_screen)
                 {
                     sp2.Children.Add(rootElement);
                     (sp2.Children[i] as ListBox).ItemTemplate = template;
@@ -561,7 +561,7 @@ namespace RJ_Academic_Situation
                 StringReader sr = new StringReader(xaml);
                 XmlReader xr = XmlReader.Create(sr);
                 UIElement rootElement = (UIElement)XamlReader.Load(xr);
-                if (newWindow.is_big_screen)
+                if (mainWindow.is_big_screen)
                 {
                     sp2.Children.Add(rootElement);
                     (sp2.Children[1] as ListBox).ItemTemplate = template;
@@ -577,7 +577,7 @@ namespace RJ_Academic_Situation
 
             // parent points at the Children of whichever panel is shown. All later code indexes
             // columns through it, and the unassigned column is last whenever hasUnassignedColumn is true.
-            if (newWindow.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 parent = sp2.Children;
                 scr2.Visibility = Visibility.Visible;
@@ -611,10 +611,10 @@ namespace RJ_Academic_Situation
             var groupCollect = groupDetails.GroupBy(c => c.id);
             int i = 0;
 
-            listStudent.AddRange(newWindow.stuList);
+            listStudent.AddRange(mainWindow.stuList);
             foreach (var item in groupCollect)
             {
-                List<model.Student> list = newWindow.stuList.FindAll(c =>
+                List<model.Student> list = mainWindow.stuList.FindAll(c =>
                {
                    GroupDetail t = item.ToList().Find(z => z.studentId.ToString().Equals(c.studentId.ToString()));
                    if (t != null)
@@ -709,7 +709,7 @@ namespace RJ_Academic_Situation
 
                 lb1.Visibility = Visibility.Visible;
 
-                if (newWindow.is_big_screen)
+                if (mainWindow.is_big_screen)
                 {
                     sp2.Width = parent.Count * 200;
                 }
@@ -719,7 +719,7 @@ namespace RJ_Academic_Situation
                 }
             }
 
-            if (newWindow.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 sp2.Width = parent.Count * 200;
             }
@@ -769,8 +769,8 @@ namespace RJ_Academic_Situation
 
             this.Close();
 
-            newWindow.button2_Click(null, null);
-            newWindow.Activate();
+            mainWindow.button2_Click(null, null);
+            mainWindow.Activate();
         }
 
         /// <summary>
@@ -785,7 +785,7 @@ namespace RJ_Academic_Situation
             int c = parent.Count;
             List<GroupDetail> groupDetails1 = new List<GroupDetail>();
             ClassGroup group = new ClassGroup();
-            group.id = newWindow.group_id;
+            group.id = mainWindow.group_id;
             for (int i = 0; i < c; i++)
             {
                 ListBox lb = parent[i] as ListBox;
@@ -856,7 +856,7 @@ namespace RJ_Academic_Situation
                     }
 
                     GroupDetail groupDetail1 = new GroupDetail();
-                    groupDetail1.groupId = newWindow.group_id;
+                    groupDetail1.groupId = mainWindow.group_id;
                     groupDetail1.groupNumber = i + 1;
                     groupDetail1.groupDetailName = tb_group.Text;
                     groupDetails1.Add(groupDetail1);
@@ -898,7 +898,7 @@ namespace RJ_Academic_Situation
                         UserBean userBean = GlobalAll.GetUserInfoPC();
                         if (userBean == null || userBean.acctToken == HttpRequest.token)
                         {
-                            newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
+                            mainWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                             break;
                         }
                         HttpRequest.token = userBean.acctToken;
@@ -920,10 +920,10 @@ namespace RJ_Academic_Situation
             int c = parent.Count;
             List<GroupDetail> groupDetails1 = new List<GroupDetail>();
             ClassGroup group = null;
-            if (newWindow.is_have_group)
+            if (mainWindow.is_have_group)
             {
                 group = new ClassGroup();
-                group.id = newWindow.group_id;
+                group.id = mainWindow.group_id;
             }
            
             for (int i = 0; i < c; i++)
@@ -936,10 +936,10 @@ namespace RJ_Academic_Situation
                 }
 
                 ObservableCollection<model.Student> stus = lb.ItemsSource as ObservableCollection<model.Student>;
-                if (newWindow.is_have_group)
+                if (mainWindow.is_have_group)
                 {
                     GroupDetail groupDetail = new GroupDetail();
-                    groupDetail.groupId = newWindow.group_id;
+                    groupDetail.groupId = mainWindow.group_id;
                     groupDetail.groupNumber = i + 1;
                     groupDetail.groupDetailName = tb_group.Text;
                     groupDetails1.Add(groupDetail);
@@ -963,14 +963,14 @@ namespace RJ_Academic_Situation
                     // the class, subject and teacher ids and sets is_have_group, so the remaining
                     // columns take the first branch. These ids must parse as numbers, or this
                     // throws.
-                    newWindow.is_have_group = true;
+                    mainWindow.is_have_group = true;
                     group = new ClassGroup();
-                    group.classId = long.Parse(newWindow.class_id);
-                    group.subjectId = Convert.ToInt32(newWindow.subject_id);
-                    group.createBy = long.Parse(newWindow.teacherUserId);
+                    group.classId = long.Parse(mainWindow.class_id);
+                    group.subjectId = Convert.ToInt32(mainWindow.subject_id);
+                    group.createBy = long.Parse(mainWindow.teacherUserId);
 
                     GroupDetail groupDetail = new GroupDetail();
-                    groupDetail.groupId = newWindow.group_id;
+                    groupDetail.groupId = mainWindow.group_id;
                     groupDetail.groupDetailName = tb_group.Text;
                     groupDetail.groupNumber = i + 1;
                     groupDetails1.Add(groupDetail);
@@ -1006,7 +1006,7 @@ namespace RJ_Academic_Situation
                         UserBean userBean = GlobalAll.GetUserInfoPC();
                         if (userBean == null || userBean.acctToken == HttpRequest.token)
                         {
-                            newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
+                            mainWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                             break;
                         }
                         HttpRequest.token = userBean.acctToken;
@@ -1100,7 +1100,7 @@ namespace RJ_Academic_Situation
 
             tb_count.Text = "0人";
 
-            if (newWindow.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 sp2.Width = parent.Count * 200;
             }
@@ -1190,7 +1190,7 @@ namespace RJ_Academic_Situation
         /// </summary>
         private void LayWindow_Closed(object sender, EventArgs e)
         {
-            newWindow.IsEnabled = true;
+            mainWindow.IsEnabled = true;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace RJ_Academic_Situation
     /// </summary>
     public partial class ScoreWindow : LayWindow
     {
-        private MainWindow newWindow;
+        private MainWindow mainWindow;
         private List<Assessment> list;
         private string tag = null;
         private string student_id;
@@ -55,7 +55,7 @@ namespace RJ_Academic_Situation
         public ScoreWindow()
         {
             InitializeComponent();
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;//新的主窗口 
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;//主窗口 
             // XamlWriter.Save must run after InitializeComponent, because the named template grids
             // exist only then. Loaded later clears both panels, so these strings are the only copy
             // of the templates left.
@@ -64,7 +64,7 @@ namespace RJ_Academic_Situation
         }
         public ScoreWindow(string stu_id,string class_id,string sub_id,string name,bool isGroup = false)
         {
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;//新的主窗口
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;//主窗口
             InitializeComponent();
             tag = "表扬";
             student_id = stu_id;
@@ -78,7 +78,7 @@ namespace RJ_Academic_Situation
         public ScoreWindow(string type_name, object obj, object obj2 = null)
         {
            
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;//新的主窗口
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;//主窗口
             tag = "表扬";
             InitializeComponent();
             positiveTemplateXaml = XamlWriter.Save(performance);
@@ -90,7 +90,7 @@ namespace RJ_Academic_Situation
             // turned off for it.
             if (obj2 != null)
             {
-                newWindow.showAni = false;
+                mainWindow.showAni = false;
             }
         }
 
@@ -100,7 +100,7 @@ namespace RJ_Academic_Situation
             string url = null;
             // Which gif is used depends only on whether the main window's img string contains
             // "avatar".
-            if (!newWindow.img.Contains("avatar"))
+            if (!mainWindow.img.Contains("avatar"))
             {
                url = "image/shining5.gif";
             }
@@ -132,9 +132,9 @@ namespace RJ_Academic_Situation
                 else
                 {
                     FX fx = new FX(url);
-                    fx.Owner = newWindow;
-                    fx.Top = newWindow.Top;
-                    fx.Left = newWindow.Left;
+                    fx.Owner = mainWindow;
+                    fx.Top = mainWindow.Top;
+                    fx.Left = mainWindow.Left;
                     App.Dic["Fx"] = fx;
                     fx.Show();                
                 }
@@ -143,11 +143,11 @@ namespace RJ_Academic_Situation
         //选择image
         private void performance_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if(newWindow.bottom2.Visibility == Visibility.Visible) {
-            newWindow.canel_Click(null, null);
+            if(mainWindow.bottom2.Visibility == Visibility.Visible) {
+            mainWindow.canel_Click(null, null);
             }
            Grid g = sender as Grid;
-            newWindow.quash.Visibility = Visibility.Visible;
+            mainWindow.quash.Visibility = Visibility.Visible;
             List<PersonalScore> personalScoreList = new List<PersonalScore>();
            PersonalScore personalScore = new PersonalScore();
             // The results from the previous click are cleared first. A failed post then leaves
@@ -167,26 +167,26 @@ namespace RJ_Academic_Situation
                     {
                      if(itemList.Count > 1)
                      {
-                      newWindow.stu_name = itemList[0].userName + "等...";
+                      mainWindow.stu_name = itemList[0].userName + "等...";
                      }
                     else
                       {
-                     newWindow.stu_name = itemList[0].userName;
+                     mainWindow.stu_name = itemList[0].userName;
                       }
                 } }else if("全班".Equals(typeName))
                 {
                     type = "InteractiveClass_All";
-                    newWindow.stu_name = newWindow.selectedclassName;
+                    mainWindow.stu_name = mainWindow.selectedclassName;
                 }else if (typeName.Contains("等"))
                 {
                     type = "InteractiveClass_RollCall";
-                    newWindow.stu_name = typeName;
+                    mainWindow.stu_name = typeName;
                 }else
                 {
                     type = "InteractiveClass_GroupScore";
-                    newWindow.stu_name = typeName;
+                    mainWindow.stu_name = typeName;
                 }
-                newWindow.img = ("image" + newWindow.imgpath);
+                mainWindow.img = ("image" + mainWindow.imgpath);
                 if (tag.Equals("表扬"))
                 {
                     // Every student gets the same assessment taken from the clicked tile. Only the
@@ -204,7 +204,7 @@ namespace RJ_Academic_Situation
                         {
                             score = tb_num1.Text;
                             // assessment_score is read again below to update the group tallies.
-                            newWindow.assessment_score = Convert.ToInt32(score);
+                            mainWindow.assessment_score = Convert.ToInt32(score);
                             question = tb_per1.Text;  ///激励语
                             App.stringbuilder.AppendLine("点击" + question + "按钮");
                             // The id must be present in list, otherwise Find returns null and
@@ -212,7 +212,7 @@ namespace RJ_Academic_Situation
                             img = list.Find(c => c.id == id).assessmentImg;
 
                         }
-                        PersonalScore p1 = new PersonalScore() { assessmentId = id, classId = long.Parse(newWindow.class_id), identityId = itemList[i].studentId, subjectId = Convert.ToInt32(newWindow.subject_id), assessmentType = Convert.ToInt32((tb_type1.Text)), score = Convert.ToInt32((tb_num1.Text)) ,userId = GlobalAll.user.userId};
+                        PersonalScore p1 = new PersonalScore() { assessmentId = id, classId = long.Parse(mainWindow.class_id), identityId = itemList[i].studentId, subjectId = Convert.ToInt32(mainWindow.subject_id), assessmentType = Convert.ToInt32((tb_type1.Text)), score = Convert.ToInt32((tb_num1.Text)) ,userId = GlobalAll.user.userId};
                         personalScoreList.Add(p1);
                     }
                 }
@@ -229,12 +229,12 @@ namespace RJ_Academic_Situation
                         if (i == 0)
                         {
                             score = tb_num2.Text;
-                            newWindow.assessment_score = Convert.ToInt32(score);
+                            mainWindow.assessment_score = Convert.ToInt32(score);
                             question = tb_per2.Text;
                             App.stringbuilder.AppendLine("点击" + question + "按钮");
                             img = list.Find(c => c.id == id).assessmentImg;
                         }
-                        PersonalScore p2 = new PersonalScore() { assessmentId = id, classId = long.Parse(newWindow.class_id), identityId = itemList[i].studentId, subjectId = Convert.ToInt32(newWindow.subject_id), assessmentType = Convert.ToInt32((tb_type2.Text)), score = Convert.ToInt32((tb_num2.Text)), userId = GlobalAll.user.userId };
+                        PersonalScore p2 = new PersonalScore() { assessmentId = id, classId = long.Parse(mainWindow.class_id), identityId = itemList[i].studentId, subjectId = Convert.ToInt32(mainWindow.subject_id), assessmentType = Convert.ToInt32((tb_type2.Text)), score = Convert.ToInt32((tb_num2.Text)), userId = GlobalAll.user.userId };
                         personalScoreList.Add(p2);
                     }
                 }
@@ -251,12 +251,12 @@ namespace RJ_Academic_Situation
                     Image img1 = Common.GetChildObject<Image>(g, "img1");
                     int id = Convert.ToInt32(tb_id1.Text);
                     score = tb_num1.Text;
-                    newWindow.assessment_score = Convert.ToInt32(score);
+                    mainWindow.assessment_score = Convert.ToInt32(score);
                     img = list.Find(c => c.id == id).assessmentImg;
                     question = tb_per1.Text;
                     App.stringbuilder.AppendLine("点击" + question + "按钮");
                     personalScore.assessmentId = id;
-                    personalScore.classId = long.Parse(newWindow.class_id);
+                    personalScore.classId = long.Parse(mainWindow.class_id);
                     // student_id must parse as a long. The class id comes from the main window,
                     // not from the constructor argument.
                     personalScore.identityId = long.Parse(this.student_id);
@@ -274,12 +274,12 @@ namespace RJ_Academic_Situation
                     Image img2 = Common.GetChildObject<Image>(g, "img2");
                     int id = Convert.ToInt32(tb_id2.Text);
                     score = tb_num2.Text;
-                    newWindow.assessment_score = Convert.ToInt32(score);
+                    mainWindow.assessment_score = Convert.ToInt32(score);
                     img = list.Find(c => c.id == id).assessmentImg;
                     question = tb_per2.Text;
                     App.stringbuilder.AppendLine("点击" + question + "按钮");
                     personalScore.assessmentId = id;
-                    personalScore.classId = long.Parse(newWindow.class_id);
+                    personalScore.classId = long.Parse(mainWindow.class_id);
                     personalScore.identityId = long.Parse(this.student_id);
                     personalScore.subjectId = Convert.ToInt32(this.subject_id);
                     personalScore.assessmentType = Convert.ToInt32((tb_type2.Text));
@@ -316,7 +316,7 @@ namespace RJ_Academic_Situation
                     // The old effect is closed and the main gif is stopped before a mode-2 effect
                     // is created for the needs-improvement item.
                     fx1.Dispatcher.Invoke(() => fx1.Close());
-                   newWindow.gifImage.StopAnimate();
+                   mainWindow.gifImage.StopAnimate();
                 }
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -336,9 +336,9 @@ namespace RJ_Academic_Situation
                     else
                     {
                         FX fx = new FX(2, img, question, score);
-                        fx.Owner = newWindow;
-                        fx.Top = newWindow.Top;
-                        fx.Left = newWindow.Left;
+                        fx.Owner = mainWindow;
+                        fx.Top = mainWindow.Top;
+                        fx.Left = mainWindow.Left;
                         App.Dic["Fx"] = fx;
                         fx.Show();
                     }
@@ -354,13 +354,13 @@ namespace RJ_Academic_Situation
                  if (gd != null)
                  {
                    Grid g_student = gd.g_student;
-                    if (newWindow.assessment_score > 0)
+                    if (mainWindow.assessment_score > 0)
                     {
                         Button b1 = Common.GetChildObject<Button>(g_student, "button1");
                         if (b1 != null)
                         {
                             string b1_text = b1.Content.ToString();
-                            b1.Content = Convert.ToInt32(b1_text) + newWindow.assessment_score;
+                            b1.Content = Convert.ToInt32(b1_text) + mainWindow.assessment_score;
                         }
                         else
                         {
@@ -368,7 +368,7 @@ namespace RJ_Academic_Situation
                             if (b3 != null)
                             {
                                 string b3_text = b3.Content.ToString();
-                                b3.Content = Convert.ToInt32(b3_text) + newWindow.assessment_score;
+                                b3.Content = Convert.ToInt32(b3_text) + mainWindow.assessment_score;
                             }
                         }
                     }
@@ -378,7 +378,7 @@ namespace RJ_Academic_Situation
                         if (b2 != null)
                         {
                             string b2_text = b2.Content.ToString();
-                            b2.Content = Convert.ToInt32(b2_text) + newWindow.assessment_score;
+                            b2.Content = Convert.ToInt32(b2_text) + mainWindow.assessment_score;
                         }
                         else
                         {
@@ -386,7 +386,7 @@ namespace RJ_Academic_Situation
                             if (b3 != null)
                             {
                                 string b3_text = b3.Content.ToString();
-                                b3.Content = Convert.ToInt32(b3_text) + newWindow.assessment_score;
+                                b3.Content = Convert.ToInt32(b3_text) + mainWindow.assessment_score;
                             }
                         }
                     }
@@ -414,7 +414,7 @@ namespace RJ_Academic_Situation
                 if (gw != null)
                 {
                     // An open Glory window is updated right away, before the server replies.
-                    newWindow.gloryWindow.updateGroup(groupScore);                   
+                    mainWindow.gloryWindow.updateGroup(groupScore);                   
                 }
                 while (true)
                 {
@@ -446,7 +446,7 @@ namespace RJ_Academic_Situation
                         else
                         {
                             //账号密码已经修改
-                            newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
+                            mainWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                             return;
                         }
                     }
@@ -490,7 +490,7 @@ namespace RJ_Academic_Situation
                     else
                     {
                         //账号密码已经修改
-                        newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
+                        mainWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                         return;
                     }
                 }
@@ -557,7 +557,7 @@ namespace RJ_Academic_Situation
                    
                     //还未显示
                     fx1.Dispatcher.Invoke(() => fx1.Close());
-                    newWindow.gifImage.StopAnimate();
+                    mainWindow.gifImage.StopAnimate();
                 }
             }
             Glory gw = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Glory) as Glory;
@@ -573,10 +573,10 @@ namespace RJ_Academic_Situation
         }
         //用定时器延迟恢复窗口，达到控制窗体属性
         public void startEnable() {
-            newWindow.Activate();
+            mainWindow.Activate();
             // The main window is re-enabled after a 0.3 s delay, and only if it is visible. If it
             // is hidden, it stays as it was.
-            if (newWindow.Visibility == Visibility.Visible) {
+            if (mainWindow.Visibility == Visibility.Visible) {
                 DispatcherTimer timer = new DispatcherTimer();
                 timer.Interval = TimeSpan.FromSeconds(0.3);
                 timer.Tick += Timer_Tick3;
@@ -585,11 +585,11 @@ namespace RJ_Academic_Situation
         }
         public void Timer_Tick3(object sender, EventArgs e)
         {
-            if (newWindow.group1.Visibility == Visibility.Visible)
+            if (mainWindow.group1.Visibility == Visibility.Visible)
             {
-                newWindow.choose1.IsEnabled = true;
+                mainWindow.choose1.IsEnabled = true;
             }
-            newWindow.IsEnabled = true;
+            mainWindow.IsEnabled = true;
             var timer = (DispatcherTimer)sender;
             // One-shot timer: it is stopped and unhooked on the first tick, so it never fires
             // twice.
@@ -639,7 +639,7 @@ namespace RJ_Academic_Situation
                     else
                     {
                         //账号密码已经修改
-                        newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
+                        mainWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                         return;
                     }
                     continue;
@@ -715,7 +715,7 @@ namespace RJ_Academic_Situation
                     byte[] bytes = System.IO.File.ReadAllBytes(imag_url);
                     MemoryStream stream = new MemoryStream(bytes);
                     System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(stream);
-                    BitmapSource bitmap1 = newWindow.ToBitmapSource(bitmap);
+                    BitmapSource bitmap1 = mainWindow.ToBitmapSource(bitmap);
                     stream.Close();
                     bitmap.Dispose();
                     img1.Source = bitmap1;
@@ -741,7 +741,7 @@ namespace RJ_Academic_Situation
                     byte[] bytes = System.IO.File.ReadAllBytes(imag_url);
                     MemoryStream stream = new MemoryStream(bytes);
                     System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(stream);
-                    BitmapSource bitmap1 = newWindow.ToBitmapSource(bitmap);
+                    BitmapSource bitmap1 = mainWindow.ToBitmapSource(bitmap);
                     stream.Close();
                     bitmap.Dispose();
                     img2.Source = bitmap1;
@@ -754,7 +754,7 @@ namespace RJ_Academic_Situation
                     GlobalAll.HandleException(o);
                 }
                 MessageBox.Show("获取数据失败，请重新登录");
-                newWindow.StackPanel_MouseLeftButtonDown_3(null, null);
+                mainWindow.StackPanel_MouseLeftButtonDown_3(null, null);
                 Close();
                 return;
             }
@@ -785,7 +785,7 @@ namespace RJ_Academic_Situation
                 }
                 else if ("全班".Equals(typeName))
                 {
-                    Title = "发送反馈给" + newWindow.selectedclassName + "全体学生";
+                    Title = "发送反馈给" + mainWindow.selectedclassName + "全体学生";
                 }
                 else
                 {
@@ -794,7 +794,7 @@ namespace RJ_Academic_Situation
             }
             else if (string.IsNullOrEmpty(typeName))
             {
-                Title = "发送反馈给" + newWindow.stu_name;
+                Title = "发送反馈给" + mainWindow.stu_name;
             }
             // Runs last, after list and Title are set. LoadFX queues its window with BeginInvoke,
             // so the effect window is created only after Loaded returns.

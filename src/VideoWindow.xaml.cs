@@ -22,7 +22,7 @@ namespace RJ_Academic_Situation
     /// </summary>
     public partial class VideoWindow : Window
     {
-        private MainWindow newWindow;
+        private MainWindow mainWindow;
         private volatile bool m_isDrag = false;
         public VlcVideoSourceProvider sourceProvider;
 
@@ -43,9 +43,9 @@ namespace RJ_Academic_Situation
         public VideoWindow()
         {
             InitializeComponent();
-            newWindow = (System.Windows.Application.Current.Windows.Cast<System.Windows.Window>().FirstOrDefault(window => window is MainWindow) as MainWindow);
-            Height = newWindow.Height * 0.8;
-            Width = newWindow.Width * 0.8;
+            mainWindow = (System.Windows.Application.Current.Windows.Cast<System.Windows.Window>().FirstOrDefault(window => window is MainWindow) as MainWindow);
+            Height = mainWindow.Height * 0.8;
+            Width = mainWindow.Width * 0.8;
             windowedWidth = Width;
             windowedHeight = Height;
             CreateMedia();
@@ -54,9 +54,9 @@ namespace RJ_Academic_Situation
         public VideoWindow(VlcVideoSourceProvider sourceProvider)
         {
             InitializeComponent();
-            newWindow = (System.Windows.Application.Current.Windows.Cast<System.Windows.Window>().FirstOrDefault(window => window is MainWindow) as MainWindow);
-            Height = newWindow.Height * 0.8;
-            Width = newWindow.Width * 0.8;
+            mainWindow = (System.Windows.Application.Current.Windows.Cast<System.Windows.Window>().FirstOrDefault(window => window is MainWindow) as MainWindow);
+            Height = mainWindow.Height * 0.8;
+            Width = mainWindow.Width * 0.8;
             windowedWidth = Width;
             windowedHeight = Height;
             this.sourceProvider = sourceProvider;

@@ -34,7 +34,7 @@ namespace RJ_Academic_Situation
         private int selectedCount;  //记录选中的学生数量
         private string xaml1;
         private string xaml2;
-        private MainWindow window1;
+        private MainWindow mainWindow;
         public Group_Detail()
         {
             InitializeComponent();
@@ -57,12 +57,12 @@ namespace RJ_Academic_Situation
             // use them to tell the two layouts apart.
             this.xaml1 = XamlWriter.Save(this.student1);
             this.xaml2 = XamlWriter.Save(this.student2);
-            window1 = (MainWindow)Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow);
-            if (window1.is_big_screen)
+            mainWindow = (MainWindow)Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow);
+            if (mainWindow.is_big_screen)
             {
                 // On a big screen the window takes 80% of the main window's size.
-                this.Width = 0.8 * window1.Width;
-                this.Height = 0.8 * window1.Height;
+                this.Width = 0.8 * mainWindow.Width;
+                this.Height = 0.8 * mainWindow.Height;
             }
         }
 
@@ -71,7 +71,7 @@ namespace RJ_Academic_Situation
             // Close runs before the new backdrop is created. The Closed handler closes the first
             // Backgroud_Window it finds, so closing later would shut the one opened below.
             this.Close();
-            window1.is_add_group_score = true;
+            mainWindow.is_add_group_score = true;
             // The whole group is scored only when every member is selected; any partial selection
             // goes through MultiSend.
             if (selectedCount == totalCount)
@@ -82,7 +82,7 @@ namespace RJ_Academic_Situation
                 // Keeps the main list's students who belong to this group and copies the group
                 // entry's image into each Student's avatar. name ends up taken from the last
                 // match.
-                List<Student> students = window1.stuList.FindAll(c =>
+                List<Student> students = mainWindow.stuList.FindAll(c =>
                 {
                     if (list != null && list.Count > 0)
                     {
@@ -99,16 +99,16 @@ namespace RJ_Academic_Situation
                     else
                         return false;
                 });
-                window1.IsEnabled = false;
-                window1.choose1.IsEnabled = false;
-                window1.img = "image" + window1.imgpath;
+                mainWindow.IsEnabled = false;
+                mainWindow.choose1.IsEnabled = false;
+                mainWindow.img = "image" + mainWindow.imgpath;
                 ScoreWindow score_window = new ScoreWindow(name, students, list);
                 score_window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                score_window.Owner = this.window1;
+                score_window.Owner = this.mainWindow;
                 Backgroud_Window backgroud_Window = new Backgroud_Window();
-                backgroud_Window.Owner = this.window1;
-                backgroud_Window.Top = this.window1.Top;
-                backgroud_Window.Left = this.window1.Left;
+                backgroud_Window.Owner = this.mainWindow;
+                backgroud_Window.Top = this.mainWindow.Top;
+                backgroud_Window.Left = this.mainWindow.Left;
                 backgroud_Window.ShowInTaskbar = false;
                 backgroud_Window.Show();
                 score_window.ShowDialog();
@@ -139,7 +139,7 @@ namespace RJ_Academic_Situation
                         if (textBlock1 != null)
                         {
                             string id = textBlock1.Text;
-                            Student student = window1.stuList.Find(c => c.studentId.ToString().Equals(id));
+                            Student student = mainWindow.stuList.Find(c => c.studentId.ToString().Equals(id));
                             if (student != null)
                             {
                                 selectedStudentList.Add(student);
@@ -158,7 +158,7 @@ namespace RJ_Academic_Situation
                             if (textBlock1 != null)
                             {
                                 string id = textBlock1.Text;
-                                Student student = window1.stuList.Find(c => c.studentId.ToString().Equals(id));
+                                Student student = mainWindow.stuList.Find(c => c.studentId.ToString().Equals(id));
                                 if (student != null)
                                 {
                                     selectedStudentList.Add(student);
@@ -172,18 +172,18 @@ namespace RJ_Academic_Situation
             {
                 if (selectedStudentList != null && selectedStudentList.Count > 0)
                 {
-                    window1.IsEnabled = false;
-                    window1.choose1.IsEnabled = false;
-                    window1.img = "image" + window1.imgpath;
+                    mainWindow.IsEnabled = false;
+                    mainWindow.choose1.IsEnabled = false;
+                    mainWindow.img = "image" + mainWindow.imgpath;
                     ScoreWindow score_window2 = new ScoreWindow(
                         this.list[0].groupDetailName == null ? "第" + list[0].groupNumber + "组" : list[0].groupDetailName
                         , selectedStudentList, this.list);
                     score_window2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                    score_window2.Owner = this.window1;
+                    score_window2.Owner = this.mainWindow;
                     Backgroud_Window backgroud_Window = new Backgroud_Window();
-                    backgroud_Window.Owner = this.window1;
-                    backgroud_Window.Top = this.window1.Top;
-                    backgroud_Window.Left = this.window1.Left;
+                    backgroud_Window.Owner = this.mainWindow;
+                    backgroud_Window.Top = this.mainWindow.Top;
+                    backgroud_Window.Left = this.mainWindow.Left;
                     backgroud_Window.ShowInTaskbar = false;
                     backgroud_Window.Show();
                     score_window2.ShowDialog();
@@ -204,7 +204,7 @@ namespace RJ_Academic_Situation
                     {
                         // Score records are matched to the member by comparing identityId and
                         // studentId as strings.
-                        List<PersonalScore> personalScores = window1.personalScoresAll.FindAll(c => c.identityId.ToString().Equals(list[i].studentId.ToString()));
+                        List<PersonalScore> personalScores = mainWindow.personalScoresAll.FindAll(c => c.identityId.ToString().Equals(list[i].studentId.ToString()));
                         string xaml;
                         if (personalScores != null && personalScores.Count > 0)
                         {
@@ -253,7 +253,7 @@ namespace RJ_Academic_Situation
                                 byte[] imageBytes = File.ReadAllBytes(imagepath);
                                 MemoryStream ms = new MemoryStream(imageBytes);
                                 Bitmap bitmap = new Bitmap(ms);
-                                bitmapSource = window1.ToBitmapSource(bitmap);
+                                bitmapSource = mainWindow.ToBitmapSource(bitmap);
                                 ms.Close();
                                 bitmap.Dispose();
                                 image1.Source = bitmapSource;
@@ -302,7 +302,7 @@ namespace RJ_Academic_Situation
                                 byte[] imageBytes = File.ReadAllBytes(imagepath);
                                 MemoryStream ms = new MemoryStream(imageBytes);
                                 Bitmap bitmap = new Bitmap(ms);
-                                bitmapSource = window1.ToBitmapSource(bitmap);
+                                bitmapSource = mainWindow.ToBitmapSource(bitmap);
                                 ms.Close();
                                 bitmap.Dispose();
                                 image1.Source = bitmapSource;
@@ -356,7 +356,7 @@ namespace RJ_Academic_Situation
                 group_Panel.Width = panelWidth;
                 r1.Height = new GridLength(100);
             }
-            if (window1.is_big_screen)
+            if (mainWindow.is_big_screen)
             {
                 // The ScrollViewer is the first child because it is declared first in the grid. It
                 // must be removed from grid1 before it can become the Viewbox's child, since an
@@ -517,7 +517,7 @@ namespace RJ_Academic_Situation
 
         private void Timer_Tick1(object sender, EventArgs e)
         {
-            this.window1.IsEnabled = true;
+            this.mainWindow.IsEnabled = true;
             DispatcherTimer dispatcherTimer = (DispatcherTimer)sender;
             dispatcherTimer.Stop();   //timer.Stop()计时器停止
             dispatcherTimer.Tick -= Timer_Tick1;    //“-=”代表事件的移除

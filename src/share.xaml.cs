@@ -16,14 +16,14 @@ namespace RJ_Academic_Situation
             InitializeComponent();
 
             //取当前已打开的主窗体
-            newWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-            // Sizing reads newWindow, so a MainWindow must already be open; the dialog takes 85%
+            mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+            // Sizing reads mainWindow, so a MainWindow must already be open; the dialog takes 85%
             // of its height and 90% of its width.
-            this.Height = newWindow.Height * 0.85;
-            this.Width = newWindow.Width * 0.9;
+            this.Height = mainWindow.Height * 0.85;
+            this.Width = mainWindow.Width * 0.9;
             sp.DataContext = new MyViewModel();
         }
-        private MainWindow newWindow;
+        private MainWindow mainWindow;
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
