@@ -252,7 +252,7 @@ namespace RJ_Academic_Situation
 
                                 // The big screen passes 40 and 150; the small layout passes 20 and
                                 // 100.
-                                storyboard.Children.Add(CreatDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 40, 150));
+                                storyboard.Children.Add(CreateDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 40, 150));
                             }
 
                             stuId.Text = item.studentId.ToString();
@@ -526,7 +526,7 @@ namespace RJ_Academic_Situation
                                 // succeeded.
                                 do
                                 {
-                                    result = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate)).Result;
+                                    result = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avatarAction, avatarUpdate)).Result;
                                     if (!result.Code.Equals(2001))
                                     {
                                         break;
@@ -583,7 +583,7 @@ namespace RJ_Academic_Situation
                                     img_anmi.Source = FancyText.BitmapImageFromText(" " + assessment_score.ToString(), new System.Drawing.Font("Microsoft YaHei", 28, System.Drawing.FontStyle.Regular), textColor, haloColor, 4);
                                 }
 
-                                storyboard.Children.Add(CreatDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 40, 150));
+                                storyboard.Children.Add(CreateDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 40, 150));
                             }
 
                             stuId.Text = item.studentId.ToString();
@@ -809,7 +809,7 @@ namespace RJ_Academic_Situation
                                 // Here the default avatar is posted once, without waiting for the
                                 // result and without the 2001 retry used in the big-screen
                                 // two-score branch.
-                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
+                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avatarAction, avatarUpdate);
                             }
 
                             bottomgrid.TouchDown += Grid_TouchDown1;
@@ -1076,7 +1076,7 @@ namespace RJ_Academic_Situation
                                     img_anmi.Source = bitmapImage1;
                                 }
 
-                                storyboard.Children.Add(CreatDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 20, 100));
+                                storyboard.Children.Add(CreateDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 20, 100));
                             }
 
 
@@ -1329,7 +1329,7 @@ namespace RJ_Academic_Situation
                                 };
                                 // Posted once without waiting; a 2001 response gets no token
                                 // refresh or retry on this path.
-                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
+                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avatarAction, avatarUpdate);
                             }
 
                             bottomgrid.TouchDown += Grid_TouchDown1;
@@ -1371,7 +1371,7 @@ namespace RJ_Academic_Situation
                                     img_anmi.Source = bitmapImage1;
                                 }
 
-                                storyboard.Children.Add(CreatDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 20, 100));
+                                storyboard.Children.Add(CreateDoubleAnimation(img_anmi, false, RepeatBehavior.Forever, Canvas.BottomProperty, 20, 100));
                             }
 
                             stuId.Text = item.studentId.ToString();
@@ -1598,7 +1598,7 @@ namespace RJ_Academic_Situation
                                     avatar = ("/" + item.avatar),
                                 };
                                 // Same single, unawaited post as in the two-score layout.
-                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
+                                HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avatarAction, avatarUpdate);
                             }
 
                             bottomgrid.TouchDown += Grid_TouchDown1;
@@ -1678,7 +1678,7 @@ namespace RJ_Academic_Situation
                             };
                             // Even students with no score entries report their default avatar on
                             // the small screen.
-                            HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avaterAction, avatarUpdate);
+                            HttpRequest.TryPostAsync<ResponseModel<List<object>>>(avatarAction, avatarUpdate);
                         }
 
                         Grid grid_bottom = stu_Panel.Children[i + 1] as Grid;

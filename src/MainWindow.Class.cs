@@ -405,11 +405,11 @@ namespace RJ_Academic_Situation
             string buttonXaml;
             if (is_big_screen)
             {
-                buttonXaml = demo2;
+                buttonXaml = searchButton2Xaml;
             }
             else
             {
-                buttonXaml = demo;
+                buttonXaml = searchButtonXaml;
             }
             // btn_search's own margin places it in the main bar and would leave its copies no
             // width, so on a screen that is not big the copies take none.

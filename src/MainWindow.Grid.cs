@@ -61,7 +61,7 @@ namespace RJ_Academic_Situation
             dispatcherTimer.Tick -= new EventHandler(Timer_Tick6);
         }
         /// <summary>
-        /// Hides every element registered by CreatDoubleAnimation and starts a fresh list. Each
+        /// Hides every element registered by CreateDoubleAnimation and starts a fresh list. Each
         /// storyboard therefore tracks only its own targets.
         /// </summary>
         private void Storyboard_Completed(object sender, EventArgs e)
@@ -74,7 +74,7 @@ namespace RJ_Academic_Situation
             GlobalAll.FlushMemory();
             storyboard = null;
         }
-        public void VisibieImg()
+        public void VisibleImg()
         {
             foreach (UIElement element in images)
             {
@@ -86,7 +86,7 @@ namespace RJ_Academic_Situation
         /// once over 0.8 s. With autoReverse it runs 1.6 s, so 0 to 1 goes 0, then 1, then back to
         /// 0.
         /// </summary>
-        private Timeline CreatDoubleAnimation(UIElement element, bool autoReverse, RepeatBehavior repeatBehavior, object propertyPath, double from, double to)
+        private Timeline CreateDoubleAnimation(UIElement element, bool autoReverse, RepeatBehavior repeatBehavior, object propertyPath, double from, double to)
         {
             images.Add(element);
             DoubleAnimation doubleAnimation = new DoubleAnimation();
@@ -656,16 +656,16 @@ namespace RJ_Academic_Situation
         public void Grid_TouchDown(object sender, TouchEventArgs e)
         {
             e.Handled = true;
-            class_gird = sender as Grid;
-            class_gird.MouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(this.LeftTop_MouseDown);
+            class_grid = sender as Grid;
+            class_grid.MouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(this.LeftTop_MouseDown);
             DispatcherTimer dispatcherTimer = new DispatcherTimer();
-            dispatcherTimer.Tag = class_gird;
+            dispatcherTimer.Tag = class_grid;
             dispatcherTimer.Interval = TimeSpan.FromSeconds(0.3);
             dispatcherTimer.Tick += new EventHandler(Timer_Tick9);
             dispatcherTimer.Start();
 
             e.Handled = true;
-            LeftTop_MouseDown(class_gird, null);
+            LeftTop_MouseDown(class_grid, null);
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace RJ_Academic_Situation
                                         // A leading element goes in before the first student's
                                         // card. So the student at stuList index i is always child
                                         // i + 1, and the update branch relies on this offset.
-                                        UIElement firstElement = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(x6)));
+                                        UIElement firstElement = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(student6Xaml)));
                                         stu_Panel.Children.Add(firstElement);
                                         Grid card = firstElement as Grid;
                                         Grid marginHolder = new Grid
@@ -106,16 +106,16 @@ namespace RJ_Academic_Situation
                                     {
                                         if (scores.Count > 1)
                                         {
-                                            source = x3;
+                                            source = student3Xaml;
                                         }
                                         else
                                         {
-                                            source = x4;
+                                            source = student4Xaml;
                                         }
                                     }
                                     else
                                     {
-                                        source = x4;
+                                        source = student4Xaml;
                                     }
                                     UIElement element = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(source)));
                                     // position + 1 equals the child count after this card is
@@ -154,7 +154,7 @@ namespace RJ_Academic_Situation
                                         // example, 1496 / 150 = 9 with 146 left over, which is
                                         // outside that range, so the width stays the same.
                                         columns = (int)((windowWidth - 40.0) / 150.0);
-                                        UIElement firstElement = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(x5)));
+                                        UIElement firstElement = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(student5Xaml)));
                                         stu_Panel.Children.Add(firstElement);
                                         Grid card = firstElement as Grid;
                                         Grid marginHolder = new Grid
@@ -172,16 +172,16 @@ namespace RJ_Academic_Situation
                                     {
                                         if (scores.Count > 1)
                                         {
-                                            source = x1;
+                                            source = student1Xaml;
                                         }
                                         else
                                         {
-                                            source = x2;
+                                            source = student2Xaml;
                                         }
                                     }
                                     else
                                     {
-                                        source = x2;
+                                        source = student2Xaml;
                                     }
                                     UIElement element = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(source)));
                                     if (index != 0 && (position + 1) % columns == 0)
@@ -235,16 +235,16 @@ namespace RJ_Academic_Situation
                                     {
                                         if (scores.Count > 1)
                                         {
-                                            source = x3;
+                                            source = student3Xaml;
                                         }
                                         else
                                         {
-                                            source = x4;
+                                            source = student4Xaml;
                                         }
                                     }
                                     else
                                     {
-                                        source = x4;
+                                        source = student4Xaml;
                                     }
                                     UIElement element = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(source)));
                                     Grid oldCard = stu_Panel.Children[index + 1] as Grid;
@@ -266,16 +266,16 @@ namespace RJ_Academic_Situation
                                     {
                                         if (scores.Count > 1)
                                         {
-                                            source = x1;
+                                            source = student1Xaml;
                                         }
                                         else
                                         {
-                                            source = x2;
+                                            source = student2Xaml;
                                         }
                                     }
                                     else
                                     {
-                                        source = x2;
+                                        source = student2Xaml;
                                     }
                                     UIElement element = (UIElement)XamlReader.Load(XmlReader.Create(new StringReader(source)));
                                     Grid oldCard = stu_Panel.Children[index + 1] as Grid;

@@ -209,7 +209,7 @@ namespace RJ_Academic_Situation
             {
                 // The template is parsed again for each group because a WPF element can have only
                 // one parent, so each group needs its own tree.
-                StringReader stringReader = new StringReader(xaml);
+                StringReader stringReader = new StringReader(border1Xaml);
                 XmlReader xmlReader = XmlReader.Create(stringReader);
                 UIElement panel = (UIElement)XamlReader.Load(xmlReader);
                 stu_Panel2.Children.Add(panel);
@@ -316,7 +316,7 @@ namespace RJ_Academic_Situation
                 {
                     continue;
                 }
-                StringReader stringReader = new StringReader(xaml2);
+                StringReader stringReader = new StringReader(card1Xaml);
                 XmlReader xmlReader = XmlReader.Create(stringReader);
                 UIElement panel = (UIElement)XamlReader.Load(xmlReader);
                 wp1.Children.Add(panel);
@@ -583,7 +583,7 @@ namespace RJ_Academic_Situation
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    VisibieImg();
+                    VisibleImg();
                     if(storyboard != null)
                         storyboard.Begin();
                 }));

@@ -46,14 +46,14 @@ namespace RJ_Academic_Situation
         public bool first_time = true;
         public MediaPlayer player = new MediaPlayer();
         public Glory gloryWindow = null;
-        private string x1, x2, x3, x4, x5, x6;
-        private string xaml2 = null;
+        private string student1Xaml, student2Xaml, student3Xaml, student4Xaml, student5Xaml, student6Xaml;
+        private string card1Xaml = null;
         private List<Grid> grids = new List<Grid>();
         private List<GiftRecord> giftRecords = null;
         public List<UIElement> images = new List<UIElement>();
         public int assessment_score = 0;
         private Dictionary<string, HashSet<string>> dicSearch = null;
-        private string avaterAction = "schoolApp/school/student/updateAvatar";
+        private string avatarAction = "schoolApp/school/student/updateAvatar";
         private Grid g_student = null;
         public bool is_add_group_score = true;
         private List<Grid> grids2 = new List<Grid>();
@@ -64,14 +64,14 @@ namespace RJ_Academic_Situation
         public long group_id;
         public string teacher_id;
 
-        private string demo, demo2;
+        private string searchButtonXaml, searchButton2Xaml;
 
         public string startTime = null;
         public string endTime = null;
         private List<Grid> lowScoreList = new List<Grid>();
 
         public List<Student> sendGiftList = null;
-        private string xaml;
+        private string border1Xaml;
         private List<string> chosenAvatar = new List<string>();
 
         public List<GroupDetail> groupDetails;
@@ -92,7 +92,7 @@ namespace RJ_Academic_Situation
         private bool is_save;
         private int totalCount;
         private int selectedCount;
-        private Grid class_gird;
+        private Grid class_grid;
         private Button beforeButton;
         public bool is_big_screen;
 
@@ -109,7 +109,7 @@ namespace RJ_Academic_Situation
             stuList = new List<Student>();
             changeList = new List<Student>();
             changePersonalScores = new List<PersonalScore>();
-            xaml = XamlWriter.Save(border1);
+            border1Xaml = XamlWriter.Save(border1);
         }
 
         public MainWindow(UserBean bean, Dictionary<string, UserInfo> info = null, bool isSave = true)
@@ -135,7 +135,7 @@ namespace RJ_Academic_Situation
             changePersonalScores = new List<PersonalScore>();
             // The prize detail border is snapshotted here for the same reason, before anything
             // edits it at runtime.
-            xaml = XamlWriter.Save(border1);
+            border1Xaml = XamlWriter.Save(border1);
             // A null info becomes an empty dictionary, so later lookups in users never meet null.
             if (info != null)
             {
@@ -153,20 +153,20 @@ namespace RJ_Academic_Situation
             // A zero width hides the third toolbar column, which holds the "敬请期待" entry (other).
             tab.ColumnDefinitions[2].Width = new GridLength(0);
 
-            xaml2 = XamlWriter.Save(card1);
+            card1Xaml = XamlWriter.Save(card1);
 
             // Each student card is saved as a XAML string so fresh copies can be built with
             // XamlReader; a WPF element can have only one parent. XamlWriter records the card's
             // current property values, so this must run before anything alters the cards.
-            x1 = XamlWriter.Save(this.student1);
-            x2 = XamlWriter.Save(this.student2);
-            x3 = XamlWriter.Save(this.student3);
-            x4 = XamlWriter.Save(this.student4);
-            x5 = XamlWriter.Save(this.student5);
-            x6 = XamlWriter.Save(this.student6);
+            student1Xaml = XamlWriter.Save(this.student1);
+            student2Xaml = XamlWriter.Save(this.student2);
+            student3Xaml = XamlWriter.Save(this.student3);
+            student4Xaml = XamlWriter.Save(this.student4);
+            student5Xaml = XamlWriter.Save(this.student5);
+            student6Xaml = XamlWriter.Save(this.student6);
 
-            demo = XamlWriter.Save(this.btn_search);
-            demo2 = XamlWriter.Save(this.btn_search2);
+            searchButtonXaml = XamlWriter.Save(this.btn_search);
+            searchButton2Xaml = XamlWriter.Save(this.btn_search2);
 
             stu_Panel.Children.Clear();
 
