@@ -298,7 +298,7 @@ namespace RJ_Academic_Situation
                         mres.Add(mr);
                         Param param = new Param();
                         param.mrEvent = mr;
-                        param.praData = i;
+                        param.taskIndex = i;
                         ThreadPool.QueueUserWorkItem(new WaitCallback(ThreadMethod), param);
                     }
                     foreach (var mr in mres.ToArray())
@@ -359,7 +359,7 @@ namespace RJ_Academic_Situation
         private void ThreadMethod(Object obj)
         {
             Param param = (Param)obj;
-            if (param.praData == 0)
+            if (param.taskIndex == 0)
             {
                 string getCategoryUri = "schoolApp/cms/category/list";
                 var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<Category>>>(getCategoryUri, new Category() { status = 0 })).Result;
@@ -369,7 +369,7 @@ namespace RJ_Academic_Situation
                     categories.AddRange(response.Data);
                 }
             }
-            else if (param.praData == 1)
+            else if (param.taskIndex == 1)
             {
                 string getCategoryUri = "schoolApp/cms/xTags/list";
                 var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<XTag>>>(getCategoryUri, new XTag() { status = 0 })).Result;
@@ -379,7 +379,7 @@ namespace RJ_Academic_Situation
                     tagList.AddRange(response.Data);
                 }
             }
-            else if (param.praData == 2)
+            else if (param.taskIndex == 2)
             {
                 string getCategoryUri = "schoolApp/cms/resource/list";
                 var response = Task.Run(async () => await HttpRequest.TryPostAsync<ResponseModel<List<Resource>>>(getCategoryUri, new Resource() { status = 0 })).Result;

@@ -8,6 +8,6 @@ namespace RJ_Academic_Situation {
     /// </summary>
     public class Param {
         public ManualResetEvent mrEvent;
-        public int praData;
+        public int taskIndex;
     }
 }
